@@ -52,7 +52,7 @@ public class GenericEnergyProducer : GenericEnergyTechnology
         for(int i = 0; i < length; i++) {
             if(OutputConnection[i] != null) {
                 TotalEnergySent += amount;
-                OutputConnection[i].ReceiveEnergy(amount);
+                (OutputConnection[i] as GenericEnergyTechnology).ReceiveEnergy(amount);
             }
         }
     }

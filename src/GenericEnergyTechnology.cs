@@ -389,7 +389,7 @@ public class GenericEnergyTechnology : PObject_Base
         {
             unitDamage += .5f;
         }
-        Health -= (unitDamage) * GameManager.GetDamagePerSecond(build.Level);
+        Health -= (unitDamage) * GameManager.GetDamagePerSecond(((SO_Build)build).Level);
 
         // Auto repair runs only when the building is not overloaded. It needs at least 1 point
         // missing and Money of at least that amount, and it charges one money unit per health
@@ -452,7 +452,7 @@ public class GenericEnergyTechnology : PObject_Base
 
     public void EnableAutoRepair(bool enable)
     {
-        if (build.GetAutoRepair() == true)
+        if (((SO_Build)build).GetAutoRepair() == true)
             AutoRepairEnabled = enable;
     }
 
@@ -482,7 +482,7 @@ public class GenericEnergyTechnology : PObject_Base
         if (EnergyReceived > 0)
         {
             // get base production
-            capacity = GameManager.GetProductionPerSecond(build.EnergyType, build.Level);
+            capacity = GameManager.GetProductionPerSecond(((SO_Build)build).EnergyType, ((SO_Build)build).Level);
 
             // remove base capacity from received energy
             EnergyReceived -= capacity;
@@ -580,7 +580,7 @@ public class GenericEnergyTechnology : PObject_Base
     /// </summary>
     public float GetExtraEnergy()
     {
-        capacity = GameManager.GetProductionPerSecond(build.EnergyType, build.Level);
+        capacity = GameManager.GetProductionPerSecond(((SO_Build)build).EnergyType, ((SO_Build)build).Level);
 
         if (EnergyReceived - capacity < 0)
             return 0;
@@ -792,7 +792,7 @@ public class GenericEnergyTechnology : PObject_Base
                 catch { }
 
                 if (InputConnection[x] != null)
-                    ((InputConnection[x] as GenericEnergyTechnology).RemoveInputConnectorFrom(this, true));
+                    (InputConnection[x] as GenericEnergyTechnology).RemoveInputConnectorFrom(this, true);
 
                 return;
             }
@@ -811,7 +811,7 @@ public class GenericEnergyTechnology : PObject_Base
                 catch { }
 
                 if (OutputConnection[x] != null)
-                    ((OutputConnection[x] as GenericEnergyTechnology).RemoveInputConnectorFrom(this, true));
+                    (OutputConnection[x] as GenericEnergyTechnology).RemoveInputConnectorFrom(this, true);
 
                 return;
             }

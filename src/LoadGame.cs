@@ -369,6 +369,7 @@ public class LoadGame : MonoBehaviour
         Navio.shipTracker = new GameObject("ShipTracker");
         SO_UI_Root SOdata = FindObjectOfType<GameManager>().souiRoot;
 
+        GameManager.GameBuildings.AddRange(System.Linq.Enumerable.OrderBy(FindObjectsOfType<ElectricCentral>(), central => central.builtMapIndex));
         SaveGameManager.LoadGame(SOdata.items, SOdata.BuildingParent);
         for (int i = 0; i < sources.Length; i++)
         {

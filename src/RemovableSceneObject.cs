@@ -373,7 +373,7 @@ public class RemovableSceneObject : PObject_Base
     private float RemoveObjectFunc()
     {
 
-        float actualTime = rtdata.GetRemoveTime(transform.GetSiblingIndex());
+        float actualTime = rtdata.GetRemoveTime(transform.GetSiblingIndex(), false);
         float removeTime = rtdata.GetRemoveTime(transform.GetSiblingIndex(), true);
 
         // Off its own map the icon is hidden, but the remaining time is still returned so the loop

@@ -374,6 +374,7 @@ public class RockTreeData : MonoBehaviour
     /// </summary>
     public byte[] GetDataToSave()
     {
+        SaveCurrentMapProgress();
 
         List<byte> saveData = new List<byte>();
 

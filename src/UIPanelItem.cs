@@ -265,16 +265,16 @@ public class UIPanelItem : MonoBehaviour
                         // The most derived type is checked first, so that the matching
                         // GetDataToSave overload gets used.
                         if (GameManagerClasses.IsEqualOrSubClass(instance, typeof(NuclearTechnology)))
-                            po.LoadSavedData(((NuclearTechnology)instance).GetDataToSave());
+                            po.LoadSavedData(((NuclearTechnology)instance).GetDataToSave(), 0);
                         else if (GameManagerClasses.IsEqualOrSubClass(instance, typeof(FurnaceTechnology)))
-                            po.LoadSavedData(((FurnaceTechnology)instance).GetDataToSave());
+                            po.LoadSavedData(((FurnaceTechnology)instance).GetDataToSave(), 0);
                         else if (GameManagerClasses.IsEqualOrSubClass(instance, typeof(GenericResearch)))
-                            po.LoadSavedData(((GenericResearch)instance).GetDataToSave());
+                            po.LoadSavedData(((GenericResearch)instance).GetDataToSave(), 0);
                         else if (GameManagerClasses.IsEqualOrSubClass(instance, typeof(GenericEnergyProducer)))
-                            po.LoadSavedData(((GenericEnergyProducer)instance).GetDataToSave());
+                            po.LoadSavedData(((GenericEnergyProducer)instance).GetDataToSave(), 0);
                         else if (GameManagerClasses.IsEqualOrSubClass(instance, typeof(GenericEnergyTechnology)))
-                            po.LoadSavedData(((GenericEnergyTechnology)instance).GetDataToSave());
-                        else po.LoadSavedData(instance.GetDataToSave());
+                            po.LoadSavedData(((GenericEnergyTechnology)instance).GetDataToSave(), 0);
+                        else po.LoadSavedData(instance.GetDataToSave(), 0);
                         po.transform.position = pos;
                         po.transform.rotation = rot;
                         build.GetComponentInChildren<AdjustRedMesh>().DeformMesh();

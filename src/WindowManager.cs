@@ -11,7 +11,14 @@ public class WindowManager : MonoBehaviour
 
     public RectTransform CanvasRoot;
     public int currentOpenWindow = -1;
-    private RectTransform[] windows;
+    // Panels by child index: 3 is the building placement panel, 6 the cable connection panel
+    // (TapOnObject.connectionUI_WindowIndex). Both set BlockSwitch, so they stay open while the
+    // player taps the world.
+    public enum windows
+    {
+        generator = 3, ports = 6
+    }
+    private RectTransform[] panels;
     public bool BlockSwitch = false;
     public bool DisableOnClose = true;
     private bool confirmationWindowOpen = false;
@@ -145,7 +152,7 @@ public class WindowManager : MonoBehaviour
         Vector2 target = new Vector2();
         if (open)
         {
-            windows[index].gameObject.SetActive(true);
+            panels[index].gameObject.SetActive(true);
             target = new Vector2(0f, 0f);
         }
         else
@@ -159,7 +166,7 @@ public class WindowManager : MonoBehaviour
         // land exactly.
         while (t < 1f)
         {
-            windows[index].anchoredPosition = Vector2.Lerp(windows[index].anchoredPosition, target, t);
+            panels[index].anchoredPosition = Vector2.Lerp(panels[index].anchoredPosition, target, t);
 
             yield return null;
 
@@ -168,24 +175,24 @@ public class WindowManager : MonoBehaviour
 
         if (!open && DisableOnClose)
         {
-            windows[index].gameObject.SetActive(false);
+            panels[index].gameObject.SetActive(false);
         }
 
-        windows[index].anchoredPosition = target;
+        panels[index].anchoredPosition = target;
         yield return null;
     }
     // Use this for initialization
     void Start()
     {
         tapWindow = FindObjectOfType<TapOnObject>();
-        windows = new RectTransform[transform.childCount];
+        panels = new RectTransform[transform.childCount];
         Animating = new Coroutine[transform.childCount];
         for (int i = 0; i < transform.childCount; i++)
         {
-            windows[i] = transform.GetChild(i).GetComponent<RectTransform>();
-            windows[i].gameObject.SetActive(false);
+            panels[i] = transform.GetChild(i).GetComponent<RectTransform>();
+            panels[i].gameObject.SetActive(false);
             // Every panel starts hidden one canvas width to the right.
-            windows[i].anchoredPosition = new Vector3(CanvasRoot.rect.width, 0f);
+            panels[i].anchoredPosition = new Vector3(CanvasRoot.rect.width, 0f);
         }
     }
 
