@@ -133,7 +133,7 @@ public static class GameManagerClasses
             return "Melhoria atual: nível " + level + " (+" + bonus + "%).";
         else if (GameManager.language == SystemLanguage.Spanish)
             return "Mejora actual: nivel " + level + " (+" + bonus + "%).";
-        return "当前升级: 等级 " + level + " (+" + bonus + "%).";
+        return "Current upgrade: level " + level + " (+" + bonus + "%).";
     }
 
     public static void PlayButtonSound()

@@ -63,6 +63,7 @@ namespace UnityStandIn
                 }
             foreach (var mb in behaviours.ToArray())
                 if (mb.m_EnabledSent && mb.m_Started && !mb.m_Destroyed) mb.Send("FixedUpdate");
+            Physics.Simulate(deltaTime);
             foreach (var mb in behaviours.ToArray())
                 if (mb.m_EnabledSent && mb.m_Started && !mb.m_Destroyed) mb.Send("Update");
             Coroutine.ResumeAll();

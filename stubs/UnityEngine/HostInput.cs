@@ -32,7 +32,7 @@ namespace UnityStandIn
         public static void SetMouseScroll(Vector2 delta)
         {
             Input.scroll = delta;
-            Input.scrollMark = Time.time;
+            Input.scrollMark = frame;
         }
 
         // What EventSystem.current.IsPointerOverGameObject answers.

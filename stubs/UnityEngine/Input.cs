@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine (not the engine itself): Input, Touch, TouchPhase and KeyCode, fed by the host (HostInput.cs).
 using System.Collections.Generic;
+using UnityStandIn;
 
 namespace UnityEngine
 {
@@ -21,10 +22,10 @@ namespace UnityEngine
         internal static Touch[] touchList = new Touch[0];
         internal static Vector3 mousePos;
         internal static Vector2 scroll;
-        internal static float scrollMark = float.NaN;
+        internal static int scrollMark = -1;
         internal static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
-        internal static readonly Dictionary<KeyCode, float> downMark = new Dictionary<KeyCode, float>();
-        internal static readonly Dictionary<KeyCode, float> upMark = new Dictionary<KeyCode, float>();
+        internal static readonly Dictionary<KeyCode, int> downMark = new Dictionary<KeyCode, int>();
+        internal static readonly Dictionary<KeyCode, int> upMark = new Dictionary<KeyCode, int>();
 
         public static int touchCount => touchList.Length;
         public static Touch[] touches => (Touch[])touchList.Clone();
@@ -33,18 +34,17 @@ namespace UnityEngine
         public static Vector2 mouseScrollDelta => InFrameAfter(scrollMark) ? scroll : Vector2.zero;
 
         public static bool GetKey(KeyCode key) => held.Contains(key);
-        public static bool GetKeyDown(KeyCode key) => downMark.TryGetValue(key, out float t) && InFrameAfter(t);
-        public static bool GetKeyUp(KeyCode key) => upMark.TryGetValue(key, out float t) && InFrameAfter(t);
+        public static bool GetKeyDown(KeyCode key) => downMark.TryGetValue(key, out int t) && InFrameAfter(t);
+        public static bool GetKeyUp(KeyCode key) => upMark.TryGetValue(key, out int t) && InFrameAfter(t);
 
-        // True during the first frame that starts after game time 'mark' (the time of the last frame when the host made the change).
-        static bool InFrameAfter(float mark) =>
-            Time.time > mark && Time.time - Time.deltaTime < mark + Time.deltaTime * 0.5f;
+        // True during the frame after frame 'mark' (the frame count when the host made the change).
+        static bool InFrameAfter(int mark) => EngineHost.frame == mark + 1;
 
         internal static void SetKey(KeyCode key, bool down)
         {
             if (down == held.Contains(key)) return;
-            if (down) { held.Add(key); downMark[key] = Time.time; }
-            else { held.Remove(key); upMark[key] = Time.time; }
+            if (down) { held.Add(key); downMark[key] = EngineHost.frame; }
+            else { held.Remove(key); upMark[key] = EngineHost.frame; }
         }
 
         internal static void Reset()
@@ -52,7 +52,7 @@ namespace UnityEngine
             touchList = new Touch[0];
             mousePos = Vector3.zero;
             scroll = Vector2.zero;
-            scrollMark = float.NaN;
+            scrollMark = -1;
             held.Clear();
             downMark.Clear();
             upMark.Clear();
