@@ -3,7 +3,6 @@
 // scene, 1 and 2 the maps, 3 the scene shared by both maps. Register() also makes the project's assets (the build
 // items and the prefabs they place), which outlive scene loads as assets do.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using UnityEngine.Events;
@@ -959,13 +958,14 @@ public static class GameScenes
         navio.audioSrc = Add<AudioSource>(ship);
         navio.audioSrc.playOnAwake = false;
         navio.audioSrc.clip = Clip("ShipHorn");
-        Transform hull = New("Hull", ship.transform).transform;
+        // Child 0, the hull, is shown only while the ship moves; the decks the containers stack on are not in it.
+        New("Hull", ship.transform);
         Particles(ship.transform, "Wake");
         navio.containerPrefab = containerPrefab;
         navio.containerTextures = new[] { Resources.Load<Texture>("Containers/Red"), Resources.Load<Texture>("Containers/Blue"), Resources.Load<Texture>("Containers/Green") };
         navio.yAxisUp = 2.6f;
         navio.zAxisForward = 6.1f;
-        navio.containerArea = ContainerAreas(hull, "Deck", 3, 3, 3);
+        navio.containerArea = ContainerAreas(ship.transform, "Deck", 3, 3, 3);
 
         GameObject porto = New("Porto", New("Harbor").transform, 15, 0, 300, "PlaceableObject");
         Box(porto, new Vector3(0, 5, 0), new Vector3(20, 10, 30));

@@ -7,7 +7,6 @@ using System.Globalization;
 using System.IO;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using UnityEngine.UI;
 using UnityStandIn;
 
 public static class Program
@@ -45,8 +44,8 @@ public static class Program
                 + " alpha " + overlay.GetComponent<CanvasGroup>().alpha.ToString("0.00", CultureInfo.InvariantCulture);
         else
         {
-            Text clock = GameObject.Find("Clock")?.GetComponent<Text>();
-            line += "map " + GameManager.CurrentMapIndex + ", day " + UnityEngine.Object.FindObjectOfType<DayManager>()?.dia + " " + clock?.text
+            DayManager day = UnityEngine.Object.FindObjectOfType<DayManager>();
+            line += "map " + GameManager.CurrentMapIndex + ", day " + day?.dia + " " + day?._DisplayHorario.text
                 + ", money " + GameManager.Money + ", research " + GameManager.Research + ", level " + GameManager.Level
                 + ", buildings " + GameManager.GameBuildings.Count;
         }
