@@ -104,17 +104,7 @@ public class OptionWindow : MonoBehaviour
             }));
         });
 
-        revertButton.onClick.AddListener(() => {
-            applyButton.interactable = false;
-            Text text = applyButton.GetComponentInChildren<Text>();
-
-            text.text =  GameManager.language == SystemLanguage.Portuguese ? "Salvando.." : GameManager.language == SystemLanguage.Spanish ? "Guardando.." : "Saving.."; 
-            ApplySettings(true);
-            StartCoroutine(GameManagerClasses.WaitThenDo(0.5f, () => {
-                text.text = GameManager.language == SystemLanguage.Portuguese ? "Aplicar" : GameManager.language == SystemLanguage.Spanish ? "Aplicar" : "Apply"; 
-                applyButton.interactable = true;
-            }));
-        });
+        revertButton.onClick.AddListener(OnRevertClicked);
 
         // Simple
         dSettings[0].onValueChanged.AddListener((value) => {
