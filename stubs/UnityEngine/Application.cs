@@ -18,7 +18,9 @@ namespace UnityEngine
             ?? Path.Combine(Path.GetTempPath(), "UnityStandInData");
         internal static SystemLanguage language = SystemLanguage.English;
 
-        public static bool isEditor => false;
+        internal static bool editor;
+
+        public static bool isEditor => editor;
         public static bool isPlaying => true;
         public static SystemLanguage systemLanguage => language;
         public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;

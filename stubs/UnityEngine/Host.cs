@@ -25,6 +25,13 @@ namespace UnityStandIn
             set => Application.language = value;
         }
 
+        // What Application.isEditor answers (false, as on a phone, until set; Reset clears it).
+        public static bool IsEditor
+        {
+            get => Application.editor;
+            set => Application.editor = value;
+        }
+
         public static void SetScreenSize(int width, int height)
         {
             Screen.w = width;
@@ -118,6 +125,7 @@ namespace UnityStandIn
             }
             Application.dataPath = dataPath;
             Application.language = SystemLanguage.English;
+            Application.editor = false;
             Application.backgroundLoadingPriority = ThreadPriority.Normal;
             SetScreenSize(1920, 1080);
             Screen.sleepTimeout = -2;
