@@ -445,6 +445,8 @@ public static class GameScenes
             int index = menuPanels[i];
             Button button = Btn(leftMenu.lgroup.transform, menuNames[i], () => windowManager.Display(index), menuNames[i]);
             leftMenu.Objects[i] = button.transform;
+            // Where the vertical layout group puts the buttons: a column under the toggle.
+            ((RectTransform)button.transform).anchoredPosition = new Vector2(0, -120 * (i + 1));
             translations.data[i] = new Translations.Data { text = button.transform.Find("Label").GetComponent<Text>(), pt = labels[i, 0], en = labels[i, 1], es = labels[i, 2] };
         }
 
