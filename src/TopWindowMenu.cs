@@ -30,7 +30,7 @@ public class TopWindowMenu : MonoBehaviour
     /// </summary>
     private string[,] windowTitles = new string[3, 9] {
         { "Visão geral", "Entrada", "Saída", "Encomendas", "Configurações", "Configurações", "Configurações", "Depósito", "Informações" },
-        { "Visión general", "Entrada", "Salida", "Pedidos", "Ajustes", "Ajustes", "Ajustes", "Almacén", "信息" },
+        { "Visión general", "Entrada", "Salida", "Pedidos", "Ajustes", "Ajustes", "Ajustes", "Almacén", "Información" },
         { "概述", "输入", "输出", "命令", "设置", "设置", "设置", "仓库", "信息" }
     };
 

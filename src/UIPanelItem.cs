@@ -191,7 +191,7 @@ public class UIPanelItem : MonoBehaviour
                 tapOnObject.CloseUI();
             });
         }
-        else if (instance.GetType() != typeof(ElectricCentral) && !GameManagerClasses.IsEqualOrSubClass(instance, typeof(RemovableSceneObject)) && instance.GetType() != typeof(BarragemTechnology))
+        else if (instance.GetType() != typeof(ElectricCentral) && !GameManagerClasses.IsEqualOrSubClass(instance, typeof(RemovableSceneObject)))
         {
 
             //DELETE
@@ -213,7 +213,6 @@ public class UIPanelItem : MonoBehaviour
                 // is placed, and then the original's state is copied onto the clone.
                 BuildUiScript.ClearBuildReference();
                 tapOnObject.CloseUI();
-                BuildUiScript.LoadConfirmPanel();
                 BuildUiScript.PrepareBuildWindow((SO_Build)instance.build);
                 // Relies on the confirm panel being child 3 of the WindowManager, with buttons
                 // whose names contain "Ok_" and "Cancel_".
@@ -247,7 +246,7 @@ public class UIPanelItem : MonoBehaviour
                     if (GameManagerClasses.IsEqualOrSubClass(instance, typeof(GenericEnergyTechnology)))
                     {
                         //if instance is at max damage, cancel movement
-                        if (((GenericEnergyTechnology)po).GetHealth() <= 0 || ((GenericEnergyTechnology)po).GetHealth() == 999)
+                        if (((GenericEnergyTechnology)instance).GetHealth() <= 0 || ((GenericEnergyTechnology)instance).GetHealth() == 999)
                         {
                             cancelBtn.onClick.Invoke();
                             return;
