@@ -218,8 +218,9 @@ public class RemovableSceneObject : PObject_Base
             Destroy(removeIcon);
         }
 
-        // Refreshes the panel so it no longer shows the object as being removed.
-        UIPanelItem.RefreshData();
+        // Refreshes the panel, when open, so it no longer shows the object as being removed.
+        if (UIPanelItem.gameObject.activeSelf)
+            UIPanelItem.RefreshData();
 
         yield return null;
 
@@ -230,11 +231,14 @@ public class RemovableSceneObject : PObject_Base
 
         // Money is taken only when RockTreeData accepts the removal; otherwise just a sound plays.
         bool ok = false;
+        // The price charged is the one shown, read before StartRemoving raises it.
+        RockTreeData.TreeData mapData = GameManager.CurrentMapIndex == 1 ? RockTreeData.rockTreeData : RockTreeData.rockTreeData2;
+        float price = (SceneObjectType == SceneObject.Rock ? mapData.RocksPrice : mapData.TreesPrice).GetTreeProduction();
 
         Action func = () =>
         {
 
-            if (rtdata.StartRemoving(transform.GetSiblingIndex(), SceneObjectType == SceneObject.Rock ? true : false))
+            if (rtdata.StartRemoving(transform.GetSiblingIndex(), SceneObjectType == SceneObject.Tree ? true : false))
             {
 
                 StartRemoveProcess();
@@ -264,7 +268,7 @@ public class RemovableSceneObject : PObject_Base
 
                     if (ok)
                     {
-                        GameManagerClasses.RemoveMoney(RockTreeData.rockTreeData.RocksPrice.GetTreeProduction());
+                        GameManagerClasses.RemoveMoney(price);
                     }
 
                     return;
@@ -287,7 +291,7 @@ public class RemovableSceneObject : PObject_Base
 
                     if (ok)
                     {
-                        GameManagerClasses.RemoveMoney(RockTreeData.rockTreeData.TreesPrice.GetTreeProduction());
+                        GameManagerClasses.RemoveMoney(price);
                     }
 
                     return;
@@ -313,7 +317,7 @@ public class RemovableSceneObject : PObject_Base
 
                 if (ok)
                 {
-                    GameManagerClasses.RemoveMoney(RockTreeData.rockTreeData2.RocksPrice.GetTreeProduction());
+                    GameManagerClasses.RemoveMoney(price);
                 }
 
                 return;
@@ -336,7 +340,7 @@ public class RemovableSceneObject : PObject_Base
 
                 if (ok)
                 {
-                    GameManagerClasses.RemoveMoney(RockTreeData.rockTreeData2.TreesPrice.GetTreeProduction());
+                    GameManagerClasses.RemoveMoney(price);
                 }
 
                 return;
