@@ -59,9 +59,9 @@ public class Heliporto : PObject_Base
             yield return null;
 
         bc.enabled = true;
-        // After the map load, the heliport is looked up again, since the one that started the trip
-        // may belong to the old map.
-        var helicopter = FindObjectOfType<Heliporto>().helicoptero;
+        // After the map load, the heliport of the new map is looked up, since the one that started
+        // the trip may belong to the old map and stay in the scene, hidden.
+        var helicopter = System.Array.Find(FindObjectsOfType<Heliporto>(), h => h.CurrentActiveObject()).helicoptero;
         helicopter.Pousa();
 
         var pouso = helicopter.gameObject.AddComponent<AudioSource>();
