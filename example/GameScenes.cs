@@ -905,7 +905,7 @@ public static class GameScenes
         Box(New("EastBank", terrain, 0, 0, 0, "Terrain"), new Vector3(760, -5, 500), new Vector3(480, 10, 1000));
         Box(New("RiverBed", terrain, 0, 0, 0, "Terrain"), new Vector3(500, -13, 500), new Vector3(40, 10, 1000));
 
-        Plots(new[] { new Vector3(380, 0, 300), new Vector3(380, 0, 420), new Vector3(260, 0, 520) }, Map2Prices);
+        Plots(new[] { new Vector3(360, 0, 320), new Vector3(380, 0, 420), new Vector3(260, 0, 520) }, Map2Prices);
         TreesAndRocks(new[] { new Vector3(220, 0, 350), new Vector3(230, 0, 335) }, new[] { new Vector3(255, 0, 320) });
         Heliport(240, 420, New("Heliport").transform);
         Details();

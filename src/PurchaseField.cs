@@ -73,8 +73,8 @@ public class PurchaseField : MonoBehaviour
     {
         if(currentPurchase != -1)
         {
-            // Not enough money leaves currentPurchase set, so a later click on the same plot is
-            // ignored until CancelPurchase runs.
+            // Not enough money cancels the pending purchase, so a later click on the same plot
+            // tries again.
             if(GameManager.Money < Prices[currentPurchase])
             {
                 string warning = "没有足够的钱";
@@ -88,6 +88,7 @@ public class PurchaseField : MonoBehaviour
                 }
 
                 notification.DisplayNotification(warning, Notification.Type.Error);
+                CancelPurchase();
                 return;
             }
 
@@ -173,12 +174,13 @@ public class PurchaseField : MonoBehaviour
             // Update use.
             rts[i].gameObject.SetActive((i >= areas.Length || currentMapIndex != 1) ? 
                 !purchasedTerrains1[i] : !purchasedTerrains[i]);
+            // The price labels follow this map's prices; bought plots' buttons are inactive.
+            rts[i].GetChild(2).GetComponentsInChildren<Text>(true)[0].text = GameManagerClasses.FormatCurrency(prices[i]);
         }
         CheckAlreadyPurchasedFields();
 
-        // Awake is called by hand so that buttons, labels and arrays are rebuilt from the new
-        // Areas and Prices; OnDisable then hides every button until the panel is enabled again.
-        Awake();
+        // The purchase arrays and button listeners made by Awake are kept; OnDisable then hides
+        // every button until the panel is enabled again.
         OnDisable();
         enabled = false;
     }
@@ -211,8 +213,8 @@ public class PurchaseField : MonoBehaviour
 
     void Awake()
     {
-        // Arrays are only built on map 1; on other maps purchasedTerrains stays null until
-        // Initialize calls Awake, and Update does nothing until then.
+        // Arrays are only built on map 1; on other maps purchasedTerrains stays null and Update
+        // does nothing.
         if (GameManager.CurrentMapIndex != 1)
             return;
 
@@ -233,7 +235,7 @@ public class PurchaseField : MonoBehaviour
             string inbetText = "解锁";
             if (GameManager.language == SystemLanguage.Portuguese)
             {
-                inbetText = "Desbloquar";
+                inbetText = "Desbloquear";
             }
             else if (GameManager.language == SystemLanguage.Spanish)
             {
