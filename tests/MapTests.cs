@@ -1,0 +1,217 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using UnityStandIn;
+using Xunit;
+using O = UnityEngine.Object;
+
+// The two maps: heliport travel, land plots, trees and rocks (jobs 10 to 12), through the game's world.
+public class MapTests
+{
+    static void Boot(string dataPath = null)
+    {
+        EngineHost.Reset(dataPath);
+        GameManagerClasses.ResetStaticVar();
+        PlayerPrefs.SetInt("BasicTutorial", 1);
+        GameScenes.Register();
+        SceneManager.LoadScene(0);
+        EngineHost.Run(GameScenes.BootSeconds);
+    }
+
+    static void Tap(Component c)
+    {
+        O.FindObjectOfType<TapOnObject>().handleTap(c.transform);
+        EngineHost.Run(0.5f);
+    }
+
+    static HomeWindow_UIPrefabInfo HomeButton(UIHomeWindow.Items item) =>
+        O.FindObjectOfType<UIHomeWindow>().container.GetComponentsInChildren<HomeWindow_UIPrefabInfo>().First(b => b.buttonType == item);
+
+    // The build menu's heliport card, placed where the camera looks and confirmed.
+    static Heliporto BuildHeliport()
+    {
+        GameManager.Money = 1000000;
+        GameManager.Level = 5;
+        O.FindObjectOfType<WindowManager>().Display(0);
+        GameManagerClasses.UpdateUI_Data();
+        EngineHost.Run(1);
+        SO_UI_Root menu = O.FindObjectOfType<GameManager>().souiRoot;
+        menu.PurchaseItem(8);
+        EngineHost.Run(0.5f);
+        menu.ConfirmCurrentPurchase();
+        EngineHost.Run(0.5f);
+        return O.FindObjectOfType<Heliporto>();
+    }
+
+    // The heliport panel's travel button, then the trip: takeoff, loading, landing.
+    static void Fly(Heliporto from)
+    {
+        Tap(from);
+        HomeButton(UIHomeWindow.Items.TravelToOtherMap).GetComponent<Button>().onClick.Invoke();
+        EngineHost.Run(20, 0.1f);
+    }
+
+    [Fact]
+    public void Heliport_flies_to_map_2_and_back_landing_on_each_maps_pad()
+    {
+        Boot();
+        Heliporto heliport = BuildHeliport();
+        Assert.True(GameManager.hasHeliport);
+        // The build menu's next refresh (a level-up's, with the menu open) hides the heliport card.
+        O.FindObjectOfType<WindowManager>().Display(0);
+        GameManagerClasses.UpdateUI_Data();
+        EngineHost.Run(1);
+        Assert.True(O.FindObjectOfType<GameManager>().souiRoot.transform.GetChild(8).GetComponent<SO_UI_Item>().Locked.activeSelf);
+        Tap(heliport);
+        HomeButton(UIHomeWindow.Items.TravelToOtherMap).GetComponent<Button>().onClick.Invoke();
+        EngineHost.Run(3, 0.1f);
+        Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "savegame.data")));
+        Assert.True(heliport.helicoptero.engineOn);
+        Assert.False(O.FindObjectOfType<PurchaseField>().enabled);
+
+        EngineHost.Run(17, 0.1f);
+        Assert.Equal(2, GameManager.CurrentMapIndex);
+        Assert.Equal(new[] { 0, 3, 2 }, Enumerable.Range(0, SceneManager.sceneCount).Select(i => SceneManager.GetSceneAt(i).buildIndex));
+        Transform rig = O.FindObjectOfType<CameraTouchControl>().transform;
+        Assert.Equal(new Vector3(266.8537f, 0, 382.0211f), rig.position);
+        Heliporto pad2 = O.FindObjectsOfType<Heliporto>().Single(h => h.builtMapIndex == 2);
+        Assert.False(pad2.helicoptero.engineOn);
+        Assert.InRange(pad2.helicoptero.transform.localPosition.y, 2, 2.5f);
+        Assert.False(heliport.transform.GetChild(0).gameObject.activeSelf);
+        Assert.True(GameManager.GameBuildings.Single(b => b.builtMapIndex == 2).transform.GetChild(0).gameObject.activeSelf);
+        // Taps are unlocked: the map 2 heliport's panel opens.
+        Tap(pad2);
+        Assert.Same(pad2, O.FindObjectOfType<UIPanelItem>().instance);
+
+        HomeButton(UIHomeWindow.Items.TravelToOtherMap).GetComponent<Button>().onClick.Invoke();
+        EngineHost.Run(20, 0.1f);
+        Assert.Equal(1, GameManager.CurrentMapIndex);
+        Assert.Equal(new Vector3(115.8262f, 0, 296.8188f), rig.position);
+        Assert.True(heliport.transform.GetChild(0).gameObject.activeSelf);
+        Assert.False(heliport.helicoptero.engineOn);
+        Assert.InRange(heliport.helicoptero.transform.localPosition.y, 2, 2.5f);
+        Assert.Empty(EngineHost.Errors);
+        Assert.DoesNotContain(EngineHost.Log, line => line.StartsWith("Error: "));
+    }
+
+    [Fact]
+    public void Plots_are_bought_once_for_their_price_and_stay_bought_after_travel_and_reload()
+    {
+        GameManager.language = SystemLanguage.Portuguese;
+        Boot();
+        try
+        {
+            PurchaseField plots = O.FindObjectOfType<PurchaseField>();
+            FieldsData map1 = O.FindObjectOfType<FieldsData>();
+            Button plotsButton = O.FindObjectsOfType<Button>().Single(b => b.name == "PlotsButton");
+            Button plot0 = plots.transform.GetChild(0).GetComponent<Button>();
+            GameManager.Money = 10000;
+            plotsButton.onClick.Invoke();
+            EngineHost.Run(0.5f);
+            Assert.True(plot0.gameObject.activeSelf);
+            Assert.Equal("Desbloquear", plot0.transform.GetChild(0).GetComponent<Text>().text);
+            Assert.Equal("20K", plot0.transform.GetChild(2).GetComponentInChildren<Text>().text);
+
+            // Refused without money, with a notification; the same plot is bought once the money is there.
+            plot0.onClick.Invoke();
+            EngineHost.Run(0.5f);
+            Assert.Equal(10000, GameManager.Money);
+            Assert.Contains(O.FindObjectOfType<Notification>().notificationPool.GetComponentsInChildren<Text>(), t => t.text == "Dinheiro insuficiente");
+            GameManager.Money = 100000;
+            plot0.onClick.Invoke();
+            EngineHost.Run(0.5f);
+            Assert.Equal(80000, GameManager.Money);
+            Assert.False(map1.Areas[0].gameObject.activeSelf);
+            Assert.False(map1.Terrain[0].Fence[0].activeSelf);
+            Assert.True(map1.Terrain[0].Fence[1].activeSelf); // still fences plot 1
+
+            // Map 2 has its own plots and prices.
+            Heliporto heliport = BuildHeliport();
+            Fly(heliport);
+            plotsButton.onClick.Invoke();
+            EngineHost.Run(0.5f);
+            Assert.True(plot0.gameObject.activeSelf);
+            Assert.Equal("30K", plot0.transform.GetChild(2).GetComponentInChildren<Text>().text);
+            float money = GameManager.Money;
+            plot0.onClick.Invoke();
+            EngineHost.Run(0.5f);
+            Assert.Equal(money - 30000, GameManager.Money);
+
+            // Back on map 1 plot 0 is still bought; plot 1 is bought once, which frees their shared fence.
+            Fly(O.FindObjectsOfType<Heliporto>().Single(h => h.builtMapIndex == 2));
+            map1 = O.FindObjectOfType<FieldsData>();
+            Assert.False(map1.Areas[0].gameObject.activeSelf);
+            plotsButton.onClick.Invoke();
+            EngineHost.Run(0.5f);
+            Assert.False(plot0.gameObject.activeSelf);
+            money = GameManager.Money;
+            plots.transform.GetChild(1).GetComponent<Button>().onClick.Invoke();
+            EngineHost.Run(0.5f);
+            Assert.Equal(money - 35000, GameManager.Money);
+            Assert.False(map1.Terrain[0].Fence[1].activeSelf);
+            Assert.Empty(EngineHost.Errors);
+
+            O.FindObjectOfType<GameManager>().SaveGame();
+            Boot(Application.persistentDataPath);
+            map1 = O.FindObjectOfType<FieldsData>();
+            Assert.Equal(new[] { false, false, true }, map1.Areas.Select(a => a.gameObject.activeSelf));
+            Assert.Empty(EngineHost.Errors);
+        }
+        finally { GameManager.language = SystemLanguage.English; }
+    }
+
+    [Fact]
+    public void Trees_and_rocks_are_charged_timed_and_removed_by_their_own_kind()
+    {
+        Boot();
+        GameManager.Money = 10000;
+        RockTreeData data = O.FindObjectOfType<RockTreeData>();
+        RemovableSceneObject tree = data.treeTransform.GetChild(1).GetComponent<RemovableSceneObject>();
+        RemovableSceneObject rock = data.rockTransform.GetChild(0).GetComponent<RemovableSceneObject>();
+        RockTreeData.TreeData map = RockTreeData.rockTreeData;
+        float treePrice = map.TreesPrice.GetTreeProduction(), rockPrice = map.RocksPrice.GetTreeProduction();
+        float treeTime = map.Trees.GetTreeProduction();
+
+        Tap(tree);
+        HomeWindow_UIPrefabInfo destroy = HomeButton(UIHomeWindow.Items.Destroy);
+        Assert.Equal("Destroy - 0 / 2", destroy.Title.text);
+        Assert.Equal(GameManagerClasses.FormatCurrency((int)treePrice), destroy.MoneyWindow.GetComponentInChildren<Text>().text);
+        destroy.GetComponent<Button>().onClick.Invoke();
+        Assert.Equal(10000 - treePrice, GameManager.Money);
+        Assert.Equal(1, RockTreeData.rockTreeData.CurrentRemoveNumberTree);
+        Assert.Equal(0, RockTreeData.rockTreeData.CurrentRemoveNumberRock);
+        Assert.True(RockTreeData.rockTreeData.TreesPrice.GetTreeProduction() > treePrice);
+        Assert.True(RockTreeData.rockTreeData.Trees.GetTreeProduction() > treeTime);
+        Assert.Equal(rockPrice, RockTreeData.rockTreeData.RocksPrice.GetTreeProduction());
+
+        EngineHost.Run(0.5f);
+        Tap(rock);
+        HomeButton(UIHomeWindow.Items.Destroy).GetComponent<Button>().onClick.Invoke();
+        Assert.Equal(10000 - treePrice - rockPrice, GameManager.Money);
+        Assert.Equal(1, RockTreeData.rockTreeData.CurrentRemoveNumberRock);
+
+        // Two trees at once at most: the third is refused and not charged.
+        EngineHost.Run(0.5f);
+        Tap(data.treeTransform.GetChild(0));
+        HomeButton(UIHomeWindow.Items.Destroy).GetComponent<Button>().onClick.Invoke();
+        EngineHost.Run(0.5f);
+        Tap(data.treeTransform.GetChild(2));
+        Assert.Equal("Destroy - 2 / 2", HomeButton(UIHomeWindow.Items.Destroy).Title.text);
+        float money = GameManager.Money;
+        HomeButton(UIHomeWindow.Items.Destroy).GetComponent<Button>().onClick.Invoke();
+        Assert.Equal(money, GameManager.Money);
+        Assert.Equal(2, RockTreeData.rockTreeData.CurrentRemoveNumberTree);
+
+        // The removals end with the panel closed.
+        O.FindObjectOfType<TapOnObject>().CloseUI();
+        EngineHost.Run(10, 0.1f);
+        Assert.Equal(new[] { false, false, true }, Enumerable.Range(0, 3).Select(i => data.treeTransform.GetChild(i).gameObject.activeSelf));
+        Assert.Equal(new[] { false, true }, Enumerable.Range(0, 2).Select(i => data.rockTransform.GetChild(i).gameObject.activeSelf));
+        Assert.Equal(0, RockTreeData.rockTreeData.CurrentRemoveNumberTree);
+        Assert.Equal(0, RockTreeData.rockTreeData.CurrentRemoveNumberRock);
+        Assert.Empty(EngineHost.Errors);
+    }
+}
