@@ -134,14 +134,16 @@ public class Navio : MonoBehaviour
         }
 
         /// <summary>
-        /// Containers are handed out last-in, first-out. The stacking cursors are not moved back,
-        /// so the freed slots are not filled again.
+        /// Containers are handed out last-in, first-out. The stacking cursors move back with them,
+        /// so the freed slot is filled again next.
         /// </summary>
         public Transform GetContainer()
         {
             if (containerIndex > 0)
             {
                 containerIndex--;
+                currentYAxis = containerIndex / maxWidth;
+                currentZAxis = containerIndex % maxWidth;
                 return containers[containerIndex].transform;
             }
 

@@ -44,7 +44,7 @@ public class Porto : PObject_Base {
 
     /// <summary>
     /// Remaining content of each stored container, in the order they were unloaded. Static, so it
-    /// persists across harbor instances and is appended to on load.
+    /// persists across harbor instances; a load replaces it.
     /// </summary>
     static List<InsideContainerData> containerInsideValue = new List<InsideContainerData>();
 
@@ -228,8 +228,8 @@ public class Porto : PObject_Base {
     }
 
     /// <summary>
-    /// Level is capped at 3. Containers are moved area by area into the next level; when an area
-    /// refuses one, it retries once in the next area, so at most one overflow step per source area.
+    /// Level is capped at 3. Every container is moved area by area into the next level; when an
+    /// area refuses one, the same container goes to the next area.
     /// </summary>
     public void Upgrade() {
         if (currentLevel == 3)
@@ -244,6 +244,8 @@ public class Porto : PObject_Base {
         transform.GetChild(currentLevel - 1).gameObject.SetActive(true);
 
         LoadIcon(currentLevel);
+        // Nulled so LoadPaths reloads the paths for the new level, as LoadSavedData does.
+        toPath = null;
         LoadPaths(currentLevel);
 
         int gotIndex = 0;
@@ -253,10 +255,11 @@ public class Porto : PObject_Base {
             for (int i = 0; i < containerAreaLVL1.Length; i++) {
                 // An index past the end of the target areas throws here; the exception is logged
                 // and that container stays where it was.
+                for (Transform c = containerAreaLVL1[i].GetContainer(); c != null; c = containerAreaLVL1[i].GetContainer())
                 try {
-                    if (!containerAreaLVL2[gotIndex].AddContainer(containerAreaLVL1[i].GetContainer())) {
+                    if (!containerAreaLVL2[gotIndex].AddContainer(c)) {
                         gotIndex++;
-                        containerAreaLVL2[gotIndex].AddContainer(containerAreaLVL1[i].GetContainer());
+                        containerAreaLVL2[gotIndex].AddContainer(c);
                     }
                 } catch {
                     Debug.Log("Deu pau");
@@ -266,10 +269,11 @@ public class Porto : PObject_Base {
         } else if (currentLevel == 3) {
             gotIndex = 0;
             for (int i = 0; i < containerAreaLVL2.Length; i++) {
+                for (Transform c = containerAreaLVL2[i].GetContainer(); c != null; c = containerAreaLVL2[i].GetContainer())
                 try {
-                    if (!containerAreaLVL3[gotIndex].AddContainer(containerAreaLVL2[i].GetContainer())) {
+                    if (!containerAreaLVL3[gotIndex].AddContainer(c)) {
                         gotIndex++;
-                        containerAreaLVL3[gotIndex].AddContainer(containerAreaLVL2[i].GetContainer());
+                        containerAreaLVL3[gotIndex].AddContainer(c);
                     }
                 } catch {
                     Debug.Log("Deu pau");
@@ -379,10 +383,10 @@ public class Porto : PObject_Base {
             copyContainerData[sortedRemovers[i]].value -= amount;
 
             if (copyContainerData[sortedRemovers[i]].value < 0) {
-                // Carries the shortfall on: amount drops by what this container still lacked. For
+                // Carries the shortfall on: the next container owes what this one lacked. For
                 // example, if 700 is taken from a 500 container, value becomes -200 and amount
-                // becomes 500.
-                amount += copyContainerData[sortedRemovers[i]].value;
+                // becomes 200.
+                amount = -copyContainerData[sortedRemovers[i]].value;
 
                 copyContainerData[sortedRemovers[i]] = null;
                 RemoveLastContainer();
@@ -606,7 +610,7 @@ public class Porto : PObject_Base {
         shipIsComing = false;
 
         timeRemaining = -5;
-        globalShippingTimeInfo = 0;
+        globalShippingTimeInfo = -1;
     }
 
     /// <summary>
@@ -728,6 +732,7 @@ public class Porto : PObject_Base {
             var count = BitConverter.ToInt32(array, index);
             index += sizeof(int);
 
+            containerInsideValue.Clear();
             for (int i = 0; i < count; i++) {
                 var value = BitConverter.ToInt32(array, index);
                 index += sizeof(int);
