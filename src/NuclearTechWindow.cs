@@ -113,6 +113,7 @@ public class NuclearTechWindow : MonoBehaviour
 
         fuelText.text = SteamTechWindow.fuelString[lang, 0];
         stepFuelText.text = translations[lang, 0];
+        temperatureText.text = translations[lang, 1];
         lowTemperatureText.text = translations[lang, 2];
         highTemperatureText.text = translations[lang, 3];
 

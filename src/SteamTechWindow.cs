@@ -41,8 +41,9 @@ public class SteamTechWindow : MonoBehaviour
 
     void Awake()
     {
-        // Needs a ShipOrdersWindow under the same parent to take fuel icons and names from.
-        shipWindow = transform.parent.GetComponentInChildren<ShipOrdersWindow>();
+        // Needs a ShipOrdersWindow under the same parent to take fuel icons and names from; the
+        // building panel has hidden that page by the time this runs.
+        shipWindow = transform.parent.GetComponentInChildren<ShipOrdersWindow>(true);
         porto = FindObjectOfType<Porto>();
     }
 
@@ -52,6 +53,8 @@ public class SteamTechWindow : MonoBehaviour
 
     public void Initialize(PObject_Base build)
     {
+        // Covers a call arriving before Awake has run.
+        if (shipWindow == null) Awake();
         if(porto == null)
         {
             porto = FindObjectOfType<Porto>();
