@@ -39,9 +39,9 @@ public class ElectricCentral : GenericEnergyTechnology
     }
 
     public void SellEnergy() {
-        // Sells up to capacity. If less was received, capacity is cut to what was there; e.g.
-        // capacity 10, received 4 leaves capacity 4 and adds 4 money. The cut lasts until Start or
-        // a load resets it.
+        // Sells up to capacity. If less was received, capacity is cut to what was there for this
+        // call; e.g. capacity 10, received 4 leaves capacity 4 and adds 4 money.
+        capacity = GameManager.GetProductionPerSecond(GameManager.EnergyType.ElectricCentral, GameManager.BuildLevel.Big);
         EnergyReceived -= capacity;
         if (EnergyReceived < 0)
         {
@@ -85,7 +85,7 @@ public class ElectricCentral : GenericEnergyTechnology
         index = base.LoadSavedData(array, index);
         TotalEnergySold = System.BitConverter.ToSingle(array, index);
         index += sizeof(float);
-        // Capacity is not saved, so it is recomputed to undo any cut left by SellEnergy.
+        // Capacity is not saved, so it is recomputed.
         capacity = GameManager.GetProductionPerSecond(GameManager.EnergyType.ElectricCentral, GameManager.BuildLevel.Big);
 
         return index;
