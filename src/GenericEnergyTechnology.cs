@@ -510,9 +510,8 @@ public class GenericEnergyTechnology : PObject_Base
     }
 
     /// <summary>
-    /// Splits the amount evenly across connected outputs. The count is the number of filled slots,
-    /// and the loop walks the first 'number' indices. For example, with 3 slots and 2 filled, each
-    /// receives amount / 2, but a filled slot at index 2 would fall outside the loop.
+    /// Splits the amount evenly across connected outputs, wherever their slots are. For example,
+    /// with 3 slots and 2 filled, each filled slot receives amount / 2.
     /// </summary>
     protected virtual void SendEnergy(float amount)
     {
@@ -526,7 +525,7 @@ public class GenericEnergyTechnology : PObject_Base
 
         amount /= (number);
 
-        for (int x = 0; x < number; x++) {
+        for (int x = 0; x < OutputConnection.Length; x++) {
 
             if (OutputConnection[x] != null) {
 

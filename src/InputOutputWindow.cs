@@ -64,11 +64,10 @@ public class InputOutputWindow : MonoBehaviour
 
     private void InitializeOutputList(GenericEnergyTechnology itemBase)
     {
-        // Connections in use = max minus available; e.g. max 4 with 1 free gives rows for inputs
-        // 0..2.
-        int diff = itemBase.GetMaxInputConnections() - itemBase.GetAvaliableInputCount();
-        for (int i = 0; i < diff; i++)
+        // One row per filled input slot, wherever it is.
+        for (int i = 0; i < itemBase.GetMaxInputConnections(); i++)
         {
+            if (itemBase.GetInputByIndex(i) == null) continue;
             GameObject uiInstance = GameObject.Instantiate(uiPrefab, Container);
             UI_InputOutputItemlistPrefab uiInputOutput = uiInstance.GetComponent<UI_InputOutputItemlistPrefab>();
 
@@ -119,10 +118,9 @@ public class InputOutputWindow : MonoBehaviour
 
     private void InitializeInputList(GenericEnergyTechnology itemBase)
     {
-        int diff = itemBase.GetMaxOutputConnections() - itemBase.GetAvaliableOutputCount();
-
-        for (int i = 0; i < diff; i++)
+        for (int i = 0; i < itemBase.GetMaxOutputConnections(); i++)
         {
+            if (itemBase.GetOutputByIndex(i) == null) continue;
             GameObject uiInstance = GameObject.Instantiate(uiPrefab, Container);
             UI_InputOutputItemlistPrefab uiInputOutput = uiInstance.GetComponent<UI_InputOutputItemlistPrefab>();
 
