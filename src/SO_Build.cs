@@ -44,10 +44,10 @@ public class SO_Build : SO_Base
             
 			// Any language other than Portuguese or Spanish falls through to the Chinese text.
 			if(GameManager.language == SystemLanguage.Portuguese)
-				newLine = "Vende automaticamente " + value + " unidade" + s + " de energia por segundo.";
+				newLine += "Vende automaticamente " + value + " unidade" + s + " de energia por segundo. ";
 			else if(GameManager.language == SystemLanguage.Spanish)
-				newLine = "Vende automáticamente " + value + " unidade" + s + " de energía por segundo.";
-			else newLine = "自动销售 " + value + " 单位" + s + "的能量/秒.";
+				newLine += "Vende automáticamente " + value + " unidade" + s + " de energía por segundo. ";
+			else newLine += "自动销售 " + value + " 单位" + s + "的能量/秒. ";
 
 			// The electric central returns here, so its check in the combined branch below is
 			// never reached.
