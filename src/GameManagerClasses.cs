@@ -80,11 +80,12 @@ public static class GameManagerClasses
     }
 
     /// <summary>
-    /// Asks every menu in the scene to rebuild its items (names, prices, locks) on its next frames.
+    /// Asks every menu, hidden ones included, to rebuild its items (names, prices, locks) on its
+    /// next frames shown.
     /// </summary>
     public static void UpdateUI_Data()
     {
-        foreach (SO_UI_Root root in UnityEngine.Object.FindObjectsOfType<SO_UI_Root>())
+        foreach (SO_UI_Root root in Resources.FindObjectsOfTypeAll<SO_UI_Root>())
             root.UpdateAllItems();
     }
 

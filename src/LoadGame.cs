@@ -371,6 +371,7 @@ public class LoadGame : MonoBehaviour
 
         GameManager.GameBuildings.AddRange(System.Linq.Enumerable.OrderBy(FindObjectsOfType<ElectricCentral>(), central => central.builtMapIndex));
         SaveGameManager.LoadGame(SOdata.items, SOdata.BuildingParent);
+        GameManagerClasses.UpdateUI_Data();
         for (int i = 0; i < sources.Length; i++)
         {
             sources[i].enabled = true;

@@ -120,6 +120,16 @@ namespace UnityEngine
         }
 
         internal static void Clear() => placeholders.Clear();
+
+        // Components of every object in loaded scenes and of the prefabs, inactive ones included.
+        public static T[] FindObjectsOfTypeAll<T>() where T : Object
+        {
+            var found = new List<T>();
+            var scenes = new List<SceneManagement.SceneData>(SceneManagement.SceneManager.loaded) { SceneManagement.SceneManager.prefabs };
+            foreach (var scene in scenes)
+                foreach (var root in scene.roots.ToArray()) root.gameObject.CollectInChildren(found, true);
+            return found.ToArray();
+        }
     }
 
     public static class Time
