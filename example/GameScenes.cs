@@ -390,6 +390,8 @@ public static class GameScenes
         SO_UI_Research research = MenuPanel<SO_UI_Research>(windowsRoot, "ResearchMenu", out _, out _);
         research.buildings = Catalogue;
         research.prefab = menuItemPrefab;
+        // Saved hidden: the research menu starts when first shown, after the save's level is loaded.
+        windowsRoot.GetChild(2).gameObject.SetActive(false);
 
         Transform placement = Rect(windowsRoot, "BuildPlacement", 600, 300);
         Txt(placement, "Title");
@@ -885,8 +887,9 @@ public static class GameScenes
 
     static void BuildMap1()
     {
+        // The land's top is at y 1, above the y 0 that PlaceableObject takes when no water is hit.
         GameObject terrain = New("Terrain", null, 0, 0, 0, "Terrain");
-        Box(terrain, new Vector3(500, -5, 500), new Vector3(1000, 10, 1000));
+        Box(terrain, new Vector3(500, -4, 500), new Vector3(1000, 10, 1000));
         GameObject ocean = New("Ocean", null, 0, -1, 0, "Ocean");
         Box(ocean, new Vector3(-1000, -0.5f, 500), new Vector3(2000, 1, 3000));
 
@@ -901,8 +904,8 @@ public static class GameScenes
     {
         // Two banks and the river bed between them (the river's water is in scene 3).
         Transform terrain = New("Terrain").transform;
-        Box(New("WestBank", terrain, 0, 0, 0, "Terrain"), new Vector3(240, -5, 500), new Vector3(480, 10, 1000));
-        Box(New("EastBank", terrain, 0, 0, 0, "Terrain"), new Vector3(760, -5, 500), new Vector3(480, 10, 1000));
+        Box(New("WestBank", terrain, 0, 0, 0, "Terrain"), new Vector3(240, -4, 500), new Vector3(480, 10, 1000));
+        Box(New("EastBank", terrain, 0, 0, 0, "Terrain"), new Vector3(760, -4, 500), new Vector3(480, 10, 1000));
         Box(New("RiverBed", terrain, 0, 0, 0, "Terrain"), new Vector3(500, -13, 500), new Vector3(40, 10, 1000));
 
         Plots(new[] { new Vector3(380, 0, 300), new Vector3(380, 0, 420), new Vector3(260, 0, 520) }, Map2Prices);
