@@ -185,8 +185,8 @@ public class BuildingPanelTests
         Assert.Equal((int)WindowManager.windows.generator, Object.FindObjectOfType<WindowManager>().currentOpenWindow);
         Transform ghost = buildings.GetChild(1);
         Touch(ghost.position + Vector3.up, TouchPhase.Began);
-        Touch(new Vector3(130, 0, 110), TouchPhase.Moved);
-        Touch(new Vector3(130, 0, 110), TouchPhase.Ended);
+        Touch(new Vector3(130, 1, 110), TouchPhase.Moved);
+        Touch(new Vector3(130, 1, 110), TouchPhase.Ended);
         EngineHost.SetTouches();
         Placement("Ok_Button").onClick.Invoke();
         EngineHost.Run(1.5f);

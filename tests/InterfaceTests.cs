@@ -175,7 +175,7 @@ public class InterfaceTests
         CameraTouchControl control = Object.FindObjectOfType<CameraTouchControl>();
         CameraWallPass wallPass = Object.FindObjectOfType<CameraWallPass>();
         Transform rig = control.transform, pivot = rig.GetChild(0), cam = Camera.main.transform;
-        Assert.Equal(20, pivot.position.y, 1);
+        Assert.Equal(21, pivot.position.y, 1); // 20 above the ground, whose top is at 1
         Touch Finger(int id, float x, float dx, float dy) =>
             new Touch { fingerId = id, position = new Vector2(x, 500), deltaPosition = new Vector2(dx, dy), phase = TouchPhase.Moved };
 
