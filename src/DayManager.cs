@@ -91,6 +91,7 @@ public class DayManager : MonoBehaviour {
         lista.AddRange(BitConverter.GetBytes(noite));
         lista.AddRange(BitConverter.GetBytes(_dia));
         lista.AddRange(BitConverter.GetBytes(horario));
+        lista.AddRange(BitConverter.GetBytes(dia));
         //clima
         lista.AddRange(BitConverter.GetBytes(duracaoChuva));
         lista.AddRange(BitConverter.GetBytes(horarioInicio));
@@ -123,6 +124,9 @@ public class DayManager : MonoBehaviour {
         index++;
         horario = BitConverter.ToSingle(array, index);
         index += 4;
+        dia = BitConverter.ToInt32(array, index);
+        index += 4;
+        _DisplayDias.text = "Day " + dia;
         duracaoChuva = BitConverter.ToInt32(array, index);
         index += 4;
         horarioInicio = BitConverter.ToInt32(array, index);
@@ -143,7 +147,7 @@ public class DayManager : MonoBehaviour {
         index += 4;
         diaNoite.skyFogImage.color = new Color(1, 1, 1, BitConverter.ToSingle(array, index));
         index += 4;
-        if (BitConverter.ToBoolean(array, index)) //aumentando os valores
+        if (!BitConverter.ToBoolean(array, index)) //aumentando os valores
         {
             diaNoite.renderCameraColor.backgroundColor = new Color(0, 0, 0, 0);
         }

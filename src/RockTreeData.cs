@@ -370,7 +370,8 @@ public class RockTreeData : MonoBehaviour
     /// <summary>
     /// Layout: map 1 rock count, tree count, rock and tree percentages (4 bytes each); four slots
     /// of index (4), isTree (1), removeTime (4), baseRemoveTime (4); length-prefixed map 1 bytes; a
-    /// flag byte; then, when map 2 has data, the same block for map 2.
+    /// flag byte; then, when map 2 has data, the same block for map 2. The current map's snapshot is
+    /// taken anew; the other map's is the one kept from the last trip or load.
     /// </summary>
     public byte[] GetDataToSave()
     {
