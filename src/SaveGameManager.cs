@@ -357,11 +357,8 @@ public static class SaveGameManager
             }
             else if (GameManager.GameBuildings[i].GetType() == typeof(Heliporto))
             {
-                if (GameManager.GameBuildings[i].builtMapIndex == 1)
-                {
-                    tempData.AddRange(BitConverter.GetBytes(buildIndex));
-                    tempData.AddRange(GameManager.GameBuildings[i].GetDataToSave());
-                }
+                tempData.AddRange(BitConverter.GetBytes(buildIndex));
+                tempData.AddRange(GameManager.GameBuildings[i].GetDataToSave());
             }
         }
 
