@@ -60,8 +60,8 @@ public class CheckGameOver : MonoBehaviour
 
         continuar.interactable = chance;
 
-        // Listeners are added on every call without removal, so repeated game-overs run the
-        // handlers more than once.
+        // Listeners are replaced on every call, so repeated game-overs run each handler once.
+        reiniciar.onClick.RemoveAllListeners();
         reiniciar.onClick.AddListener(delegate
         {
 
@@ -83,6 +83,7 @@ public class CheckGameOver : MonoBehaviour
             SceneManager.LoadScene(0);
         });
 
+        continuar.onClick.RemoveAllListeners();
         continuar.onClick.AddListener(delegate
         {
             // Spending the continue is saved at once, so restarting the app cannot restore it.

@@ -172,7 +172,14 @@ public static class GameManagerClasses
     public static void ResetStaticVar()
     {
         RockTreeData.RestartStaticVars();
+        RockTreeData.rockTreeData = new RockTreeData.TreeData(1f);
+        RockTreeData.rockTreeData2 = new RockTreeData.TreeData(20f);
+        Porto.RestartStaticVars();
+        Navio.RestartStaticVars();
         GenericEnergyTechnology.cableID = 0;
+        LoadGame.LoadingGame = true;
+        SaveGameManager.SafeToSaveGame = false;
+        CameraTouchControl.forceNoMovement = false;
 
         GameManager.CurrentMapIndex = -1;
         GameManager.GameBuildings = new List<PObject_Base>();

@@ -441,6 +441,22 @@ public class Navio : MonoBehaviour
     static int pendingContainerCount = 0;
     static byte[] containerData = null;
 
+    /// <summary>
+    /// Call when starting a new game so the trip and cargo of a previous run are dropped.
+    /// </summary>
+    public static void RestartStaticVars()
+    {
+        isMoving = false;
+        goingToHarbor = false;
+        deltaPos = Vector3.positiveInfinity;
+        currentPathProgress = -1;
+        currentPathIndex = -1;
+        currentP = null;
+        shipTracker = null;
+        pendingContainerCount = 0;
+        containerData = null;
+    }
+
 
 
     /// <summary>

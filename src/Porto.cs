@@ -610,6 +610,23 @@ public class Porto : PObject_Base {
     }
 
     /// <summary>
+    /// Call when starting a new game so the order, ship timers, stored container values and paths
+    /// of a previous run are dropped.
+    /// </summary>
+    public static void RestartStaticVars() {
+        containerInsideValue = new List<InsideContainerData>();
+        currentSave = null;
+        shippingIncoming = null;
+        timeRemaining = -5;
+        initialTime = -1;
+        globalShippingTimeInfo = -1;
+        shipIsComing = false;
+        selectedPathToHarbor = 0;
+        toPath = null;
+        fromPath = null;
+    }
+
+    /// <summary>
     /// Starts the order countdown at 30 seconds per container. For example, 4 containers give 120
     /// seconds. The arrival ETA adds the chosen path's trip time to that.
     /// </summary>
