@@ -358,6 +358,7 @@ public class CicloDiaNoite : MonoBehaviour
 
             yield return null;
         }
+        source.volume = 0;
     }
 
     IEnumerator AudioChange(AudioSource source, AudioClip clip)

@@ -234,6 +234,7 @@ public class DayManager : MonoBehaviour {
         {
             horario = 0;
             dia++;
+            _DisplayDias.text = "Day " + dia.ToString();
             StartCoroutine(PrevisaoTempo());
         }
 
