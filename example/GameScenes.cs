@@ -831,6 +831,10 @@ public static class GameScenes
         DayManager day = Add<DayManager>(sun);
         CicloDiaNoite cycle = Add<CicloDiaNoite>(sun);
         cycle.estrelas = Particles(sun.transform, "Stars");
+        // The stars play one 60 s timeline: fading in up to 30 s, out after it.
+        ParticleSystem.MainModule stars = cycle.estrelas.main;
+        stars.loop = false;
+        stars.duration = 60;
         cycle.skyFogImage = skyFog;
         cycle.renderCameraColor = camera;
         cycle.birdsDayTime = Clip("Birds");

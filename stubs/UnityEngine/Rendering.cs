@@ -234,20 +234,26 @@ namespace UnityEngine
 
     public class ParticleSystem : Component
     {
-        // time runs on with game time while playing; Stop sets it back to 0, Pause holds it.
+        // time runs on with game time while playing; Stop sets it back to 0, Pause holds it. A system that does not
+        // loop stops at the end of its duration (a looping one's time is not wrapped).
         bool playing;
         float timeAtMark, markGameTime;
         MinMaxCurve emissionRate = 10;
+        float duration = 5;
+        bool loop = true;
 
-        public bool isPlaying => playing;
+        public bool isPlaying { get { Ended(); return playing; } }
 
         public float time
         {
-            get => playing ? timeAtMark + (Time.time - markGameTime) : timeAtMark;
+            get { Ended(); return playing ? timeAtMark + (Time.time - markGameTime) : timeAtMark; }
             set { timeAtMark = value; markGameTime = Time.time; }
         }
 
         public EmissionModule emission => new EmissionModule(this);
+        public MainModule main => new MainModule(this);
+
+        void Ended() { if (playing && !loop && timeAtMark + (Time.time - markGameTime) >= duration) Stop(); }
 
         public void Play() { if (!playing) { markGameTime = Time.time; playing = true; } }
         public void Pause() { if (playing) { timeAtMark = time; playing = false; } }
@@ -258,6 +264,14 @@ namespace UnityEngine
             readonly ParticleSystem system;
             internal EmissionModule(ParticleSystem system) { this.system = system; }
             public MinMaxCurve rate { get => system.emissionRate; set => system.emissionRate = value; }
+        }
+
+        public struct MainModule
+        {
+            readonly ParticleSystem system;
+            internal MainModule(ParticleSystem system) { this.system = system; }
+            public float duration { get => system.duration; set => system.duration = value; }
+            public bool loop { get => system.loop; set => system.loop = value; }
         }
 
         public struct MinMaxCurve
