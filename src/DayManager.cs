@@ -238,6 +238,7 @@ public class DayManager : MonoBehaviour {
         {
             horario = 0;
             dia++;
+            _DisplayDias.text = "Day " + dia.ToString();
             StartCoroutine(PrevisaoTempo());
         }
 
