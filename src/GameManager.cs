@@ -135,6 +135,15 @@ public class GameManager : MonoBehaviour
 
     float tickTime;
 
+    /// <summary>
+    /// The language chosen in the options, else the system's, holds from the boot on; the options
+    /// window reads it again when it first opens.
+    /// </summary>
+    void Awake()
+    {
+        language = (SystemLanguage)PlayerPrefs.GetInt("Language", (int)Application.systemLanguage);
+    }
+
     public static float GetProductionPerSecond(EnergyType type, BuildLevel level)
     {
         Technology technology = technologies[(int)type];

@@ -21,7 +21,6 @@ public class BuildingPanelTests
         EngineHost.Reset();
         GameManagerClasses.ResetStaticVar();
         EngineHost.SystemLanguage = language;
-        GameManager.language = language; // as OptionWindow.Start takes it from the system
         PlayerPrefs.SetInt("BasicTutorial", 1);
         PlayerPrefs.SetInt("Tutorial_ObjectPanel", 1);
         GameScenes.Register();

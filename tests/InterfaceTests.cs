@@ -18,6 +18,28 @@ public class InterfaceTests
     }
 
     [Fact]
+    public void The_chosen_language_holds_from_the_boot_on()
+    {
+        EngineHost.Reset();
+        PlayerPrefs.SetInt("Language", (int)SystemLanguage.Spanish);
+        GameManagerClasses.ResetStaticVar();
+        PlayerPrefs.SetInt("BasicTutorial", 1);
+        GameScenes.Register();
+        SceneManager.LoadScene(0);
+        try
+        {
+            EngineHost.Run(1);
+            Assert.StartsWith("Cargando", Object.FindObjectOfType<LoadGame>().loadingText.text);
+            EngineHost.Run(GameScenes.BootSeconds);
+            Assert.Equal("Opciones", Object.FindObjectOfType<Show_HideLeftMenu>().Objects[3].Find("Label").GetComponent<Text>().text);
+        }
+        finally
+        {
+            GameManager.language = SystemLanguage.English;
+        }
+    }
+
+    [Fact]
     public void Options_open_in_the_system_language_apply_a_preset_and_revert_to_the_saved_settings()
     {
         EngineHost.Reset();

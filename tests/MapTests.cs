@@ -11,9 +11,10 @@ using O = UnityEngine.Object;
 // The two maps: heliport travel, land plots, trees and rocks (jobs 10 to 12), through the game's world.
 public class MapTests
 {
-    static void Boot(string dataPath = null)
+    static void Boot(string dataPath = null, SystemLanguage language = SystemLanguage.English)
     {
         EngineHost.Reset(dataPath);
+        EngineHost.SystemLanguage = language;
         GameManagerClasses.ResetStaticVar();
         PlayerPrefs.SetInt("BasicTutorial", 1);
         GameScenes.Register();
@@ -100,8 +101,7 @@ public class MapTests
     [Fact]
     public void Plots_are_bought_once_for_their_price_and_stay_bought_after_travel_and_reload()
     {
-        GameManager.language = SystemLanguage.Portuguese;
-        Boot();
+        Boot(language: SystemLanguage.Portuguese);
         try
         {
             PurchaseField plots = O.FindObjectOfType<PurchaseField>();
