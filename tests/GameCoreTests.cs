@@ -1,6 +1,5 @@
-using System;
-using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityStandIn;
 using Xunit;
 using EnergyType = GameManager.EnergyType;
@@ -56,11 +55,20 @@ public class GameCoreTests
         Assert.Empty(EngineHost.Errors);
     }
 
+    static void Boot(string dataPath)
+    {
+        EngineHost.Reset(dataPath);
+        GameManagerClasses.ResetStaticVar();
+        PlayerPrefs.SetInt("BasicTutorial", 1);
+        GameScenes.Register();
+        SceneManager.LoadScene(0);
+        EngineHost.Run(GameScenes.BootSeconds);
+    }
+
     [Fact]
     public void Upgraded_production_comes_back_from_the_saved_technology_block()
     {
-        EngineHost.Reset();
-        GameManagerClasses.ResetStaticVar();
+        Boot(null);
         float baseOutput = GameManager.GetProductionPerSecond(EnergyType.Eolic, BuildLevel.Medium);
         SO_Upgrade upgrade = ScriptableObject.CreateInstance<SO_Upgrade>();
         upgrade.Upgrade = EnergyType.Eolic;
@@ -71,22 +79,10 @@ public class GameCoreTests
         float upgraded = GameManager.GetProductionPerSecond(EnergyType.Eolic, BuildLevel.Medium);
         Assert.Equal(baseOutput * 1.25f * 1.25f, upgraded, 3);
 
-        // The block as SaveGameManager writes it, read back into a new game's technologies as LoadGame does.
-        List<byte> block = new List<byte>();
-        foreach (GameManager.Technology t in GameManager.technologies)
-        {
-            block.AddRange(BitConverter.GetBytes(t.GetPercentage()));
-            block.AddRange(BitConverter.GetBytes(t.GetUpgradeLevel()));
-        }
-        GameManagerClasses.ResetStaticVar();
-        Assert.Equal(baseOutput, GameManager.GetProductionPerSecond(EnergyType.Eolic, BuildLevel.Medium));
-        byte[] data = block.ToArray();
-        for (int i = 0, index = 0; i < GameManager.technologies.Length; i++, index += 8)
-        {
-            GameManager.technologies[i].SetPercentage(BitConverter.ToSingle(data, index));
-            GameManager.technologies[i].SetUpgradeLevel(BitConverter.ToInt32(data, index + 4));
-        }
-
+        // Saved by the game and read back by a new boot of the same data folder.
+        UnityEngine.Object.FindObjectOfType<GameManager>().SaveGame();
+        Boot(Application.persistentDataPath);
+        Assert.Equal(2, GameManager.technologies[(int)EnergyType.Eolic].GetUpgradeLevel());
         Assert.Equal(upgraded, GameManager.GetProductionPerSecond(EnergyType.Eolic, BuildLevel.Medium));
     }
 }
