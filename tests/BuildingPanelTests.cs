@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityStandIn;
 using Xunit;
@@ -18,14 +17,7 @@ public class BuildingPanelTests
 
     static void Boot(SystemLanguage language = SystemLanguage.English)
     {
-        EngineHost.Reset();
-        GameManagerClasses.ResetStaticVar();
-        EngineHost.SystemLanguage = language;
-        PlayerPrefs.SetInt("BasicTutorial", 1);
-        PlayerPrefs.SetInt("Tutorial_ObjectPanel", 1);
-        GameScenes.Register();
-        SceneManager.LoadScene(0);
-        EngineHost.Run(GameScenes.BootSeconds);
+        TestGame.Boot(language: language);
         tap = Object.FindObjectOfType<TapOnObject>();
         panel = tap.ObjectUI.GetComponent<UIPanelItem>();
         Physics.Raycast(Camera.main.ScreenPointToRay(new Vector3(960, 540)), out RaycastHit ground);

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityStandIn;
 using Xunit;
@@ -12,21 +11,11 @@ using BuildLevel = GameManager.BuildLevel;
 // Jobs 16 (dam and river) and 17 (day, weather, wind), through the game's world of example/GameScenes.
 public class DamWeatherTests
 {
-    static void Boot()
-    {
-        EngineHost.Reset();
-        GameManagerClasses.ResetStaticVar();
-        PlayerPrefs.SetInt("BasicTutorial", 1);
-        GameScenes.Register();
-        SceneManager.LoadScene(0);
-        EngineHost.Run(GameScenes.BootSeconds);
-    }
-
     // Boots, travels to map 2 as the heliport does, and builds from the build menu: a solar panel where the screen's
     // centre meets the ground (when asked), then the dam, which stands across the river.
     static BarragemTechnology DamOnMap2(bool solarFirst)
     {
-        Boot();
+        TestGame.Boot();
         GameManager.loadGame.gameObject.SetActive(true);
         GameManager.loadGame.TravelToMap(2);
         EngineHost.Run(6);
@@ -154,7 +143,7 @@ public class DamWeatherTests
     [Fact]
     public void Clock_days_night_fog_forecast_rain_and_wind_follow_the_game_hours()
     {
-        Boot();
+        TestGame.Boot();
         DayManager day = Object.FindObjectOfType<DayManager>();
         CicloDiaNoite cycle = day.GetComponent<CicloDiaNoite>();
         Chuva rain = Object.FindObjectOfType<Chuva>();

@@ -1,7 +1,6 @@
 using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityStandIn;
 using Xunit;
@@ -13,16 +12,6 @@ public class EconomyTests
 {
     static WindowManager Windows => Object.FindObjectOfType<WindowManager>();
     static ElectricCentral Central => (ElectricCentral)GameManager.GameBuildings[0];
-
-    static void Boot(string dataPath = null)
-    {
-        EngineHost.Reset(dataPath);
-        GameManagerClasses.ResetStaticVar();
-        foreach (string key in new[] { "BasicTutorial", "Tutorial_BuildingPanel", "Tutorial_ObjectPanel" }) PlayerPrefs.SetInt(key, 1);
-        GameScenes.Register();
-        SceneManager.LoadScene(0);
-        EngineHost.Run(GameScenes.BootSeconds);
-    }
 
     // Shows a left-menu panel (0 build, 1 upgrades, 2 research) and returns its cards.
     static SO_UI_Item[] Show(int window)
@@ -106,7 +95,7 @@ public class EconomyTests
     [Fact]
     public void Build_card_places_a_ghost_that_OK_charges_and_registers_and_Cancel_removes()
     {
-        Boot();
+        TestGame.Boot();
         TapCard(Show(0)[0]);
         Transform ghost = Ghost;
         PlaceableObject placeable = ghost.GetComponent<PlaceableObject>();
@@ -145,7 +134,7 @@ public class EconomyTests
     [Fact]
     public void Locked_or_unaffordable_cards_are_refused_and_a_reloaded_level_unlocks_them()
     {
-        Boot();
+        TestGame.Boot();
         SO_UI_Item[] cards = Show(0);
         TapCard(cards[2]);
         GameManager.Money = 500;
@@ -156,7 +145,7 @@ public class EconomyTests
         GameManager.Money = 20000;
         GameManager.Level = 1;
         EngineHost.Quit();
-        Boot(Application.persistentDataPath);
+        TestGame.Boot(Application.persistentDataPath);
         Assert.Equal(1, GameManager.Level);
         TapCard(Show(0)[2]);
         Assert.NotNull(Ghost.GetComponent<EolicTechnology>());
@@ -168,7 +157,7 @@ public class EconomyTests
     [Fact]
     public void Cables_join_free_ports_by_the_rules_and_a_row_tap_frees_both_ends()
     {
-        Boot();
+        TestGame.Boot();
         var transformer = Build<GenericEnergyTechnology>(0, 125, 285);
         var other = Build<GenericEnergyTechnology>(0, 95, 285);
         var solar = Build<GenericEnergyTechnology>(1, 110, 300);
@@ -207,7 +196,7 @@ public class EconomyTests
     [Fact]
     public void Tick_sells_each_producers_output_through_the_transformer()
     {
-        Boot();
+        TestGame.Boot();
         GameManager.Level = 2;
         GameManagerClasses.UpdateUI_Data();
         var transformer = Build<GenericEnergyTechnology>(0, 125, 285);
@@ -238,7 +227,7 @@ public class EconomyTests
     [Fact]
     public void Overloaded_transformer_passes_its_capacity_pays_repairs_and_is_destroyed_at_zero_health()
     {
-        Boot();
+        TestGame.Boot();
         var transformer = Build<GenericEnergyTechnology>(0, 125, 285);
         Cable(transformer, false, Central);
         GameManagerClasses.EnableAutoRepair(GameScenes.Catalogue[0]);
@@ -266,7 +255,7 @@ public class EconomyTests
     [Fact]
     public void Transformer_shares_among_its_filled_outputs_after_a_disconnect()
     {
-        Boot();
+        TestGame.Boot();
         var transformer = Build<GenericEnergyTechnology>(0, 125, 285);
         var other = Build<GenericEnergyTechnology>(0, 95, 285);
         var solar = Build<GenericEnergyTechnology>(1, 110, 300);
@@ -289,7 +278,7 @@ public class EconomyTests
     [Fact]
     public void Research_center_adds_its_table_points_each_tick()
     {
-        Boot();
+        TestGame.Boot();
         Build<GenericResearch>(3, 110, 300);
         float research = GameManager.Research;
         EngineHost.Step(1f);
@@ -300,7 +289,7 @@ public class EconomyTests
     [Fact]
     public void Research_cards_unlock_the_next_level_and_auto_repair_for_points()
     {
-        Boot();
+        TestGame.Boot();
         var transformer = Build<GenericEnergyTechnology>(0, 125, 285);
         SO_UI_Item[] cards = Show(2);
         SO_UI_Item unlockWind = cards.First(c => c.Name.text == "Wind turbine");
@@ -324,7 +313,7 @@ public class EconomyTests
     [Fact]
     public void Upgrade_card_raises_production_doubles_its_price_and_shows_in_descriptions()
     {
-        Boot();
+        TestGame.Boot();
         SO_UI_Item card = Show(1)[1];
         TapCard(card);
         Assert.Equal(17500f, GameManager.Money);

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityStandIn;
 using Xunit;
 using EnergyType = GameManager.EnergyType;
@@ -55,20 +54,10 @@ public class GameCoreTests
         Assert.Empty(EngineHost.Errors);
     }
 
-    static void Boot(string dataPath)
-    {
-        EngineHost.Reset(dataPath);
-        GameManagerClasses.ResetStaticVar();
-        PlayerPrefs.SetInt("BasicTutorial", 1);
-        GameScenes.Register();
-        SceneManager.LoadScene(0);
-        EngineHost.Run(GameScenes.BootSeconds);
-    }
-
     [Fact]
     public void Upgraded_production_comes_back_from_the_saved_technology_block()
     {
-        Boot(null);
+        TestGame.Boot();
         float baseOutput = GameManager.GetProductionPerSecond(EnergyType.Eolic, BuildLevel.Medium);
         SO_Upgrade upgrade = ScriptableObject.CreateInstance<SO_Upgrade>();
         upgrade.Upgrade = EnergyType.Eolic;
@@ -81,7 +70,7 @@ public class GameCoreTests
 
         // Saved by the game and read back by a new boot of the same data folder.
         UnityEngine.Object.FindObjectOfType<GameManager>().SaveGame();
-        Boot(Application.persistentDataPath);
+        TestGame.Boot(Application.persistentDataPath);
         Assert.Equal(2, GameManager.technologies[(int)EnergyType.Eolic].GetUpgradeLevel());
         Assert.Equal(upgraded, GameManager.GetProductionPerSecond(EnergyType.Eolic, BuildLevel.Medium));
     }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityStandIn;
 using Xunit;
@@ -31,12 +30,7 @@ public class HarborTests : IDisposable
 
     static Porto Boot()
     {
-        EngineHost.Reset();
-        GameManagerClasses.ResetStaticVar();
-        PlayerPrefs.SetInt("BasicTutorial", 1);
-        GameScenes.Register();
-        SceneManager.LoadScene(0);
-        EngineHost.Run(GameScenes.BootSeconds);
+        TestGame.Boot();
         GameManager.Money = 200000;
         return UnityEngine.Object.FindObjectOfType<Porto>();
     }

@@ -1,6 +1,5 @@
 using System.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityStandIn;
 using Xunit;
@@ -8,24 +7,11 @@ using Xunit;
 // Options, notifications, windows and menus, camera and line helpers, in the booted game or on their own.
 public class InterfaceTests
 {
-    static void Boot()
-    {
-        GameManagerClasses.ResetStaticVar();
-        PlayerPrefs.SetInt("BasicTutorial", 1);
-        GameScenes.Register();
-        SceneManager.LoadScene(0);
-        EngineHost.Run(GameScenes.BootSeconds);
-    }
-
     [Fact]
     public void The_chosen_language_holds_from_the_boot_on()
     {
-        EngineHost.Reset();
+        TestGame.NewProcess();
         PlayerPrefs.SetInt("Language", (int)SystemLanguage.Spanish);
-        GameManagerClasses.ResetStaticVar();
-        PlayerPrefs.SetInt("BasicTutorial", 1);
-        GameScenes.Register();
-        SceneManager.LoadScene(0);
         try
         {
             EngineHost.Run(1);
@@ -42,9 +28,7 @@ public class InterfaceTests
     [Fact]
     public void Options_open_in_the_system_language_apply_a_preset_and_revert_to_the_saved_settings()
     {
-        EngineHost.Reset();
-        EngineHost.SystemLanguage = SystemLanguage.Portuguese;
-        Boot();
+        TestGame.Boot(language: SystemLanguage.Portuguese);
         try
         {
             Show_HideLeftMenu leftMenu = Object.FindObjectOfType<Show_HideLeftMenu>();
@@ -106,8 +90,7 @@ public class InterfaceTests
     [Fact]
     public void Notifications_wait_for_a_free_slot_show_their_type_and_close_after_five_seconds()
     {
-        EngineHost.Reset();
-        Boot();
+        TestGame.Boot();
         Notification notification = Object.FindObjectOfType<Notification>();
         Transform pool = notification.notificationPool;
         Transform[] slots = Enumerable.Range(0, pool.childCount).Select(pool.GetChild).ToArray();
@@ -144,8 +127,7 @@ public class InterfaceTests
     [Fact]
     public void Windows_slide_one_at_a_time_show_ads_and_obey_the_block_and_the_left_menu_folds()
     {
-        EngineHost.Reset();
-        Boot();
+        TestGame.Boot();
         WindowManager windows = Object.FindObjectOfType<WindowManager>();
         RectTransform Panel(int i) => (RectTransform)windows.transform.GetChild(i);
         bool Shown(int i) => Panel(i).gameObject.activeSelf && Panel(i).anchoredPosition.x == 0;
@@ -192,8 +174,7 @@ public class InterfaceTests
     [Fact]
     public void Camera_pans_rotates_zooms_within_limits_stays_above_ground_and_out_of_hills()
     {
-        EngineHost.Reset();
-        Boot();
+        TestGame.Boot();
         CameraTouchControl control = Object.FindObjectOfType<CameraTouchControl>();
         CameraWallPass wallPass = Object.FindObjectOfType<CameraWallPass>();
         Transform rig = control.transform, pivot = rig.GetChild(0), cam = Camera.main.transform;

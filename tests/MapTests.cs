@@ -11,17 +11,6 @@ using O = UnityEngine.Object;
 // The two maps: heliport travel, land plots, trees and rocks (jobs 10 to 12), through the game's world.
 public class MapTests
 {
-    static void Boot(string dataPath = null, SystemLanguage language = SystemLanguage.English)
-    {
-        EngineHost.Reset(dataPath);
-        EngineHost.SystemLanguage = language;
-        GameManagerClasses.ResetStaticVar();
-        PlayerPrefs.SetInt("BasicTutorial", 1);
-        GameScenes.Register();
-        SceneManager.LoadScene(0);
-        EngineHost.Run(GameScenes.BootSeconds);
-    }
-
     static void Tap(Component c)
     {
         O.FindObjectOfType<TapOnObject>().handleTap(c.transform);
@@ -58,7 +47,7 @@ public class MapTests
     [Fact]
     public void Heliport_flies_to_map_2_and_back_landing_on_each_maps_pad()
     {
-        Boot();
+        TestGame.Boot();
         Heliporto heliport = BuildHeliport();
         Assert.True(GameManager.hasHeliport);
         // The build menu's next refresh (a level-up's, with the menu open) hides the heliport card.
@@ -101,7 +90,7 @@ public class MapTests
     [Fact]
     public void Plots_are_bought_once_for_their_price_and_stay_bought_after_travel_and_reload()
     {
-        Boot(language: SystemLanguage.Portuguese);
+        TestGame.Boot(language: SystemLanguage.Portuguese);
         try
         {
             PurchaseField plots = O.FindObjectOfType<PurchaseField>();
@@ -155,7 +144,7 @@ public class MapTests
             Assert.Empty(EngineHost.Errors);
 
             O.FindObjectOfType<GameManager>().SaveGame();
-            Boot(Application.persistentDataPath);
+            TestGame.Boot(Application.persistentDataPath);
             map1 = O.FindObjectOfType<FieldsData>();
             Assert.Equal(new[] { false, false, true }, map1.Areas.Select(a => a.gameObject.activeSelf));
             Assert.Empty(EngineHost.Errors);
@@ -166,7 +155,7 @@ public class MapTests
     [Fact]
     public void Trees_and_rocks_are_charged_timed_and_removed_by_their_own_kind()
     {
-        Boot();
+        TestGame.Boot();
         GameManager.Money = 10000;
         RockTreeData data = O.FindObjectOfType<RockTreeData>();
         RemovableSceneObject tree = data.treeTransform.GetChild(1).GetComponent<RemovableSceneObject>();

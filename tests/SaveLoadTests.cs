@@ -14,25 +14,6 @@ public class SaveLoadTests
 
     static string SaveFile => Path.Combine(Application.persistentDataPath, "savegame.data");
 
-    // A new process on the same data folder (dataPath null: a new, empty one): the engine's state reset, the
-    // game's statics put back by ResetStaticVar, the tutorials marked as the test asks, the boot scene loading.
-    static void NewProcess(string dataPath = null, int basicTutorial = 1)
-    {
-        EngineHost.Reset(dataPath);
-        GameManagerClasses.ResetStaticVar();
-        PlayerPrefs.SetInt("BasicTutorial", basicTutorial);
-        PlayerPrefs.SetInt("Tutorial_BuildingPanel", 1);
-        PlayerPrefs.SetInt("Tutorial_ObjectPanel", 1);
-        GameScenes.Register();
-        SceneManager.LoadScene(0);
-    }
-
-    static void Boot(string dataPath = null, int basicTutorial = 1)
-    {
-        NewProcess(dataPath, basicTutorial);
-        EngineHost.Run(GameScenes.BootSeconds);
-    }
-
     // The build menu open and refreshed at level 4, with money to spend.
     static void OpenBuildMenu()
     {
@@ -165,7 +146,7 @@ public class SaveLoadTests
     [Fact]
     public void A_saved_game_comes_back_as_it_was_after_a_new_boot()
     {
-        Boot();
+        TestGame.Boot();
         string dataPath = Application.persistentDataPath;
         OpenBuildMenu();
         GameManagerClasses.AddResearchPoints(1234);
@@ -203,7 +184,7 @@ public class SaveLoadTests
         EngineHost.Quit();
         Assert.Empty(EngineHost.Errors);
 
-        NewProcess(dataPath);
+        TestGame.NewProcess(dataPath);
         while (GameManager.GameBuildings.Count < 8 && Time.time < GameScenes.BootSeconds) EngineHost.Step();
         Assert.Equal(saved, Snapshot());
         EngineHost.Run(GameScenes.BootSeconds - Time.time);
@@ -215,7 +196,7 @@ public class SaveLoadTests
     [Fact]
     public void Each_map_keeps_its_trees_rocks_and_plots_through_trips_saves_and_a_new_boot()
     {
-        Boot();
+        TestGame.Boot();
         string dataPath = Application.persistentDataPath;
         OpenBuildMenu();
         Heliporto heliport = Build<Heliporto>(8, 100, 150);
@@ -235,7 +216,7 @@ public class SaveLoadTests
         EngineHost.Quit();
         Assert.Empty(EngineHost.Errors);
 
-        Boot(dataPath);
+        TestGame.Boot(dataPath);
         Assert.Equal(map1, TreesAndRocks());
         Assert.Equal(plots1, Plots());
         Travel(Object.FindObjectsOfType<Heliporto>().First(h => h.builtMapIndex == 1));
@@ -247,18 +228,18 @@ public class SaveLoadTests
     [Fact]
     public void A_save_is_ignored_before_the_basic_tutorial_and_deleted_after_a_game_over()
     {
-        Boot();
+        TestGame.Boot();
         string dataPath = Application.persistentDataPath;
         Find<PurchaseField>().BuyTerrain(0);
         EngineHost.Quit();
         Assert.True(File.Exists(SaveFile));
 
-        Boot(dataPath, basicTutorial: 0);
+        TestGame.Boot(dataPath, basicTutorial: 0);
         Assert.Equal(20000f, GameManager.Money);
         Assert.Equal("True,True,True", Plots());
         Assert.True(File.Exists(SaveFile));
 
-        NewProcess(dataPath);
+        TestGame.NewProcess(dataPath);
         PlayerPrefs.SetInt("GameOver", 1);
         EngineHost.Run(GameScenes.BootSeconds);
         Assert.False(File.Exists(SaveFile));
@@ -270,7 +251,7 @@ public class SaveLoadTests
     [Fact]
     public void Game_over_continues_once_then_restart_boots_a_new_game()
     {
-        Boot();
+        TestGame.Boot();
         OpenBuildMenu();
         Build<GenericEnergyTechnology>(0, 100, 150);
         Find<RockTreeData>().treeTransform.GetChild(0).GetComponent<RemovableSceneObject>().RemoveThis();
