@@ -357,8 +357,11 @@ public static class SaveGameManager
             }
             else if (GameManager.GameBuildings[i].GetType() == typeof(Heliporto))
             {
-                tempData.AddRange(BitConverter.GetBytes(buildIndex));
-                tempData.AddRange(GameManager.GameBuildings[i].GetDataToSave());
+                if (GameManager.GameBuildings[i].builtMapIndex == 1)
+                {
+                    tempData.AddRange(BitConverter.GetBytes(buildIndex));
+                    tempData.AddRange(GameManager.GameBuildings[i].GetDataToSave());
+                }
             }
         }
 
