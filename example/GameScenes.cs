@@ -83,7 +83,7 @@ public static class GameScenes
     {
         Button b = Img(parent, name).gameObject.AddComponent<Button>();
         if (label != null) Txt(b.transform, "Label", label);
-        if (onClick != null) b.onClick.AddListener(onClick);
+        if (onClick != null) b.onClick.AddPersistentListener(onClick); // wired as in the editor: kept by RemoveAllListeners
         return b;
     }
 

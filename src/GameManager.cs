@@ -168,8 +168,8 @@ public class GameManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Producers send first, then transformers pass energy on, then the centrals sell, so energy
-    /// made in a second is sold in the same second.
+    /// Producers send first, then transformers pass energy on in list order, then the centrals
+    /// sell: energy through a single transformer is sold in the second it was made.
     /// </summary>
     void Tick()
     {

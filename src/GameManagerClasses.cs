@@ -34,7 +34,7 @@ public static class GameManagerClasses
     {
         string[] suffixes = { "", "K", "M", "B", "T" };
         int i = 0;
-        while (Math.Abs(value) >= 1000f && i < suffixes.Length - 1)
+        while (Math.Abs(value) >= 999.95f && i < suffixes.Length - 1)
         {
             value /= 1000f;
             i++;

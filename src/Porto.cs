@@ -254,7 +254,7 @@ public class Porto : PObject_Base {
             gotIndex = 0;
             for (int i = 0; i < containerAreaLVL1.Length; i++) {
                 // An index past the end of the target areas throws here; the exception is logged
-                // and that container stays where it was.
+                // and that container, already taken from its area, is left where it stands.
                 for (Transform c = containerAreaLVL1[i].GetContainer(); c != null; c = containerAreaLVL1[i].GetContainer())
                 try {
                     if (!containerAreaLVL2[gotIndex].AddContainer(c)) {

@@ -211,6 +211,15 @@ public class BuildingPanelTests
         Assert.True(solar == null);
         Assert.DoesNotContain(solar, GameManager.GameBuildings);
         Assert.False(panel.gameObject.activeSelf);
+
+        // The placement panel's own OK still places a new building after the moves.
+        int count = buildings.childCount;
+        panel.BuildUiScript.PurchaseItem(0);
+        buildings.GetChild(count).position = new Vector3(100, 1, 160);
+        EngineHost.Step();
+        Placement("Ok_Button").onClick.Invoke();
+        EngineHost.Run(1);
+        Assert.Contains(GameManager.GameBuildings, b => b.build == GameScenes.Catalogue[0]);
         Assert.Empty(EngineHost.Errors);
     }
 
