@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -9,25 +8,8 @@ using Xunit;
 
 // Jobs 13 to 15: the harbour (orders, ship, storage, upgrade), the furnace window and the nuclear window, on the
 // example's world.
-public class HarborTests : IDisposable
+public class HarborTests
 {
-    // The harbour and the ship keep their state in statics, which a new game process starts with; the tests share
-    // one process, so each starts and leaves them as a new process has them.
-    public HarborTests() => FreshHarbourStatics();
-    public void Dispose() => FreshHarbourStatics();
-
-    static void FreshHarbourStatics()
-    {
-        var initial = new Dictionary<string, object> { { "timeRemaining", -5f }, { "initialTime", -1f }, { "globalShippingTimeInfo", -1f },
-            { "deltaPos", Vector3.positiveInfinity }, { "currentPathProgress", -1 }, { "currentPathIndex", -1 },
-            { "containerCapacity", null }, { "moveSpeed", null }, { "turnRate", null } };
-        foreach (Type type in new[] { typeof(Porto), typeof(Navio) })
-            foreach (FieldInfo f in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
-                if (!initial.TryGetValue(f.Name, out object value))
-                    f.SetValue(null, f.FieldType.IsValueType || f.FieldType.Name.StartsWith("List") ? Activator.CreateInstance(f.FieldType) : null);
-                else if (value != null) f.SetValue(null, value);
-    }
-
     static Porto Boot()
     {
         TestGame.Boot();
