@@ -10,7 +10,6 @@ namespace UnityEngine.EventSystems
 
         public GameObject currentSelectedGameObject { get; set; }
 
-        public bool IsPointerOverGameObject() => pointerOverUI;
         public bool IsPointerOverGameObject(int pointerId) => pointerOverUI;
 
         internal static void Reset()
@@ -30,7 +29,6 @@ namespace UnityEngine.EventSystems
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
 
         public bool dragging { get; set; }
-        public Vector2 position { get; set; }
     }
 
     public interface IEventSystemHandler { }

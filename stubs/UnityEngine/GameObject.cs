@@ -16,11 +16,6 @@ namespace UnityEngine
 
         public GameObject(string name) : this(name, false) { SceneManager.PlaceNew(this); }
 
-        public GameObject(string name, params Type[] components) : this(name)
-        {
-            foreach (var t in components) AddComponent(t);
-        }
-
         // Not placed in any scene; the caller parents it or places it.
         internal GameObject(string name, bool rectTransform)
         {

@@ -61,7 +61,6 @@ namespace UnityEngine
     {
         public Vector3 velocity;
         public RigidbodyConstraints constraints;
-        public bool isKinematic;
         public float mass = 1;
         public float drag;
 
@@ -110,7 +109,6 @@ namespace UnityEngine
         {
             foreach (Rigidbody body in Object.FindObjectsOfType<Rigidbody>())
             {
-                if (body.isKinematic) continue;
                 Vector3 v = body.velocity;
                 if ((body.constraints & RigidbodyConstraints.FreezePositionX) != 0) v.x = 0;
                 if ((body.constraints & RigidbodyConstraints.FreezePositionY) != 0) v.y = 0;

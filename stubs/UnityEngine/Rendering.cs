@@ -140,7 +140,6 @@ namespace UnityEngine
         public void SetInt(string name, int value) { floats[name] = value; }
         public void SetTexture(string name, Texture value) { textures[name] = value; }
         public void EnableKeyword(string keyword) { keywords.Add(keyword); }
-        public void DisableKeyword(string keyword) { keywords.Remove(keyword); }
     }
 
     public class Texture : Object
@@ -150,14 +149,12 @@ namespace UnityEngine
 
     public class RenderTexture : Texture
     {
-        public int depth;
         public int antiAliasing = 1;
 
         public RenderTexture(int width, int height, int depth)
         {
             this.width = width;
             this.height = height;
-            this.depth = depth;
         }
     }
 
@@ -166,14 +163,9 @@ namespace UnityEngine
     public class TextAsset : Object
     {
         public byte[] bytes = new byte[0];
-        public string text => System.Text.Encoding.UTF8.GetString(bytes);
     }
 
-    public class Light : Behaviour
-    {
-        public float intensity = 1;
-        public Color color = Color.white;
-    }
+    public class Light : Behaviour { }
 
     public class ReflectionProbe : Behaviour
     {

@@ -29,7 +29,6 @@ namespace UnityEngine.SceneManagement
 
         public int buildIndex => data?.buildIndex ?? -1;
         public bool isLoaded => data != null && data.isLoaded;
-        public string name => data?.name;
     }
 
     public static class SceneManager
@@ -50,7 +49,6 @@ namespace UnityEngine.SceneManagement
 
         public static int sceneCount => loaded.Count;
         public static Scene GetSceneAt(int index) => new Scene(loaded[index]);
-        public static Scene GetActiveScene() => new Scene(active);
 
         public static bool SetActiveScene(Scene scene)
         {

@@ -138,7 +138,6 @@ namespace UnityEngine
         }
 
         public void Rotate(Vector3 eulers) => m_LocalRotation = m_LocalRotation * Quaternion.Euler(eulers);
-        public void Rotate(float xAngle, float yAngle, float zAngle) => Rotate(new Vector3(xAngle, yAngle, zAngle));
 
         public Vector3 TransformPoint(Vector3 p)
         {
@@ -154,7 +153,6 @@ namespace UnityEngine
         }
 
         public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        internal Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
 
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
 

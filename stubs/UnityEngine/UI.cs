@@ -127,9 +127,6 @@ namespace UnityEngine
     public class CanvasGroup : Behaviour
     {
         float a = 1;
-        public bool interactable = true;
-        public bool blocksRaycasts = true;
-
         public float alpha { get => a; set => a = Mathf.Clamp01(value); }
     }
 }
