@@ -19,12 +19,7 @@ public class DamWeatherTests
         GameManager.loadGame.gameObject.SetActive(true);
         GameManager.loadGame.TravelToMap(2);
         EngineHost.Run(6);
-        GameManager.Level = 3;
-        GameManager.Money = 100000;
-        Object.FindObjectOfType<WindowManager>().Display(0);
-        GameManagerClasses.UpdateUI_Data();
-        EngineHost.Run(1);
-        SO_UI_Root menu = Object.FindObjectOfType<GameManager>().souiRoot;
+        SO_UI_Root menu = TestGame.OpenBuildMenu(3, 100000);
         foreach (int item in solarFirst ? new[] { 1, 7 } : new[] { 7 })
         {
             menu.PurchaseItem(item);

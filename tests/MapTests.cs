@@ -23,12 +23,7 @@ public class MapTests
     // The build menu's heliport card, placed where the camera looks and confirmed.
     static Heliporto BuildHeliport()
     {
-        GameManager.Money = 1000000;
-        GameManager.Level = 5;
-        O.FindObjectOfType<WindowManager>().Display(0);
-        GameManagerClasses.UpdateUI_Data();
-        EngineHost.Run(1);
-        SO_UI_Root menu = O.FindObjectOfType<GameManager>().souiRoot;
+        SO_UI_Root menu = TestGame.OpenBuildMenu(5, 1000000);
         menu.PurchaseItem(8);
         EngineHost.Run(0.5f);
         menu.ConfirmCurrentPurchase();

@@ -14,17 +14,6 @@ public class SaveLoadTests
 
     static string SaveFile => Path.Combine(Application.persistentDataPath, "savegame.data");
 
-    // The build menu open and refreshed at level 4, with money to spend.
-    static void OpenBuildMenu()
-    {
-        GameManagerClasses.AddMoney(300000);
-        GameManager.Level = 4;
-        Find<WindowManager>().Display(0);
-        EngineHost.Run(1);
-        GameManagerClasses.UpdateUI_Data();
-        EngineHost.Run(1);
-    }
-
     // The ghost is dragged to (x, z) and OK pressed.
     static T Build<T>(int item, float x, float z) where T : PObject_Base
     {
@@ -148,7 +137,7 @@ public class SaveLoadTests
     {
         TestGame.Boot();
         string dataPath = Application.persistentDataPath;
-        OpenBuildMenu();
+        TestGame.OpenBuildMenu(4, GameManager.Money + 300000);
         GameManagerClasses.AddResearchPoints(1234);
         var transformer = Build<GenericEnergyTechnology>(0, 100, 150);
         var solar = Build<GenericEnergyProducer>(1, 130, 150);
@@ -198,7 +187,7 @@ public class SaveLoadTests
     {
         TestGame.Boot();
         string dataPath = Application.persistentDataPath;
-        OpenBuildMenu();
+        TestGame.OpenBuildMenu(4, GameManager.Money + 300000);
         Heliporto heliport = Build<Heliporto>(8, 100, 150);
         Find<RockTreeData>().treeTransform.GetChild(0).GetComponent<RemovableSceneObject>().RemoveThis();
         EngineHost.Run(6);
@@ -252,7 +241,7 @@ public class SaveLoadTests
     public void Game_over_continues_once_then_restart_boots_a_new_game()
     {
         TestGame.Boot();
-        OpenBuildMenu();
+        TestGame.OpenBuildMenu(4, GameManager.Money + 300000);
         Build<GenericEnergyTechnology>(0, 100, 150);
         Find<RockTreeData>().treeTransform.GetChild(0).GetComponent<RemovableSceneObject>().RemoveThis();
         Find<Porto>().SucessSold(1, new[] { 1000, 0, 0, 0 }, 1000);

@@ -19,6 +19,17 @@ static class TestGame
         SceneManager.LoadScene(0);
     }
 
+    // The build menu shown and refreshed at the given level, with the given money to spend.
+    public static SO_UI_Root OpenBuildMenu(int level, float money)
+    {
+        GameManager.Level = level;
+        GameManager.Money = money;
+        Object.FindObjectOfType<WindowManager>().Display(0);
+        GameManagerClasses.UpdateUI_Data();
+        EngineHost.Run(1);
+        return Object.FindObjectOfType<GameManager>().souiRoot;
+    }
+
     public static void Boot(string dataPath = null, SystemLanguage language = SystemLanguage.English, int basicTutorial = 1)
     {
         NewProcess(dataPath, language, basicTutorial);
