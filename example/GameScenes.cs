@@ -756,6 +756,8 @@ public static class GameScenes
                     balloon.buttonText = Txt(balloon.button.transform, "Label");
                 }
                 balloon.setOnScript = g == (int)Tutorial.Tutoriais.BuildingPanel && b == 0;
+                if (g == (int)Tutorial.Tutoriais.BuildingPanel && b == 1)
+                    balloon.trackBuilding = TutorialBalloon.TrackBuilding.FirstTransformer;
             }
         }
     }

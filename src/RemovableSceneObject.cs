@@ -138,7 +138,7 @@ public class RemovableSceneObject : PObject_Base
         rtdata = FindObjectOfType<RockTreeData>();
 
         // Resumes a removal that was already in progress, for example after a reload.
-        if (rtdata.ImBeingRemoved(transform.GetSiblingIndex()))
+        if (rtdata.ImBeingRemoved(transform.GetSiblingIndex(), SceneObjectType == SceneObject.Tree))
         {
             StartRemoveProcess();
         }
@@ -148,7 +148,7 @@ public class RemovableSceneObject : PObject_Base
     public void RemoveCheck()
     {
 
-        if (rtdata.ImBeingRemoved(transform.GetSiblingIndex()))
+        if (rtdata.ImBeingRemoved(transform.GetSiblingIndex(), SceneObjectType == SceneObject.Tree))
         {
             StartRemoveProcess();
         }
@@ -377,8 +377,8 @@ public class RemovableSceneObject : PObject_Base
     private float RemoveObjectFunc()
     {
 
-        float actualTime = rtdata.GetRemoveTime(transform.GetSiblingIndex(), false);
-        float removeTime = rtdata.GetRemoveTime(transform.GetSiblingIndex(), true);
+        float actualTime = rtdata.GetRemoveTime(transform.GetSiblingIndex(), SceneObjectType == SceneObject.Tree, false);
+        float removeTime = rtdata.GetRemoveTime(transform.GetSiblingIndex(), SceneObjectType == SceneObject.Tree, true);
 
         // Off its own map the icon is hidden, but the remaining time is still returned so the loop
         // keeps running.

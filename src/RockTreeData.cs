@@ -124,13 +124,13 @@ public class RockTreeData : MonoBehaviour
     }
 
     // Is this tree being removed?
-    public bool ImBeingRemoved(int myIndex)
+    public bool ImBeingRemoved(int myIndex, bool isTree)
     {
         if (GameManager.CurrentMapIndex == 1)
         {
             for (int i = 0; i < removingDataMap1.Length; i++)
             {
-                if (removingDataMap1[i].index == myIndex &&
+                if (removingDataMap1[i].index == myIndex && removingDataMap1[i].isTree == isTree &&
                     removingDataMap1[i].removeTime != -1f)
                 {
                     return true;
@@ -141,7 +141,7 @@ public class RockTreeData : MonoBehaviour
         {
             for (int i = 0; i < removingDataMap2.Length; i++)
             {
-                if (removingDataMap2[i].index == myIndex &&
+                if (removingDataMap2[i].index == myIndex && removingDataMap2[i].isTree == isTree &&
                    removingDataMap2[i].removeTime != -1f)
                 {
                     return true;
@@ -239,22 +239,22 @@ public class RockTreeData : MonoBehaviour
         return false;
     }
 
-    public float GetRemoveTime(int index, bool baseTime)
+    public float GetRemoveTime(int index, bool isTree, bool baseTime)
     {
         // Loops over the map 1 length for both maps, which holds while both arrays have four
-        // slots. Returns -1 when the index is not in any slot.
+        // slots. Returns -1 when no slot holds this index of this kind.
         for(int i = 0; i < removingDataMap1.Length; i++)
         {
             if(GameManager.CurrentMapIndex == 1)
             {
-                if (removingDataMap1[i].index == index)
+                if (removingDataMap1[i].index == index && removingDataMap1[i].isTree == isTree)
                 {
                     return baseTime ? removingDataMap1[i].baseRemoveTime : removingDataMap1[i].removeTime;
                 }
             }
             else if(GameManager.CurrentMapIndex == 2)
             {
-                if (removingDataMap2[i].index == index)
+                if (removingDataMap2[i].index == index && removingDataMap2[i].isTree == isTree)
                 {
                     return baseTime ? removingDataMap2[i].baseRemoveTime : removingDataMap2[i].removeTime;
                 }

@@ -153,7 +153,8 @@ public class MapTests
         TestGame.Boot();
         GameManager.Money = 10000;
         RockTreeData data = O.FindObjectOfType<RockTreeData>();
-        RemovableSceneObject tree = data.treeTransform.GetChild(1).GetComponent<RemovableSceneObject>();
+        // A tree and a rock of the same sibling index, under their two parents.
+        RemovableSceneObject tree = data.treeTransform.GetChild(0).GetComponent<RemovableSceneObject>();
         RemovableSceneObject rock = data.rockTransform.GetChild(0).GetComponent<RemovableSceneObject>();
         RockTreeData.TreeData map = RockTreeData.rockTreeData;
         float treePrice = map.TreesPrice.GetTreeProduction(), rockPrice = map.RocksPrice.GetTreeProduction();
@@ -176,10 +177,13 @@ public class MapTests
         HomeButton(UIHomeWindow.Items.Destroy).GetComponent<Button>().onClick.Invoke();
         Assert.Equal(10000 - treePrice - rockPrice, GameManager.Money);
         Assert.Equal(1, RockTreeData.rockTreeData.CurrentRemoveNumberRock);
+        EngineHost.Step();
+        Assert.True(data.GetRemoveTime(0, false, false) > data.GetRemoveTime(0, true, false) + 0.5f);
+        Assert.Equal(GameManagerClasses.FormatTime(TimeSpan.FromSeconds(data.GetRemoveTime(0, false, false))), rock.time_text.text);
 
         // Two trees at once at most: the third is refused and not charged.
         EngineHost.Run(0.5f);
-        Tap(data.treeTransform.GetChild(0));
+        Tap(data.treeTransform.GetChild(1));
         HomeButton(UIHomeWindow.Items.Destroy).GetComponent<Button>().onClick.Invoke();
         EngineHost.Run(0.5f);
         Tap(data.treeTransform.GetChild(2));
@@ -189,13 +193,21 @@ public class MapTests
         Assert.Equal(money, GameManager.Money);
         Assert.Equal(2, RockTreeData.rockTreeData.CurrentRemoveNumberTree);
 
-        // The removals end with the panel closed.
+        // The tree falls first; the rock of its index keeps its own mark and icon, and a tap opens no panel to pay again.
         O.FindObjectOfType<TapOnObject>().CloseUI();
+        while (tree.gameObject.activeSelf) EngineHost.Step(0.1f);
+        Assert.True(data.GetRemoveTime(0, false, false) > 0);
+        Assert.True(rock.removing && rock.removeIcon != null);
+        Tap(rock);
+        Assert.False(O.FindObjectOfType<TapOnObject>().ObjectUI.activeSelf);
+
+        // The removals end with the panel closed.
         EngineHost.Run(10, 0.1f);
         Assert.Equal(new[] { false, false, true }, Enumerable.Range(0, 3).Select(i => data.treeTransform.GetChild(i).gameObject.activeSelf));
         Assert.Equal(new[] { false, true }, Enumerable.Range(0, 2).Select(i => data.rockTransform.GetChild(i).gameObject.activeSelf));
         Assert.Equal(0, RockTreeData.rockTreeData.CurrentRemoveNumberTree);
         Assert.Equal(0, RockTreeData.rockTreeData.CurrentRemoveNumberRock);
+        Assert.Equal(money, GameManager.Money);
         Assert.Empty(EngineHost.Errors);
     }
 }

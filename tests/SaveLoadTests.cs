@@ -52,7 +52,7 @@ public class SaveLoadTests
         string s = "";
         foreach (Transform parent in new[] { data.treeTransform, data.rockTransform })
             for (int i = 0; i < parent.childCount; i++) s += parent.GetChild(i).gameObject.activeSelf ? "1" : "0";
-        return s + " removing " + string.Join(",", Enumerable.Range(0, 3).Select(i => data.GetRemoveTime(i, false)))
+        return s + " removing " + string.Join(",", Enumerable.Range(0, 3).Select(i => data.GetRemoveTime(i, true, false)))
             + " prices " + RockTreeData.rockTreeData.TreesPrice.GetTreeProduction() + "," + RockTreeData.rockTreeData.RocksPrice.GetTreeProduction();
     }
 

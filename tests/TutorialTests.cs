@@ -77,7 +77,6 @@ public class TutorialTests
         Transform group = tutorial.transform.GetChild((int)Tutorial.Tutoriais.BuildingPanel);
         TutorialBalloon first = group.GetChild(0).GetComponent<TutorialBalloon>();
         TutorialBalloon last = group.GetChild(1).GetComponent<TutorialBalloon>();
-        last.trackBuilding = TutorialBalloon.TrackBuilding.FirstTransformer;
         SO_UI_Root menu = Object.FindObjectOfType<GameManager>().souiRoot;
 
         menu.PurchaseItem(0);
