@@ -367,7 +367,26 @@ public static class GameScenes
 
     // ---------------------------------------------------------------- scene 0: boot
 
+    // The boot scene holds the loading overlay alone: LoadGame loads map 1 and then scene 3, which holds the game.
     static void BuildBoot()
+    {
+        // Loading overlay: shown from the start, so LoadGame fades it out once the game is loaded.
+        Camera loadCamera = Add<Camera>(New("LoadCamera"));
+        RectTransform loadingCanvas = Ui<RectTransform>(null, "LoadingCanvas", 0, 0, 1920, 1080);
+        loadingCanvas.gameObject.AddComponent<Canvas>();
+        GameObject loading = Rect(loadingCanvas, "Loading", 1920, 1080).gameObject;
+        loading.AddComponent<CanvasGroup>().alpha = 1;
+        LoadGame loadGame = loading.AddComponent<LoadGame>();
+        loadGame.gameLogo = Ui<RectTransform>(loading.transform, "Logo", 0, 200, 600, 300);
+        loadGame.rotor = Ui<RectTransform>(loading.transform, "Rotor", 0, -100);
+        loadGame.loadingText = Txt(loading.transform, "LoadingText");
+        loadGame.progressBar = Bar(loading.transform, "ProgressBar", 0, 1);
+        loadGame.loadCamera = loadCamera;
+    }
+
+    // The game manager and the game's interface, in scene 3: the options start as it loads, with the world's
+    // TextureRenderController there, before the WindowManager hides their panel.
+    static void BuildGame()
     {
         GameObject managerObject = New("GameManager");
         GameManager manager = Add<GameManager>(managerObject);
@@ -491,19 +510,6 @@ public static class GameScenes
         Tutorials(canvas, leftMenu.Objects[0].GetComponent<Button>());
         options.fpsText = Txt(canvas, "FPS", "60 FPS").gameObject;
         options.fpsText.SetActive(false);
-
-        // Loading overlay: shown from the start, so LoadGame fades it out once the game is loaded.
-        Camera loadCamera = Add<Camera>(New("LoadCamera"));
-        RectTransform loadingCanvas = Ui<RectTransform>(null, "LoadingCanvas", 0, 0, 1920, 1080);
-        loadingCanvas.gameObject.AddComponent<Canvas>();
-        GameObject loading = Rect(loadingCanvas, "Loading", 1920, 1080).gameObject;
-        loading.AddComponent<CanvasGroup>().alpha = 1;
-        LoadGame loadGame = loading.AddComponent<LoadGame>();
-        loadGame.gameLogo = Ui<RectTransform>(loading.transform, "Logo", 0, 200, 600, 300);
-        loadGame.rotor = Ui<RectTransform>(loading.transform, "Rotor", 0, -100);
-        loadGame.loadingText = Txt(loading.transform, "LoadingText");
-        loadGame.progressBar = Bar(loading.transform, "ProgressBar", 0, 1);
-        loadGame.loadCamera = loadCamera;
     }
 
     // A menu panel: Panel/Body/Scroll/Viewport/Content, the content four levels under the panel, plus the
@@ -523,8 +529,8 @@ public static class GameScenes
 
     static OptionWindow Options(Transform windows, ReflectionProbe probe)
     {
+        // Built shown, so the options start as scene 3 loads; the WindowManager, added after it, then hides it.
         Transform panel = Rect(windows, "Options", 1400, 900);
-        panel.gameObject.SetActive(false);
         OptionWindow options = panel.gameObject.AddComponent<OptionWindow>();
         options.applyButton = Btn(panel, "Apply", null, "Apply");
         options.revertButton = Btn(panel, "Revert", null, "Revert");
@@ -766,6 +772,8 @@ public static class GameScenes
 
     static void BuildShared()
     {
+        BuildGame();
+
         // The two prebuilt centrals, map 1's first.
         Transform centrals = New("Centrals").transform;
         Central(centrals, 1, 140, 255);

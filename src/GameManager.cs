@@ -136,8 +136,8 @@ public class GameManager : MonoBehaviour
     float tickTime;
 
     /// <summary>
-    /// The language chosen in the options, else the system's, holds from the boot on; the options
-    /// window reads it again when it first opens.
+    /// The language chosen in the options, else the system's, as the game's scene loads: scripts
+    /// there read it in Awake (the plots' labels), before the options window takes it in Start.
     /// </summary>
     void Awake()
     {

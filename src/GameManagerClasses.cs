@@ -99,13 +99,13 @@ public static class GameManagerClasses
     }
 
     /// <summary>
-    /// Clears the auto-repair flags that the catalogue's build assets keep at runtime; the save
+    /// Clears the auto-repair flags that the loaded build assets keep at runtime; the save
     /// sets them again. Technologies are left as they are.
     /// </summary>
     public static void CleanUpBuildFiles()
     {
-        foreach (UnityEngine.Object item in UnityEngine.Object.FindObjectOfType<GameManager>().souiRoot.items)
-            ((SO_Build)item).SetAutoRepair(false);
+        foreach (SO_Build item in Resources.FindObjectsOfTypeAll<SO_Build>())
+            item.SetAutoRepair(false);
     }
 
     /// <summary>

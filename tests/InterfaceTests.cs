@@ -8,29 +8,13 @@ using Xunit;
 public class InterfaceTests
 {
     [Fact]
-    public void The_chosen_language_holds_from_the_boot_on()
-    {
-        TestGame.NewProcess();
-        PlayerPrefs.SetInt("Language", (int)SystemLanguage.Spanish);
-        try
-        {
-            EngineHost.Run(1);
-            Assert.StartsWith("Cargando", Object.FindObjectOfType<LoadGame>().loadingText.text);
-            EngineHost.Run(GameScenes.BootSeconds);
-            Assert.Equal("Opciones", Object.FindObjectOfType<Show_HideLeftMenu>().Objects[3].Find("Label").GetComponent<Text>().text);
-        }
-        finally
-        {
-            GameManager.language = SystemLanguage.English;
-        }
-    }
-
-    [Fact]
-    public void Options_open_in_the_system_language_apply_a_preset_and_revert_to_the_saved_settings()
+    public void Options_open_in_the_system_language_apply_a_preset_revert_and_are_in_force_at_the_next_boot()
     {
         TestGame.Boot(language: SystemLanguage.Portuguese);
         try
         {
+            // The options start as the game loads: the boot's mute is lifted before the player opens them.
+            Assert.Equal(1, AudioListener.volume);
             Show_HideLeftMenu leftMenu = Object.FindObjectOfType<Show_HideLeftMenu>();
             leftMenu.Objects[3].GetComponent<Button>().onClick.Invoke();
             EngineHost.Run(1);
@@ -78,6 +62,25 @@ public class InterfaceTests
             Assert.Equal(0.4f, options.soundVolume.value);
             Assert.Equal("40%", options.soundSliderText.text);
             Assert.Equal(2, PlayerPrefs.GetInt("Settings_0"));
+            Assert.Empty(EngineHost.Errors);
+
+            // The next boot, as a new process with another system language, takes the saved settings before the
+            // options are opened; they open showing them.
+            EngineHost.Quit();
+            GameManager.language = SystemLanguage.English;
+            CicloDiaNoite.sunUpdateRateInSec = 2;
+            TestGame.Boot(Application.persistentDataPath, SystemLanguage.Spanish);
+            Assert.Equal(SystemLanguage.Portuguese, GameManager.language);
+            Assert.Equal(0.4f, AudioListener.volume);
+            Assert.Equal(ShadowQuality.All, QualitySettings.shadows);
+            Assert.Equal(350, QualitySettings.shadowDistance);
+            Assert.Equal(1, CicloDiaNoite.sunUpdateRateInSec);
+            Assert.Equal(960, Camera.main.targetTexture.width);
+            Object.FindObjectOfType<Show_HideLeftMenu>().Objects[3].GetComponent<Button>().onClick.Invoke();
+            EngineHost.Run(1);
+            options = Object.FindObjectOfType<OptionWindow>();
+            Assert.Equal(new[] { 2, 0, 2, 2, 2, 2, 2, 2, 0 }, options.dSettings.Select(x => x.value));
+            Assert.Equal("40%", options.soundSliderText.text);
             Assert.Empty(EngineHost.Errors);
         }
         finally

@@ -265,8 +265,10 @@ public class SaveLoadTests
         Assert.False(screen.continuar.interactable);
         Assert.Equal("这似乎不是你第一次看到这个场景了，现在没有回头路了。", screen.textoContinuar.text);
 
+        GameManagerClasses.EnableAutoRepair(GameScenes.Catalogue[0]);
         screen.reiniciar.onClick.Invoke();
         EngineHost.Run(GameScenes.BootSeconds);
+        Assert.DoesNotContain(GameScenes.Catalogue, c => c.GetAutoRepair());
         Assert.Contains("Delete SaveGame", EngineHost.Log);
         Assert.Equal(20000f, GameManager.Money);
         Assert.Equal(3, SceneManager.sceneCount);

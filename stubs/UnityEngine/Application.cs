@@ -121,12 +121,20 @@ namespace UnityEngine
             return null;
         }
 
-        internal static void Clear() => placeholders.Clear();
+        // The assets made by ScriptableObject.CreateInstance, loaded until the engine is reset.
+        internal static readonly List<Object> assets = new List<Object>();
 
-        // Components of every object in loaded scenes and of the prefabs, inactive ones included.
+        internal static void Clear()
+        {
+            placeholders.Clear();
+            assets.Clear();
+        }
+
+        // The loaded assets, and the components of every object in loaded scenes and of the prefabs, inactive ones included.
         public static T[] FindObjectsOfTypeAll<T>() where T : Object
         {
             var found = new List<T>();
+            foreach (var asset in assets) if (asset is T t) found.Add(t);
             var scenes = new List<SceneManagement.SceneData>(SceneManagement.SceneManager.loaded) { SceneManagement.SceneManager.prefabs };
             foreach (var scene in scenes)
                 foreach (var root in scene.roots.ToArray()) root.gameObject.CollectInChildren(found, true);

@@ -235,6 +235,11 @@ namespace UnityEngine
     {
         public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
 
-        public static ScriptableObject CreateInstance(Type type) => (ScriptableObject)Activator.CreateInstance(type, true);
+        public static ScriptableObject CreateInstance(Type type)
+        {
+            var asset = (ScriptableObject)Activator.CreateInstance(type, true);
+            Resources.assets.Add(asset);
+            return asset;
+        }
     }
 }
