@@ -136,10 +136,12 @@ public class GameManager : MonoBehaviour
     float tickTime;
 
     /// <summary>
-    /// The language chosen in the options, else the system's, as the game's scene loads: scripts
-    /// there read it in Awake (the plots' labels), before the options window takes it in Start.
+    /// The language chosen in the options, else the system's, once at launch before the first scene
+    /// loads: the boot's loading text and the plots' labels (Awake) read it before the options window
+    /// takes it in Start.
     /// </summary>
-    void Awake()
+    [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.BeforeSceneLoad)]
+    static void TakeLanguage()
     {
         language = (SystemLanguage)PlayerPrefs.GetInt("Language", (int)Application.systemLanguage);
     }

@@ -67,7 +67,6 @@ public class InterfaceTests
             // The next boot, as a new process with another system language, takes the saved settings before the
             // options are opened; they open showing them.
             EngineHost.Quit();
-            GameManager.language = SystemLanguage.English;
             CicloDiaNoite.sunUpdateRateInSec = 2;
             TestGame.Boot(Application.persistentDataPath, SystemLanguage.Spanish);
             Assert.Equal(SystemLanguage.Portuguese, GameManager.language);

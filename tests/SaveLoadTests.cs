@@ -97,7 +97,9 @@ public class SaveLoadTests
     [Fact]
     public void Boot_loads_both_scenes_applies_the_save_and_checks_for_game_over()
     {
+        // A new process (system English) whose player chose Spanish in an earlier run.
         EngineHost.Reset();
+        PlayerPrefs.SetInt("Language", (int)SystemLanguage.Spanish);
         GameManagerClasses.ResetStaticVar();
         GameManager.Money = 10000f;
         Assert.True(LoadGame.LoadingGame);
@@ -115,7 +117,7 @@ public class SaveLoadTests
             EngineHost.Step();
         }
 
-        Assert.Superset(new HashSet<string> { "加载中", "加载中.", "加载中..", "加载中..." }, texts);
+        Assert.Superset(new HashSet<string> { "Cargando", "Cargando.", "Cargando..", "Cargando..." }, texts);
         Assert.Contains(0.5f, bar);
         Assert.Contains(0.9f, bar);
         Assert.Contains(1f, bar);

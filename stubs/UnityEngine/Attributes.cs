@@ -34,6 +34,16 @@ namespace UnityEngine
         public string menuName { get; set; }
     }
 
+    public enum RuntimeInitializeLoadType { BeforeSceneLoad }
+
+    // The host calls each static method marked so once each engine start, before the first scene loads.
+    [AttributeUsage(AttributeTargets.Method)]
+    public class RuntimeInitializeOnLoadMethodAttribute : Attribute
+    {
+        public readonly RuntimeInitializeLoadType loadType;
+        public RuntimeInitializeOnLoadMethodAttribute(RuntimeInitializeLoadType loadType) { this.loadType = loadType; }
+    }
+
     // AddComponent also adds the required component types the object lacks.
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public class RequireComponent : Attribute

@@ -3,6 +3,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -141,6 +143,29 @@ namespace UnityStandIn
         internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
         internal static readonly List<UnityEngine.Object> pendingDestroy = new List<UnityEngine.Object>();
+
+        // The static methods marked [RuntimeInitializeOnLoadMethod] in the assemblies that use the engine, called as
+        // the first scene loads.
+        internal static void RunInitializers()
+        {
+            string engine = typeof(UnityEngine.Object).Assembly.GetName().Name;
+            var seen = new HashSet<string>();
+            var queue = new Queue<Assembly>(AppDomain.CurrentDomain.GetAssemblies());
+            while (queue.Count > 0)
+            {
+                Assembly assembly = queue.Dequeue();
+                AssemblyName[] references = assembly.GetReferencedAssemblies();
+                if (!seen.Add(assembly.FullName) || !references.Any(r => r.Name == engine)) continue;
+                foreach (var r in references) queue.Enqueue(Assembly.Load(r));
+                foreach (var type in assembly.GetTypes())
+                    foreach (var method in type.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                        if (method.IsDefined(typeof(RuntimeInitializeOnLoadMethodAttribute)))
+                        {
+                            try { method.Invoke(null, null); }
+                            catch (TargetInvocationException e) { Report(e.InnerException); }
+                        }
+            }
+        }
 
         internal static void AddLog(string line)
         {

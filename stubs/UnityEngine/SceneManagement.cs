@@ -46,6 +46,7 @@ namespace UnityEngine.SceneManagement
         internal static SceneData active, building;
         internal static SceneData prefabs = new SceneData(-1, "Prefabs", false); // never loaded: its objects stay inactive assets
         static readonly List<Op> ops = new List<Op>();
+        static bool started; // the first scene has loaded since the program's start or Reset
 
         public static int sceneCount => loaded.Count;
         public static Scene GetSceneAt(int index) => new Scene(loaded[index]);
@@ -114,6 +115,11 @@ namespace UnityEngine.SceneManagement
 
         static void Load(int buildIndex, LoadSceneMode mode)
         {
+            if (!started)
+            {
+                started = true;
+                EngineHost.RunInitializers();
+            }
             if (mode == LoadSceneMode.Single)
                 foreach (var s in loaded.ToArray()) Unload(s);
             var scene = new SceneData(buildIndex, "Scene" + buildIndex, true);
@@ -162,6 +168,7 @@ namespace UnityEngine.SceneManagement
             loaded.Clear();
             ops.Clear();
             active = building = null;
+            started = false;
             prefabs = new SceneData(-1, "Prefabs", false);
         }
     }
