@@ -420,6 +420,9 @@ public class Navio : MonoBehaviour
         // Containers are spread row by row across the areas in turn, up to maxWidth per area on
         // each pass. If every area is full, AddContainer keeps returning false while i still
         // increases, so the loop still ends.
+        // The seed is set once from the current millisecond, so the containers of one call draw
+        // successive textures from it.
+        UnityEngine.Random.InitState(System.DateTime.Now.Millisecond);
         while (i < containerCount)
         {
             for (int j = 0; j < containerArea.Length; j++)
@@ -428,9 +431,6 @@ public class Navio : MonoBehaviour
                 {
                     if (i < containerCount)
                     {
-                        // The seed is reset from the current millisecond for each container, so
-                        // containers made within the same millisecond get the same texture.
-                        UnityEngine.Random.InitState(System.DateTime.Now.Millisecond);
                         int textId = UnityEngine.Random.Range(0, containerTextures.Length);
                         containerArea[j].AddContainer(containerPrefab, containerTextures[textId]);
                         i++;

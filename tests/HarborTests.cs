@@ -141,6 +141,10 @@ public class HarborTests
 
         // The upgrade menu stays open: the item is locked while the ship comes and a tap buys nothing.
         Run(400, () => porto.IsShipInProgress() && !Navio.IsMovingOut() && Navio.GetCurrentPathProgress() > 0);
+        // The ten containers spawned on deck in one frame do not all share one texture.
+        var textures = new HashSet<Texture>();
+        foreach (Renderer r in UnityEngine.Object.FindObjectOfType<Navio>().GetComponentsInChildren<Renderer>()) textures.Add(r.material.mainTexture);
+        Assert.True(textures.Count > 1);
         Assert.True(item.Locked.activeSelf);
         float money = GameManager.Money;
         item.OnPointerUp(new PointerEventData(null));
