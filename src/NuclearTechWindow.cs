@@ -32,7 +32,8 @@ public class NuclearTechWindow : MonoBehaviour
     public Button onOffButton;
 
     /// <summary>
-    /// Unlike the other panels, row 0 here is English, then Portuguese, then Spanish.
+    /// Rows are English, Portuguese and Spanish, the same order as SteamTechWindow's tables that
+    /// this window also reads with lang.
     /// </summary>
     private static string[,] translations = { { "Fuel per step", "Temperature", "Low", "High" }, { "Combustível por etapa", "Temperatura", "Baixa", "Alta" }, { "Combustible por paso", "Temperatura", "Baja", "Alta" } };
 
