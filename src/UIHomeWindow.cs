@@ -139,6 +139,7 @@ public class UIHomeWindow : MonoBehaviour
             {
                 info.Title.text = Title;
                 info.Description.text = Description;
+                info.Description.gameObject.SetActive(true);
 
                 info.ResearchWindow.SetActive(false);
                 info.MoneyWindow.SetActive(false);
@@ -164,11 +165,13 @@ public class UIHomeWindow : MonoBehaviour
 
                 if(currency == GameManager.Currency.Money)
                 {
+                    info.ResearchWindow.SetActive(false);
                     info.MoneyWindow.SetActive(true);
                     info.MoneyWindow.GetComponentInChildren<Text>().text = Description;
                 }
                 else if(currency == GameManager.Currency.Research)
                 {
+                    info.MoneyWindow.SetActive(false);
                     info.ResearchWindow.SetActive(true);
                     info.ResearchWindow.GetComponentInChildren<Text>().text = Description;
                 }

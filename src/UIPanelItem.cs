@@ -223,11 +223,11 @@ public class UIPanelItem : MonoBehaviour
                     if (buttons[i].name.Contains("Ok_")) okBtn = buttons[i];
                     else if (buttons[i].name.Contains("Cancel_")) cancelBtn = buttons[i];
                 }
-                // Keeps the default click events so that both the OK and cancel paths can restore
-                // them once the move has ended.
+                // Keeps the default click events aside, the move using fresh ones, so that both the
+                // OK and cancel paths can restore them once the move has ended.
                 Button.ButtonClickedEvent[] buttonsDefaultAct = new Button.ButtonClickedEvent[] { okBtn.onClick, cancelBtn.onClick };
-                okBtn.onClick.RemoveAllListeners();
-                cancelBtn.onClick.RemoveAllListeners();
+                okBtn.onClick = new Button.ButtonClickedEvent();
+                cancelBtn.onClick = new Button.ButtonClickedEvent();
 
                 // The source is disabled while it is cloned, so the copy starts disabled and does
                 // not run its behaviour while the player is still placing it. The original is then

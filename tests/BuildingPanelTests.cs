@@ -139,8 +139,11 @@ public class BuildingPanelTests
         Press(Items.Repair);
         Assert.Equal(19950, GameManager.Money);
 
-        // Once researched, the button switches auto-repair instead.
+        // Once researched, the button switches auto-repair instead; on a panel still up its state shows in place of the price.
         ((SO_Build)transformer.build).SetAutoRepair(true);
+        Press(Items.Repair);
+        Assert.True(Home(Items.Repair).Description.gameObject.activeSelf);
+        Assert.False(Home(Items.Repair).MoneyWindow.activeSelf);
         Tap(transformer);
         Assert.Equal("Auto repair", Home(Items.Repair).Title.text);
         Assert.Equal("Disabled", Home(Items.Repair).Description.text);
