@@ -365,7 +365,7 @@ public class GenericEnergyTechnology : PObject_Base
 
             // The coroutine is run on tapOnObject, because coroutines started on this object stop
             // once it is destroyed.
-            tapOnObject.StartCoroutine(GameManagerClasses.WaitThenDo(0.5f, () => { Destroy(gameObject); StartCoroutine(GameManagerClasses.WaitThenDo(5f, () => { if (toDest != null) Destroy(toDest); })); }));
+            tapOnObject.StartCoroutine(GameManagerClasses.WaitThenDo(0.5f, () => { Destroy(gameObject); tapOnObject.StartCoroutine(GameManagerClasses.WaitThenDo(5f, () => { if (toDest != null) Destroy(toDest); })); }));
             Health = 999;
         }
     }

@@ -53,6 +53,7 @@ public class NuclearTechnology : GenericEnergyProducer
         }
         else if (Refill())
         {
+            capacity = GameManager.GetProductionPerSecond(((SO_Build)build).EnergyType, ((SO_Build)build).Level) * currentFuelAmount;
             fuelTick--;
             base.ProduceEnergy(false, capacity);
             TemperatureControl();

@@ -322,6 +322,10 @@ public class PlaceableObject : MonoBehaviour
     /// </summary>
     void SetMaterials(int status)
     {
+        // A tinted set being replaced is used by nothing else, so it is destroyed.
+        if (currentMaterial != 0)
+            for (int i = 0; i < current.Length; i++)
+                foreach (Material m in current[i].materials) Destroy(m);
         if (status == 0)
         {
             for (int i = 0; i < current.Length; i++)
