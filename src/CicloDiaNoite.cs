@@ -34,7 +34,7 @@ public class CicloDiaNoite : MonoBehaviour
         // The looping source is created only once loading has finished, and only if it does not
         // exist yet.
         if(audioSource == null)
-            StartUpAudio(true);
+            StartUpAudio(!DayManager.noite);
     }
 
     #region Botão Avanço
@@ -364,6 +364,9 @@ public class CicloDiaNoite : MonoBehaviour
     IEnumerator AudioChange(AudioSource source, AudioClip clip)
     {
         StartCoroutine(AudioFadeOut(source));
+        // A missing source was just created by the fade-out, which runs up to its first yield at once.
+        if (source == null)
+            source = audioSource;
         // The clip is swapped only after the fade-out drives the volume to 0, about 20 s from full
         // volume.
         while (source.volume > 0)

@@ -38,7 +38,7 @@ public class DayManager : MonoBehaviour {
     Chuva chuva;
     CicloDiaNoite diaNoite;
 
-    void OnAwake()
+    void Awake()
     {
         instance = this;
     }

@@ -68,7 +68,7 @@ public class OptionWindow : MonoBehaviour
         // Language id is stored as the int value of SystemLanguage; the system language is the
         // default when no key exists yet.
         GameManager.language = (SystemLanguage)PlayerPrefs.GetInt("Language", (int)Application.systemLanguage);
-        int ncol = 0;
+        int ncol = GameManager.language == SystemLanguage.Portuguese ? 1 : GameManager.language == SystemLanguage.Spanish ? 2 : 0;
 
         languageDropdown.options[0].text = "中文";
         languageDropdown.options[1].text = "中文";
@@ -80,8 +80,9 @@ public class OptionWindow : MonoBehaviour
 
         PlayerPrefs.SetInt("Language", (int)GameManager.language);
 
-        // Setting value to 0 and invoking onValueChanged by hand keeps the listeners in step even
-        // when value was already 0 and no event would fire.
+        // Setting value to the loaded language's entry (English, Portuguese, Spanish) and invoking
+        // onValueChanged by hand keeps the listeners in step even when value was already that entry
+        // and no event would fire.
         languageDropdown.value = ncol;
         languageDropdown.onValueChanged.Invoke(ncol);
 

@@ -220,14 +220,14 @@ public class TapOnObject : MonoBehaviour {
             }
         } else {
 
-            this.connectionUI_WindowTitle.text = "连接";
+            this.connectionUI_WindowTitle.text = "Connection";
 
             if (IsInputConnection) {
 
-                this.connectionUI_InfoText.text = "点击此建筑 <i><b>输出</b></i> 能量";
+                this.connectionUI_InfoText.text = "Tap the building that will <i><b>send</b></i> energy";
             } else {
 
-                this.connectionUI_InfoText.text = "点击此建筑 <i><b>接收</b></i> 能量";
+                this.connectionUI_InfoText.text = "Tap the building that will <i><b>receive</b></i> energy";
             }
         }
     }
@@ -399,8 +399,8 @@ public class TapOnObject : MonoBehaviour {
             return;
         }
 
-        // Closing first lets the panel animate shut from the old building; if a window is still
-        // animating, CloseUI does nothing and the new open just restarts the same panel.
+        // Closing first lets the panel animate shut from the old building; the new open waits for
+        // a running animation to end (windowAnimation), so it is not hidden by that close.
         this.CloseUI();
 
         this.currentObj_Open = obj;
@@ -464,6 +464,10 @@ public class TapOnObject : MonoBehaviour {
 
     private IEnumerator windowAnimation(bool open, Transform uiElement, Vector3 world_object) {
 
+        while (this.AnimatingWindow) {
+
+            yield return null;
+        }
         this.AnimatingWindow = true;
 
         // Integer division, so on odd screen sizes the centre is rounded down by half a pixel.
@@ -522,8 +526,8 @@ public class TapOnObject : MonoBehaviour {
             uiElement.gameObject.SetActive(false);
         }
 
-        // Only cleared once the coroutine finishes; a stopped coroutine leaves taps and closes
-        // blocked.
+        // Only cleared once the coroutine finishes; a stopped coroutine leaves taps, closes and
+        // opens blocked.
         this.AnimatingWindow = false;
     }
 

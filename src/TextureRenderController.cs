@@ -31,6 +31,9 @@ public class TextureRenderController : MonoBehaviour
 
     public void SetTexture(float scale) {
         currentScale = scale;
+        // The texture it replaces is destroyed, so its memory is freed.
+        if (renderTexture != null)
+            Destroy(renderTexture);
         // Size is the screen size times scale, e.g. 1920x1080 at 0.5 gives 960x540, with a 24-bit
         // depth buffer.
         renderTexture = new RenderTexture(Mathf.RoundToInt(Screen.width * scale), Mathf.RoundToInt(Screen.height * scale), 24);

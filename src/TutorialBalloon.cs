@@ -99,7 +99,7 @@ public class TutorialBalloon : MonoBehaviour
         {
             // Any language other than Portuguese or Spanish falls through here and uses en_Text.
             if (buttonText != null)
-                buttonText.text = "确定";
+                buttonText.text = "Got it";
             if (text != null)
             {
                 text.text = en_Text;

@@ -42,7 +42,6 @@ public class WindowManager : MonoBehaviour
         catch { }
 
         Animating[4] = StartCoroutine(AnimateWindow(false, 4));
-        currentOpenWindow = -1;
         confirmationWindowOpen = false;
     }
 

@@ -140,6 +140,7 @@ public class DamWeatherTests
     {
         TestGame.Boot();
         DayManager day = Object.FindObjectOfType<DayManager>();
+        Assert.Same(day, DayManager.instance);
         CicloDiaNoite cycle = day.GetComponent<CicloDiaNoite>();
         Chuva rain = Object.FindObjectOfType<Chuva>();
         float start = day.horario;

@@ -32,6 +32,7 @@ public class InterfaceTests
             options.soundVolume.value = 0.4f;
             options.renderScale.value = 0.5f;
             options.fpsToggle.isOn = true;
+            RenderTexture before = Camera.main.targetTexture;
             options.applyButton.onClick.Invoke();
             Assert.Equal("Salvando..", options.applyButton.GetComponentInChildren<Text>().text);
             Assert.Equal(2, PlayerPrefs.GetInt("Settings_0"));
@@ -46,6 +47,7 @@ public class InterfaceTests
             Assert.True(options.fpsText.activeSelf);
 
             EngineHost.Run(1);
+            Assert.True(before == null && Camera.main.targetTexture != null);
             Assert.Equal("Aplicar", options.applyButton.GetComponentInChildren<Text>().text);
             DetailDistance details = Object.FindObjectOfType<DetailDistance>();
             Assert.Equal(100, details.distance);
@@ -80,6 +82,7 @@ public class InterfaceTests
             options = Object.FindObjectOfType<OptionWindow>();
             Assert.Equal(new[] { 2, 0, 2, 2, 2, 2, 2, 2, 0 }, options.dSettings.Select(x => x.value));
             Assert.Equal("40%", options.soundSliderText.text);
+            Assert.Equal(1, options.languageDropdown.value);
             Assert.Empty(EngineHost.Errors);
         }
         finally
@@ -160,6 +163,10 @@ public class InterfaceTests
         Press(4);
         Assert.True(Shown(0) && Shown(4));
         Assert.Equal(0, windows.currentOpenWindow);
+        windows.CloseConfirmationWindow();
+        EngineHost.Run(1.2f);
+        Assert.True(Shown(0) && !Panel(4).gameObject.activeSelf);
+        Assert.Equal(0, windows.currentOpenWindow);
 
         Show_HideLeftMenu menu = Object.FindObjectOfType<Show_HideLeftMenu>();
         Vector3[] start = menu.Objects.Select(b => b.position).ToArray();
@@ -170,6 +177,28 @@ public class InterfaceTests
         EngineHost.Run(1.1f);
         Assert.Equal(start, menu.Objects.Select(b => b.position));
         Assert.All(menu.Objects, b => Assert.True(b.gameObject.activeSelf));
+        Assert.Empty(EngineHost.Errors);
+    }
+
+    [Fact]
+    public void A_second_tapped_building_takes_the_open_panel_and_the_connection_window_reads_in_English()
+    {
+        TestGame.Boot();
+        TapOnObject tap = Object.FindObjectOfType<TapOnObject>();
+        UIPanelItem panel = tap.ObjectUI.GetComponent<UIPanelItem>();
+        ElectricCentral central = Object.FindObjectsOfType<ElectricCentral>().First(c => c.builtMapIndex == 1);
+        RemovableSceneObject tree = Object.FindObjectsOfType<RemovableSceneObject>().First();
+        tap.handleTap(central.transform);
+        EngineHost.Run(1);
+        tap.handleTap(tree.transform);
+        EngineHost.Run(1);
+        Assert.True(panel.gameObject.activeSelf);
+        Assert.Same(tree, panel.instance);
+        Assert.Equal(Vector3.one, panel.transform.localScale);
+
+        tap.StartCableConnection(central, false);
+        Assert.Equal("Connection", tap.connectionUI_WindowTitle.text);
+        Assert.Equal("Tap the building that will <i><b>receive</b></i> energy", tap.connectionUI_InfoText.text);
         Assert.Empty(EngineHost.Errors);
     }
 

@@ -85,6 +85,7 @@ public class TutorialTests
         Assert.Same(GameScenes.Catalogue[0], ghost.GetComponent<PObject_Base>().build);
         Assert.True(first.gameObject.activeSelf && !last.gameObject.activeSelf && Tutorial.blockBuildingTaps);
         Assert.Equal("Drag the building to a free spot.", first.text.text);
+        Assert.Equal("Got it", first.buttonText.text);
         Assert.False(first.button.interactable);
         EngineHost.Run(0.5f);
         Assert.True(first.button.interactable);
