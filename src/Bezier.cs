@@ -20,9 +20,9 @@ public class Bezier : MonoBehaviour
         if (!lineRenderer)
             lineRenderer = GetComponent<LineRenderer>();
         lineRenderer.sortingLayerID = layerOrder;
-        // Needs 3n+1 points for n curves; e.g. 7 points give 2 curves, and a lone leftover point
-        // is ignored.
-        curveCount = (int)controlPoints.Length / 3;
+        // Needs 3n+1 points for n curves; e.g. 7 points give 2 curves, and leftover points are
+        // ignored (6 points give 1).
+        curveCount = (int)(controlPoints.Length - 1) / 3;
     }
 
     private void Update()
@@ -31,7 +31,7 @@ public class Bezier : MonoBehaviour
         {
             DrawCurve();
         }
-        catch { }
+        catch (System.Exception e) { Debug.LogError(e); }
     }
 
     private void DrawCurve()

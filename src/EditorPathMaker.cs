@@ -41,9 +41,9 @@ public class EditorPathMaker : MonoBehaviour
         //Bezier
         Gizmos.color = Color.white;
 
-        // Each curve uses four consecutive transforms, so the count must be a multiple of four or
-        // the i + 3 index overruns.
-        for (int i = 0; i < bezierTransforms.Count; i += 4)
+        // Each curve uses four consecutive transforms; leftover transforms past the last full four
+        // are not drawn.
+        for (int i = 0; i + 3 < bezierTransforms.Count; i += 4)
         {
             //Bezier draw
             Vector3[] drawVector = Bezier.GetDrawVector3s(50f, new Vector3[] { bezierTransforms[i].position, bezierTransforms[i + 1].position, bezierTransforms[i + 2].position, bezierTransforms[i + 3].position });

@@ -182,9 +182,8 @@ public class Notification : MonoBehaviour
             rect = (RectTransform)obj;
             text = obj.GetComponentInChildren<Text>();
             Image[] images = obj.GetComponentsInChildren<Image>();
-            // Assumes three images are not "Color" outlines. If more non-Color images exist, the
-            // extra outline entries stay null.
-            outline = new Image[images.Length - 3];
+            // One outline entry per image named "Color".
+            outline = new Image[Array.FindAll(images, image => image.gameObject.name == "Color").Length];
 
             int x = 0;
             foreach (Image image in images)
