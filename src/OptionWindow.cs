@@ -83,6 +83,7 @@ public class OptionWindow : MonoBehaviour
         // Setting value to the loaded language's entry (English, Portuguese, Spanish) and invoking
         // onValueChanged by hand keeps the listeners in step even when value was already that entry
         // and no event would fire.
+        languageDropdown.onValueChanged.AddListener(OnLanguageChanged);
         languageDropdown.value = ncol;
         languageDropdown.onValueChanged.Invoke(ncol);
 

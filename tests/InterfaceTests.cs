@@ -83,6 +83,11 @@ public class InterfaceTests
             Assert.Equal(new[] { 2, 0, 2, 2, 2, 2, 2, 2, 0 }, options.dSettings.Select(x => x.value));
             Assert.Equal("40%", options.soundSliderText.text);
             Assert.Equal(1, options.languageDropdown.value);
+            Assert.Equal("Português", options.languageDropdown.options[1].text);
+            options.languageDropdown.value = 2;
+            EngineHost.Step();
+            Assert.Equal(SystemLanguage.Spanish, GameManager.language);
+            Assert.Equal("Opciones", Object.FindObjectOfType<Show_HideLeftMenu>().Objects[3].Find("Label").GetComponent<Text>().text);
             Assert.Empty(EngineHost.Errors);
         }
         finally
