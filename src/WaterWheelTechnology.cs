@@ -32,7 +32,7 @@ public class WaterWheelTechnology: GenericEnergyProducer
     IEnumerator SmoothPlace()
     {
         Vector3 ray = defaultPos;
-        // Start 500 units up so the cast clears any geometry above the wheel.
+        // Both searches start 500 units up so the cast clears any geometry above the wheel.
         ray.y += 500;
         RaycastHit hit;
         while (true)
@@ -58,6 +58,7 @@ public class WaterWheelTechnology: GenericEnergyProducer
         // box.
         rope2.SetPosition(1, hit.point);
         ray = defaultPos;
+        ray.y += 500;
         while (true)
         {
             if (Physics.SphereCast(new Ray(ray, Vector3.down), 0.5f, out hit) && hit.transform.CompareTag("Terrain"))
@@ -102,9 +103,15 @@ public class WaterWheelTechnology: GenericEnergyProducer
         vfx.SetActive(true);
 
         // After a load, positions and line points come from the save; placing again would
-        // overwrite them.
+        // overwrite them. The box placed before shows again; one still unplaced is searched for.
         if (loadedFromSave)
+        {
+            if (float.IsInfinity(connectionBoxWorldDefPos.x))
+                StartCoroutine(SmoothPlace());
+            else
+                connectionBox.gameObject.SetActive(true);
             return;
+        }
 
         defaultPos = mesh.transform.position;
         defaultRot = mesh.transform.eulerAngles;
@@ -232,6 +239,8 @@ public class WaterWheelTechnology: GenericEnergyProducer
     public override int LoadSavedData(byte[] array, int index)
     {
         index = base.LoadSavedData(array, index);
+        // The search OnEnable started when the wheel was made would overwrite the loaded points.
+        StopAllCoroutines();
         // Load can run before OnEnable has created the line renderers.
         if (rope1 == null)
         {
@@ -272,7 +281,7 @@ public class WaterWheelTechnology: GenericEnergyProducer
         serializarLineRenderer(rope2);
         serializarLineRenderer(cable);
 
-        // Stops OnEnable from resetting the pose and starting the terrain search again.
+        // Stops OnEnable from resetting the pose; it searches again only for an unplaced box.
         loadedFromSave = true;
         return index;
     }

@@ -148,6 +148,42 @@ public class MapTests
     }
 
     [Fact]
+    public void A_water_wheel_ties_to_both_banks_and_keeps_its_box_after_a_reload_and_a_move()
+    {
+        TestGame.Boot();
+        string dataPath = Application.persistentDataPath;
+        Fly(BuildHeliport());
+        // The camera over the river of map 2; the wheel is put on its water at (500, 420).
+        Physics.Raycast(Camera.main.ScreenPointToRay(new Vector3(960, 540)), out RaycastHit ground);
+        O.FindObjectOfType<CameraTouchControl>().transform.position += new Vector3(500 - ground.point.x, 0, 420 - ground.point.z);
+        SO_UI_Root menu = TestGame.OpenBuildMenu(5, 1000000);
+        menu.PurchaseItem(6);
+        Transform ghost = menu.BuildingParent.Cast<Transform>().Last();
+        ghost.position = new Vector3(500, O.FindObjectOfType<RiverController>().aguaRio.position.y, 420);
+        EngineHost.SetMousePosition(Camera.main.WorldToScreenPoint(ghost.position));
+        EngineHost.Step();
+        menu.ConfirmCurrentPurchase();
+        EngineHost.Run(1);
+        WaterWheelTechnology wheel = ghost.GetComponent<WaterWheelTechnology>();
+        // Box, cable and one rope on the east bank's top; the other rope on the west bank's, above the wheel.
+        Assert.InRange(Vector3.Distance(new Vector3(520, 1, 420), wheel.connectionBox.position), 0, 0.01f);
+        Assert.InRange(Vector3.Distance(new Vector3(480, 1, 420), wheel.leftRopeOutput.GetComponent<LineRenderer>().GetPosition(1)), 0, 0.01f);
+
+        // Reloaded, then Move cancelled: the box is shown again where it was.
+        O.FindObjectOfType<GameManager>().SaveGame();
+        TestGame.Boot(dataPath);
+        Fly(O.FindObjectsOfType<Heliporto>().Single(h => h.builtMapIndex == 1));
+        wheel = O.FindObjectOfType<WaterWheelTechnology>();
+        Tap(wheel);
+        HomeButton(UIHomeWindow.Items.Move).GetComponent<Button>().onClick.Invoke();
+        O.FindObjectOfType<WindowManager>().transform.GetChild(3).Find("Cancel_Button").GetComponent<Button>().onClick.Invoke();
+        EngineHost.Run(1.5f);
+        Assert.True(wheel.connectionBox.gameObject.activeSelf);
+        Assert.InRange(Vector3.Distance(new Vector3(520, 1, 420), wheel.connectionBox.position), 0, 0.01f);
+        Assert.Empty(EngineHost.Errors);
+    }
+
+    [Fact]
     public void Trees_and_rocks_are_charged_timed_and_removed_by_their_own_kind()
     {
         TestGame.Boot();

@@ -81,6 +81,8 @@ namespace UnityEngine
             routine.done = true;
         }
 
+        public void StopAllCoroutines() => Coroutine.StopAll(this);
+
         public static void print(object message) => Debug.Log(message);
 
         static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
