@@ -320,9 +320,11 @@ public class LoadGame : MonoBehaviour
                 yield return null;
             }
 
-            for (int i = 0; i < Camera.allCamerasCount; i++)
+            // The list is taken once: each camera turned off leaves the live one.
+            Camera[] cameras = Camera.allCameras;
+            for (int i = 0; i < cameras.Length; i++)
             {
-                Camera.allCameras[i].gameObject.SetActive(false);
+                cameras[i].gameObject.SetActive(false);
             }
             loadCamera.gameObject.SetActive(true);
         }

@@ -25,7 +25,7 @@ public static class SaveGameManager
         {
             // Opening with FileMode.Open throws FileNotFoundException (an IOException) when no
             // save exists, which the catch below turns into a no-load.
-            BinaryReader br = new BinaryReader(new FileStream(savePath, FileMode.Open));
+            using BinaryReader br = new BinaryReader(new FileStream(savePath, FileMode.Open));
             if (br.BaseStream.Length == 0)
             {
                 Debug.Log("Save game file doesnt exists");
@@ -33,13 +33,13 @@ public static class SaveGameManager
                 return;
             }
             // The file starts with a 4-byte length of the payload that follows; a file shorter
-            // than that yields fewer bytes and ToInt32 throws ArgumentException, which is not
-            // caught.
+            // than that yields fewer bytes and ToInt32 throws ArgumentException, which the catch
+            // below also turns into a no-load. The stream is closed either way.
             int dataSize = BitConverter.ToInt32(br.ReadBytes(4), 0);
             newData = br.ReadBytes(dataSize);
             br.Close();
         }
-        catch (IOException e)
+        catch (Exception e) when (e is IOException || e is ArgumentException)
         {
             Debug.Log("Failed to load game: " + e.Message);
         }
@@ -441,7 +441,8 @@ public static class SaveGameManager
 
         try
         {
-            BinaryWriter bw = new BinaryWriter(new FileStream(savePath, FileMode.Create));
+            // Closed even when a write throws.
+            using BinaryWriter bw = new BinaryWriter(new FileStream(savePath, FileMode.Create));
             // The outer length prefix covers the whole payload; FileMode.Create truncates any
             // older, longer file.
             bw.Write(BitConverter.GetBytes(buildingSaveData.Count));
