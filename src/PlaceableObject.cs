@@ -122,7 +122,7 @@ public class PlaceableObject : MonoBehaviour
                 if (firstCheck == false)
                 {
                 }
-                Vector3 getPoint = new Vector3(); bool done = false;
+                Vector3 getPoint = Vector3.negativeInfinity; bool done = false;
                 foreach (RaycastHit hit in hits)
                 {
                     if (hit.transform.CompareTag(terrainTag) == true)
@@ -138,8 +138,9 @@ public class PlaceableObject : MonoBehaviour
                         getPoint = hit.point;
                     }
                 }
-                // For river placement the highest terrain hit replaces the water point, so
-                // getPoint.y >= TerrainPoint.y and the else branch runs.
+                // For river placement the highest terrain hit replaces the water point: a riverbed
+                // below the water leaves the water point in use, a bank above it is invalid.
+                // getPoint starts below any hit, so ground or water below y 0 is no exception.
                 if(placeOnTerrain == false)
                 {
                     foreach (RaycastHit hit in hits)

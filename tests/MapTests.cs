@@ -153,21 +153,29 @@ public class MapTests
         TestGame.Boot();
         string dataPath = Application.persistentDataPath;
         Fly(BuildHeliport());
-        // The camera over the river of map 2; the wheel is put on its water at (500, 420).
+        // The camera over the river of map 2.
         Physics.Raycast(Camera.main.ScreenPointToRay(new Vector3(960, 540)), out RaycastHit ground);
         O.FindObjectOfType<CameraTouchControl>().transform.position += new Vector3(500 - ground.point.x, 0, 420 - ground.point.z);
         SO_UI_Root menu = TestGame.OpenBuildMenu(5, 1000000);
         menu.PurchaseItem(6);
         Transform ghost = menu.BuildingParent.Cast<Transform>().Last();
-        ghost.position = new Vector3(500, O.FindObjectOfType<RiverController>().aguaRio.position.y, 420);
+        // Pressed on the ghost and dragged onto the water, it rides on the water (the river lies below y 0).
+        Vector3 water = new Vector3(500, O.FindObjectOfType<RiverController>().aguaRio.position.y, 420);
         EngineHost.SetMousePosition(Camera.main.WorldToScreenPoint(ghost.position));
+        EngineHost.SetKey(KeyCode.Mouse0, true);
         EngineHost.Step();
+        EngineHost.SetMousePosition(Camera.main.WorldToScreenPoint(water));
+        EngineHost.Step();
+        EngineHost.SetKey(KeyCode.Mouse0, false);
+        EngineHost.Step();
+        Assert.InRange(Vector3.Distance(water, ghost.position), 0, 0.1f);
         menu.ConfirmCurrentPurchase();
         EngineHost.Run(1);
         WaterWheelTechnology wheel = ghost.GetComponent<WaterWheelTechnology>();
         // Box, cable and one rope on the east bank's top; the other rope on the west bank's, above the wheel.
-        Assert.InRange(Vector3.Distance(new Vector3(520, 1, 420), wheel.connectionBox.position), 0, 0.01f);
-        Assert.InRange(Vector3.Distance(new Vector3(480, 1, 420), wheel.leftRopeOutput.GetComponent<LineRenderer>().GetPosition(1)), 0, 0.01f);
+        Vector3 box = wheel.connectionBox.position;
+        Assert.InRange(Vector3.Distance(new Vector3(520, 1, ghost.position.z), box), 0, 0.1f);
+        Assert.InRange(Vector3.Distance(new Vector3(480, 1, ghost.position.z), wheel.leftRopeOutput.GetComponent<LineRenderer>().GetPosition(1)), 0, 0.1f);
 
         // Reloaded, then Move cancelled: the box is shown again where it was.
         O.FindObjectOfType<GameManager>().SaveGame();
@@ -179,7 +187,7 @@ public class MapTests
         O.FindObjectOfType<WindowManager>().transform.GetChild(3).Find("Cancel_Button").GetComponent<Button>().onClick.Invoke();
         EngineHost.Run(1.5f);
         Assert.True(wheel.connectionBox.gameObject.activeSelf);
-        Assert.InRange(Vector3.Distance(new Vector3(520, 1, 420), wheel.connectionBox.position), 0, 0.01f);
+        Assert.InRange(Vector3.Distance(box, wheel.connectionBox.position), 0, 0.01f);
         Assert.Empty(EngineHost.Errors);
     }
 
