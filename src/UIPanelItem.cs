@@ -276,6 +276,8 @@ public class UIPanelItem : MonoBehaviour
                         else po.LoadSavedData(instance.GetDataToSave(), 0);
                         po.transform.position = pos;
                         po.transform.rotation = rot;
+                        if (GameManagerClasses.IsEqualOrSubClass(instance, typeof(WaterWheelTechnology)))
+                            ((WaterWheelTechnology)po).ForgetCopiedPlace();
                         build.GetComponentInChildren<AdjustRedMesh>().DeformMesh();
                         // The clone takes the original's place in GameBuildings before the
                         // original is destroyed.

@@ -120,6 +120,17 @@ public class WaterWheelTechnology: GenericEnergyProducer
         StartCoroutine(SmoothPlace());
     }
 
+    /// <summary>
+    /// Forgets the pose, box and rope points copied from the wheel it was moved from, so that it
+    /// sways and ties to the banks where it now stands, as a new one does.
+    /// </summary>
+    public void ForgetCopiedPlace()
+    {
+        loadedFromSave = false;
+        connectionBoxWorldDefPos = Vector3.positiveInfinity;
+        time = 1;
+    }
+
     protected void OnDisable()
     {
         vfx.SetActive(false);

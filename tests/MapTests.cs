@@ -153,21 +153,31 @@ public class MapTests
         TestGame.Boot();
         string dataPath = Application.persistentDataPath;
         Fly(BuildHeliport());
+        // The ghost, pressed and dragged onto the water at the given z, rides on it (the river lies below y 0).
+        Vector3 water = Vector3.zero;
+        Transform DragGhostToTheRiverAt(float z)
+        {
+            Transform dragged = O.FindObjectOfType<GameManager>().souiRoot.BuildingParent.Cast<Transform>().Last();
+            water = new Vector3(500, O.FindObjectOfType<RiverController>().aguaRio.position.y, z);
+            EngineHost.SetMousePosition(Camera.main.WorldToScreenPoint(dragged.position));
+            EngineHost.SetKey(KeyCode.Mouse0, true);
+            EngineHost.Step();
+            EngineHost.SetMousePosition(Camera.main.WorldToScreenPoint(water));
+            EngineHost.Step();
+            EngineHost.SetKey(KeyCode.Mouse0, false);
+            EngineHost.Step();
+            return dragged;
+        }
         // The camera over the river of map 2.
-        Physics.Raycast(Camera.main.ScreenPointToRay(new Vector3(960, 540)), out RaycastHit ground);
-        O.FindObjectOfType<CameraTouchControl>().transform.position += new Vector3(500 - ground.point.x, 0, 420 - ground.point.z);
+        void LookAtTheRiver()
+        {
+            Physics.Raycast(Camera.main.ScreenPointToRay(new Vector3(960, 540)), out RaycastHit ground);
+            O.FindObjectOfType<CameraTouchControl>().transform.position += new Vector3(500 - ground.point.x, 0, 420 - ground.point.z);
+        }
+        LookAtTheRiver();
         SO_UI_Root menu = TestGame.OpenBuildMenu(5, 1000000);
         menu.PurchaseItem(6);
-        Transform ghost = menu.BuildingParent.Cast<Transform>().Last();
-        // Pressed on the ghost and dragged onto the water, it rides on the water (the river lies below y 0).
-        Vector3 water = new Vector3(500, O.FindObjectOfType<RiverController>().aguaRio.position.y, 420);
-        EngineHost.SetMousePosition(Camera.main.WorldToScreenPoint(ghost.position));
-        EngineHost.SetKey(KeyCode.Mouse0, true);
-        EngineHost.Step();
-        EngineHost.SetMousePosition(Camera.main.WorldToScreenPoint(water));
-        EngineHost.Step();
-        EngineHost.SetKey(KeyCode.Mouse0, false);
-        EngineHost.Step();
+        Transform ghost = DragGhostToTheRiverAt(420);
         Assert.InRange(Vector3.Distance(water, ghost.position), 0, 0.1f);
         menu.ConfirmCurrentPurchase();
         EngineHost.Run(1);
@@ -188,6 +198,18 @@ public class MapTests
         EngineHost.Run(1.5f);
         Assert.True(wheel.connectionBox.gameObject.activeSelf);
         Assert.InRange(Vector3.Distance(box, wheel.connectionBox.position), 0, 0.01f);
+
+        // Moved 30 units down the river and confirmed: it sways and ties to the banks at its new place.
+        LookAtTheRiver();
+        Tap(wheel);
+        HomeButton(UIHomeWindow.Items.Move).GetComponent<Button>().onClick.Invoke();
+        ghost = DragGhostToTheRiverAt(450);
+        O.FindObjectOfType<WindowManager>().transform.GetChild(3).Find("Ok_Button").GetComponent<Button>().onClick.Invoke();
+        EngineHost.Run(3);
+        wheel = ghost.GetComponent<WaterWheelTechnology>();
+        Vector3 mesh = wheel.mesh.transform.position;
+        Assert.InRange(Vector3.Distance(new Vector3(500, mesh.y, 450), mesh), 0, 1);
+        Assert.InRange(Vector3.Distance(box + new Vector3(0, 0, 30), wheel.connectionBox.position), 0, 0.5f);
         Assert.Empty(EngineHost.Errors);
     }
 
