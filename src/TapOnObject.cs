@@ -7,7 +7,7 @@ using UnityEngine.EventSystems;
 public class TapOnObject : MonoBehaviour {
 
     private bool movedCamera = false;
-    private int fingerid;
+    private int trackedFingerId;
     private Transform currentObj_Open;
     private RectTransform currentWindow_Open;
     private bool AnimatingWindow = false;
@@ -42,7 +42,7 @@ public class TapOnObject : MonoBehaviour {
     private WindowManager WindowManagerRef;
     private Notification notification;
 
-    private Vector3 mouseDelta = Vector3.zero;
+    private Vector3 lastMousePosition = Vector3.zero;
 
     public enum BuildSign {
         Overload
@@ -134,19 +134,19 @@ public class TapOnObject : MonoBehaviour {
             // mapping the first touch onto the mouse position.
             if (!GameManagerClasses.IsPlacingObject && !this.movedCamera && !this.AnimatingWindow && Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out hit)) {
                 bool passed = false;
-                Transform obj = null;
+                Transform tappedObj = null;
                 // Hits on objects parented under "Terrenos" or "BlockArea" are not treated as
                 // buildings; hit.transform.parent must be non-null here or this throws.
                 if (hit.transform.CompareTag("PlaceableObject") && hit.transform.parent.name != "Terrenos" && hit.transform.parent.name != "BlockArea") {
                     passed = true;
-                    obj = hit.transform;
+                    tappedObj = hit.transform;
                 }
                 if (passed) {
-                    Vector3 pos = obj.position;
+                    Vector3 pos = tappedObj.position;
                     // Second pass casts straight down from 500 units above the object and rejects
                     // the tap if any "Terrenos" or "BlockArea" object lies on that vertical line,
                     // so buildings covered by those areas cannot be tapped.
-                    Ray ray = new Ray(new Vector3(pos.x, obj.transform.position.y + 500, obj.transform.position.z), Vector3.down);
+                    Ray ray = new Ray(new Vector3(pos.x, tappedObj.transform.position.y + 500, tappedObj.transform.position.z), Vector3.down);
                     RaycastHit[] hits = Physics.RaycastAll(ray);
                     for (int i = 0; i < hits.Length; i++) {
                         if (hits[i].transform.parent != null) {
@@ -163,13 +163,13 @@ public class TapOnObject : MonoBehaviour {
                         if (this.AnimatingWindow) {
                             return;
                         }
-                        Debug.Log("Tap on: " + obj.name + " Parent name: " + obj.parent.name);
+                        Debug.Log("Tap on: " + tappedObj.name + " Parent name: " + tappedObj.parent.name);
                         // While a connection is being started, the next valid tap picks the
                         // partner building instead of opening its info panel.
                         if (this.selectedObjectForConnection == null) {
-                            this.handleTap(obj.transform);
+                            this.handleTap(tappedObj.transform);
                         } else {
-                            this.handleConnectionTap(obj.transform);
+                            this.handleConnectionTap(tappedObj.transform);
                         }
                     }
                 }
@@ -405,7 +405,7 @@ public class TapOnObject : MonoBehaviour {
 
         this.currentObj_Open = obj;
         this.currentWindow_Open = this.ObjectUI.GetComponent<RectTransform>();
-        ((UIPanelItem) this.currentWindow_Open.GetComponent<UIPanelItem>()).instance = objectInstance;
+        this.currentWindow_Open.GetComponent<UIPanelItem>().instance = objectInstance;
 
         // The panel is placed back on one shared RectTransform, so only one object panel can be
         // open at a time.
@@ -431,7 +431,7 @@ public class TapOnObject : MonoBehaviour {
 
         if (Application.isEditor) {
 
-            if (Input.GetKey(KeyCode.Mouse0) && Input.mousePosition != this.mouseDelta) {
+            if (Input.GetKey(KeyCode.Mouse0) && Input.mousePosition != this.lastMousePosition) {
 
                 this.movedCamera = true;
             }
@@ -441,16 +441,16 @@ public class TapOnObject : MonoBehaviour {
                 this.movedCamera = false;
             }
 
-            this.mouseDelta = Input.mousePosition;
+            this.lastMousePosition = Input.mousePosition;
         } else if (Input.touchCount > 0) {
 
             Touch touch = Input.GetTouch(0);
 
             // A new finger id always resets the drag flag, so a release from a different finger is
             // not mistaken for a drag.
-            if (touch.fingerId != this.fingerid) {
+            if (touch.fingerId != this.trackedFingerId) {
                 // If its a new finger, set finger ID of the next finger
-                this.fingerid = touch.fingerId;
+                this.trackedFingerId = touch.fingerId;
                 this.movedCamera = false;
             } else if (touch.phase == TouchPhase.Moved) {
                 // If its a old finger and the finger moves
@@ -462,7 +462,7 @@ public class TapOnObject : MonoBehaviour {
         }
     }
 
-    private IEnumerator windowAnimation(bool open, Transform uiElement, Vector3 world_object) {
+    private IEnumerator windowAnimation(bool open, Transform uiElement, Vector3 worldPosition) {
 
         while (this.AnimatingWindow) {
 
@@ -473,7 +473,7 @@ public class TapOnObject : MonoBehaviour {
         // Integer division, so on odd screen sizes the centre is rounded down by half a pixel.
         Vector3 targetPos = new Vector3(Screen.width / 2, Screen.height / 2, 0f);
 
-        Vector3 startpos = Camera.main.WorldToScreenPoint(world_object);
+        Vector3 startpos = Camera.main.WorldToScreenPoint(worldPosition);
 
         float a;
         if (open) {
@@ -487,7 +487,7 @@ public class TapOnObject : MonoBehaviour {
 
                 // The start point is re-projected every frame so the panel keeps following the
                 // building while the camera moves during the animation.
-                startpos = Camera.main.WorldToScreenPoint(world_object);
+                startpos = Camera.main.WorldToScreenPoint(worldPosition);
 
                 a = Mathf.Clamp(a, 0f, 1f);
                 uiElement.localScale = new Vector3(a, a, a);
@@ -513,7 +513,7 @@ public class TapOnObject : MonoBehaviour {
 
             a = 1f;
             while (a > 0f) {
-                startpos = Camera.main.WorldToScreenPoint(world_object);
+                startpos = Camera.main.WorldToScreenPoint(worldPosition);
 
                 a = Mathf.Clamp(a, 0f, 1f);
                 uiElement.localScale = new Vector3(a, a, a);
