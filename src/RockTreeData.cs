@@ -478,10 +478,10 @@ public class RockTreeData : MonoBehaviour
 
         // Flag written by GetDataToSave: false means map 2 was never saved and its block is
         // absent.
-        bool isTrue = BitConverter.ToBoolean(array, index);
+        bool hasMap2Data = BitConverter.ToBoolean(array, index);
         index += 1;
 
-        if (isTrue)
+        if (hasMap2Data)
         {
             rockTreeData2.CurrentRemoveNumberRock = BitConverter.ToInt32(array, index);
             index += 4;
