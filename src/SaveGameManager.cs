@@ -178,10 +178,10 @@ public static class SaveGameManager
             p = index;
             while (p < fullSize)
             {
-                uint objIndex = BitConverter.ToUInt32(newData, p);
+                uint cableId = BitConverter.ToUInt32(newData, p);
                 // The cable's GameObject name is its ID; SaveGame parses the name back with
                 // uint.Parse, so the name must stay a plain number.
-                GameObject cable = new GameObject(objIndex.ToString());
+                GameObject cable = new GameObject(cableId.ToString());
                 p += 4;
 
                 cable.tag = "ElectricCable";
@@ -205,8 +205,8 @@ public static class SaveGameManager
                     cableLine.SetPosition(cnt, pt);
                 }
 
-                Debug.Log("Index:: " + objIndex + "   Leng =" + GenericEnergyTechnology.loadedCables.Length);
-                GenericEnergyTechnology.loadedCables[objIndex] = cable;
+                Debug.Log("Index:: " + cableId + "   Leng =" + GenericEnergyTechnology.loadedCables.Length);
+                GenericEnergyTechnology.loadedCables[cableId] = cable;
             }
 
             index = fullSize;
@@ -221,15 +221,15 @@ public static class SaveGameManager
             p = index;
             while (p < fullSize)
             {
-                int obj = BitConverter.ToInt32(newData, p);
+                int buildingIndex = BitConverter.ToInt32(newData, p);
                 p += 4;
-                Debug.Log("Index:: " + obj);
+                Debug.Log("Index:: " + buildingIndex);
 
                 // Indices were taken from GameBuildings at save time, so they only line up if
                 // loading rebuilt the list in the same order from an empty start.
-                if (GameManagerClasses.IsEqualOrSubClass(GameManager.GameBuildings[obj], typeof(GenericEnergyTechnology)))
+                if (GameManagerClasses.IsEqualOrSubClass(GameManager.GameBuildings[buildingIndex], typeof(GenericEnergyTechnology)))
                 {
-                    p = ((GenericEnergyTechnology)GameManager.GameBuildings[obj]).LoadSavedCableData(newData, p);
+                    p = ((GenericEnergyTechnology)GameManager.GameBuildings[buildingIndex]).LoadSavedCableData(newData, p);
                 }
             }
 
