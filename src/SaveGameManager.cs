@@ -296,7 +296,7 @@ public static class SaveGameManager
             return;
         }
 
-        List<byte> buildingSaveData = new List<byte>();
+        List<byte> saveData = new List<byte>();
         List<byte> tempData = new List<byte>();
 
         for (int i = 0; i < GameManager.GameBuildings.Count; i++)
@@ -366,8 +366,8 @@ public static class SaveGameManager
         }
 
         // Each section is built in tempData first so its byte length can be written before it.
-        buildingSaveData.AddRange(BitConverter.GetBytes(tempData.Count));
-        buildingSaveData.AddRange(tempData.ToArray());
+        saveData.AddRange(BitConverter.GetBytes(tempData.Count));
+        saveData.AddRange(tempData.ToArray());
         tempData.Clear();
 
         tempData.AddRange(BitConverter.GetBytes(GenericEnergyTechnology.cableID));
@@ -392,8 +392,8 @@ public static class SaveGameManager
             }
         }
 
-        buildingSaveData.AddRange(BitConverter.GetBytes(tempData.Count));
-        buildingSaveData.AddRange(tempData.ToArray());
+        saveData.AddRange(BitConverter.GetBytes(tempData.Count));
+        saveData.AddRange(tempData.ToArray());
         tempData.Clear();
 
         for (int i = 0; i < GameManager.GameBuildings.Count; i++)
@@ -407,11 +407,11 @@ public static class SaveGameManager
             }
         }
 
-        buildingSaveData.AddRange(BitConverter.GetBytes(tempData.Count));
-        buildingSaveData.AddRange(tempData.ToArray());
+        saveData.AddRange(BitConverter.GetBytes(tempData.Count));
+        saveData.AddRange(tempData.ToArray());
         tempData.Clear();
 
-        buildingSaveData.AddRange(UnityEngine.GameObject.FindObjectOfType<RockTreeData>().GetDataToSave());
+        saveData.AddRange(UnityEngine.GameObject.FindObjectOfType<RockTreeData>().GetDataToSave());
 
         // The technology block has no byte-count prefix; LoadGame reads it by its element count.
         tempData.AddRange(BitConverter.GetBytes(GameManager.technologies.Length));
@@ -421,23 +421,23 @@ public static class SaveGameManager
             tempData.AddRange(BitConverter.GetBytes(GameManager.technologies[i].GetUpgradeLevel()));
         }
 
-        buildingSaveData.AddRange(tempData.ToArray());
+        saveData.AddRange(tempData.ToArray());
         tempData.Clear();
 
-        buildingSaveData.AddRange(BitConverter.GetBytes(so_ui_root_items.Length));
+        saveData.AddRange(BitConverter.GetBytes(so_ui_root_items.Length));
         for (int i = 0; i < so_ui_root_items.Length; i++)
         {
-            buildingSaveData.AddRange(BitConverter.GetBytes(((SO_Build)so_ui_root_items[i]).GetAutoRepair()));
+            saveData.AddRange(BitConverter.GetBytes(((SO_Build)so_ui_root_items[i]).GetAutoRepair()));
         }
 
-        buildingSaveData.AddRange(BitConverter.GetBytes(GameManager.Money));
-        buildingSaveData.AddRange(BitConverter.GetBytes(GameManager.Research));
-        buildingSaveData.AddRange(BitConverter.GetBytes(GameManager.Level));
+        saveData.AddRange(BitConverter.GetBytes(GameManager.Money));
+        saveData.AddRange(BitConverter.GetBytes(GameManager.Research));
+        saveData.AddRange(BitConverter.GetBytes(GameManager.Level));
 
-        buildingSaveData.AddRange(UnityEngine.GameObject.FindObjectOfType<DayManager>().GetDataToSave());
-        buildingSaveData.AddRange(Porto.StaticGetDataToSave());
-        buildingSaveData.AddRange(UnityEngine.GameObject.FindObjectOfType<PurchaseField>().GetDataToSave());
-        buildingSaveData.AddRange(UnityEngine.GameObject.FindObjectOfType<RiverController>().GetDataToSave());
+        saveData.AddRange(UnityEngine.GameObject.FindObjectOfType<DayManager>().GetDataToSave());
+        saveData.AddRange(Porto.StaticGetDataToSave());
+        saveData.AddRange(UnityEngine.GameObject.FindObjectOfType<PurchaseField>().GetDataToSave());
+        saveData.AddRange(UnityEngine.GameObject.FindObjectOfType<RiverController>().GetDataToSave());
 
         try
         {
@@ -445,8 +445,8 @@ public static class SaveGameManager
             using BinaryWriter bw = new BinaryWriter(new FileStream(savePath, FileMode.Create));
             // The outer length prefix covers the whole payload; FileMode.Create truncates any
             // older, longer file.
-            bw.Write(BitConverter.GetBytes(buildingSaveData.Count));
-            bw.Write(buildingSaveData.ToArray());
+            bw.Write(BitConverter.GetBytes(saveData.Count));
+            bw.Write(saveData.ToArray());
             bw.Close();
         }
         catch (IOException e)
