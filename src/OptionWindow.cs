@@ -23,7 +23,7 @@ public class OptionWindow : MonoBehaviour
     private ContentSizeFitter advOptSizeFitter;
 
     public ReflectionProbe reflectionProbe;
-    private string[,] translation1 = {
+    private string[,] qualityLabels = {
        { "Desligado", "Baixo", "Médio", "Alto", "极高" }
       ,{ "Apagado", "Bajo", "Medio", "Alto", "极高" }
       ,{ "关", "低", "中", "高", "极高" }
@@ -47,14 +47,14 @@ public class OptionWindow : MonoBehaviour
                 // Dropdowns 0, 1, 4, 6 and 8 have no "off" option, so option j takes label j + 1
                 // (option 0 shows "low"); a fifth option would read past the table.
                 if (i <= 1 || i == 4 || i == 6 || i == 8)
-                    dSettings[i].options[j].text = translation1[language, j + 1];
+                    dSettings[i].options[j].text = qualityLabels[language, j + 1];
                 else if (i == 2)
                 {
-                    dSettings[i].options[j].text = translation1[language, j];
+                    dSettings[i].options[j].text = qualityLabels[language, j];
                     break;
                 }
                 else
-                    dSettings[i].options[j].text = translation1[language, j];
+                    dSettings[i].options[j].text = qualityLabels[language, j];
             }
             dSettings[i].RefreshShownValue();
         }
@@ -68,7 +68,7 @@ public class OptionWindow : MonoBehaviour
         // Language id is stored as the int value of SystemLanguage; the system language is the
         // default when no key exists yet.
         GameManager.language = (SystemLanguage)PlayerPrefs.GetInt("Language", (int)Application.systemLanguage);
-        int ncol = GameManager.language == SystemLanguage.Portuguese ? 1 : GameManager.language == SystemLanguage.Spanish ? 2 : 0;
+        int languageOption = GameManager.language == SystemLanguage.Portuguese ? 1 : GameManager.language == SystemLanguage.Spanish ? 2 : 0;
 
         languageDropdown.options[0].text = "中文";
         languageDropdown.options[1].text = "中文";
@@ -84,8 +84,8 @@ public class OptionWindow : MonoBehaviour
         // onValueChanged by hand keeps the listeners in step even when value was already that entry
         // and no event would fire.
         languageDropdown.onValueChanged.AddListener(OnLanguageChanged);
-        languageDropdown.value = ncol;
-        languageDropdown.onValueChanged.Invoke(ncol);
+        languageDropdown.value = languageOption;
+        languageDropdown.onValueChanged.Invoke(languageOption);
 
 
         renderController = FindObjectOfType<TextureRenderController>();
