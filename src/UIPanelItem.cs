@@ -17,7 +17,7 @@ public class UIPanelItem : MonoBehaviour
     public SO_UI_Root BuildUiScript;
     public Transform windowContainer;
     TopWindowMenu topMenu;
-    InputOutputWindow[] inputref;
+    InputOutputWindow[] inputOutputWindows;
     float updateTime = 0f;
 
     public bool[] ActiveWindows;
@@ -62,7 +62,7 @@ public class UIPanelItem : MonoBehaviour
     void OnEnable()
     {
         BasicDisplayInfo();
-        ActivateWidows();
+        ActivateWindows();
 
         windowContainer.GetComponentInChildren<InformationPanel>().Initialize(instance);
 
@@ -71,11 +71,11 @@ public class UIPanelItem : MonoBehaviour
         // silently when one of them fails.
         try
         {
-            inputref = windowContainer.GetComponentsInChildren<InputOutputWindow>();
+            inputOutputWindows = windowContainer.GetComponentsInChildren<InputOutputWindow>();
             HomeItems();
             // For a building that is not a GenericEnergyTechnology, the `as` cast passes null to
             // StartUp.
-            foreach (InputOutputWindow i in inputref) i.StartUp(instance as GenericEnergyTechnology);
+            foreach (InputOutputWindow i in inputOutputWindows) i.StartUp(instance as GenericEnergyTechnology);
         }
         catch { Debug.LogWarning("Sem janelas de INPUT / OUTPUT!!"); }
 
@@ -88,8 +88,8 @@ public class UIPanelItem : MonoBehaviour
         }
         if (instance.GetType() == typeof(BarragemTechnology))
         {
-            UIBarragem[] he = windowContainer.GetComponentsInChildren<UIBarragem>();
-            foreach (UIBarragem i in he) i.Initialize(instance);
+            UIBarragem[] barragemWindows = windowContainer.GetComponentsInChildren<UIBarragem>();
+            foreach (UIBarragem i in barragemWindows) i.Initialize(instance);
         }
 
         if (GameManagerClasses.IsEqualOrSubClass(instance, typeof(FurnaceTechnology)))
@@ -374,19 +374,19 @@ public class UIPanelItem : MonoBehaviour
         {
             if (((SO_Build)instance.build).GetAutoRepair())
             {
-                string aux1 = "Auto repair";
-                string aux2 = (!((GenericEnergyTechnology)instance).IsAutoRepairEnabled()) ? "Disabled" : "Enabled";
+                string repairTitle = "Auto repair";
+                string repairState = (!((GenericEnergyTechnology)instance).IsAutoRepairEnabled()) ? "Disabled" : "Enabled";
                 if (GameManager.language == SystemLanguage.Portuguese)
                 {
-                    aux2 = (!((GenericEnergyTechnology)instance).IsAutoRepairEnabled()) ? "Desativado" : "Ativado";
-                    aux1 = "Auto reparo";
+                    repairState = (!((GenericEnergyTechnology)instance).IsAutoRepairEnabled()) ? "Desativado" : "Ativado";
+                    repairTitle = "Auto reparo";
                 }
                 else if (GameManager.language == SystemLanguage.Spanish)
                 {
-                    aux2 = (!((GenericEnergyTechnology)instance).IsAutoRepairEnabled()) ? "Discapacitado" : "Habilitado";
-                    aux1 = "Auto reparación";
+                    repairState = (!((GenericEnergyTechnology)instance).IsAutoRepairEnabled()) ? "Discapacitado" : "Habilitado";
+                    repairTitle = "Auto reparación";
                 }
-                homeWindow.TryUpdateButtonInfo(UIHomeWindow.Items.Repair, aux1, aux2);
+                homeWindow.TryUpdateButtonInfo(UIHomeWindow.Items.Repair, repairTitle, repairState);
             }
             else homeWindow.TryUpdateButtonInfo(UIHomeWindow.Items.Repair, homeWindow.GetButtonTitle(UIHomeWindow.Items.Repair) + " 5%", GameManagerClasses.FormatCurrency(5f * (instance.build.price / 100f)), GameManager.Currency.Money);
         }
@@ -427,7 +427,7 @@ public class UIPanelItem : MonoBehaviour
     /// Every window starts enabled, and then the ones that do not apply are turned off. Indexes 1
     /// to 7 must match the order TopWindowMenu expects.
     /// </summary>
-    void ActivateWidows()
+    void ActivateWindows()
     {
         for (int i = 0; i < ActiveWindows.Length; ++i) ActiveWindows[i] = true;
 
