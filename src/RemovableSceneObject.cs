@@ -32,8 +32,8 @@ public class RemovableSceneObject : PObject_Base
 
         // The visible fall plays on a copy so this object can be hidden at once; the copy is
         // destroyed after 5 seconds.
-        GameObject obj = Instantiate(gameObject);
-        AudioSource source = obj.AddComponent<AudioSource>();
+        GameObject fallingCopy = Instantiate(gameObject);
+        AudioSource source = fallingCopy.AddComponent<AudioSource>();
 
         source.spatialBlend = 1;
         source.volume = .3f;
@@ -47,9 +47,9 @@ public class RemovableSceneObject : PObject_Base
         GameManager game = FindObjectOfType<GameManager>();
         // The coroutines run on the GameManager because this object is deactivated next, which
         // would stop coroutines started on it.
-        game.StartCoroutine(Animation(obj.transform));
+        game.StartCoroutine(Animation(fallingCopy.transform));
 
-        game.StartCoroutine(GameManagerClasses.WaitThenDo(5, () => { Destroy(obj); }));
+        game.StartCoroutine(GameManagerClasses.WaitThenDo(5, () => { Destroy(fallingCopy); }));
         gameObject.SetActive(false);
 
     }
@@ -235,7 +235,7 @@ public class RemovableSceneObject : PObject_Base
         RockTreeData.TreeData mapData = GameManager.CurrentMapIndex == 1 ? RockTreeData.rockTreeData : RockTreeData.rockTreeData2;
         float price = (SceneObjectType == SceneObject.Rock ? mapData.RocksPrice : mapData.TreesPrice).GetTreeProduction();
 
-        Action func = () =>
+        Action tryStartRemoving = () =>
         {
 
             if (rtdata.StartRemoving(transform.GetSiblingIndex(), SceneObjectType == SceneObject.Tree ? true : false))
@@ -264,7 +264,7 @@ public class RemovableSceneObject : PObject_Base
                 if (RockTreeData.rockTreeData.RocksPrice.GetTreeProduction() <= GameManager.Money)
                 {
 
-                    func();
+                    tryStartRemoving();
 
                     if (ok)
                     {
@@ -287,7 +287,7 @@ public class RemovableSceneObject : PObject_Base
                 if (RockTreeData.rockTreeData.TreesPrice.GetTreeProduction() <= GameManager.Money)
                 {
 
-                    func();
+                    tryStartRemoving();
 
                     if (ok)
                     {
@@ -313,7 +313,7 @@ public class RemovableSceneObject : PObject_Base
             if (RockTreeData.rockTreeData2.RocksPrice.GetTreeProduction() <= GameManager.Money)
             {
 
-                func();
+                tryStartRemoving();
 
                 if (ok)
                 {
@@ -336,7 +336,7 @@ public class RemovableSceneObject : PObject_Base
             if (RockTreeData.rockTreeData2.TreesPrice.GetTreeProduction() <= GameManager.Money)
             {
 
-                func();
+                tryStartRemoving();
 
                 if (ok)
                 {
