@@ -10,7 +10,7 @@ public class HarborStorageWindow : MonoBehaviour
     public Text containerCountTitle;
     public Text containerCount;
 
-    Porto p;
+    Porto porto;
     // Start is called before the first frame update
     void Start()
     {
@@ -24,7 +24,7 @@ public class HarborStorageWindow : MonoBehaviour
     /// </summary>
     public void Initialize(Porto harbor)
     {
-        p = harbor;
+        porto = harbor;
 
         if (itemList == null)
         {
@@ -51,13 +51,13 @@ public class HarborStorageWindow : MonoBehaviour
     void Update()
     {
         // Nothing is drawn until Initialize has supplied a harbor.
-        if (p == null) return;
+        if (porto == null) return;
 
-        for (int i = 0; i < p.storage.Length; i++)
+        for (int i = 0; i < porto.storage.Length; i++)
         {
-            itemList[i].value.text = FormatCurrency(p.storage[i]);
+            itemList[i].value.text = FormatCurrency(porto.storage[i]);
         }
 
-        containerCount.text = p.GetCurrentContainerCount() + " / " + p.GetHarborMaxCapacity();
+        containerCount.text = porto.GetCurrentContainerCount() + " / " + porto.GetHarborMaxCapacity();
     }
 }
