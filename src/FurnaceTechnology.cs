@@ -179,20 +179,20 @@ public class FurnaceTechnology : GenericEnergyProducer
         forceOff = BitConverter.ToBoolean(array, index);
         index += 1;
 
-        int i;
-        i = BitConverter.ToInt32(array, index);
+        int count;
+        count = BitConverter.ToInt32(array, index);
         index += 4;
         // Loads only Play effects flagged as playing; those saved as stopped keep their current
         // state.
-        for (int j = 0; j < i; j++)
+        for (int j = 0; j < count; j++)
         {
             if (BitConverter.ToBoolean(array, index))
                 vfx_blueFire[j].Play();
             index += 1;
         }
-        i = BitConverter.ToInt32(array, index);
+        count = BitConverter.ToInt32(array, index);
         index += 4;
-        for (int j = 0; j < i; j++)
+        for (int j = 0; j < count; j++)
         {
             if (BitConverter.ToBoolean(array, index))
                 vfx_whiteSmoke[j].Play();
