@@ -39,15 +39,15 @@ public class UIHomeWindow : MonoBehaviour
     public GameObject buttonPrefab;
     public Buttons[] buttons;
 
-    private PObject_Base instance;
+    private PObject_Base building;
     private List<HomeWindow_UIPrefabInfo> instances = new List<HomeWindow_UIPrefabInfo>();
 
     private void Update()
     {
-        if(GameManagerClasses.IsEqualOrSubClass(instance, typeof(GenericEnergyTechnology)))
+        if(GameManagerClasses.IsEqualOrSubClass(building, typeof(GenericEnergyTechnology)))
         {
             // The bar shows damage: health 70 gives a fill of 0.3.
-            fillImage.fillAmount = (100f - (instance as GenericEnergyTechnology).GetHealth()) / 100f;
+            fillImage.fillAmount = (100f - (building as GenericEnergyTechnology).GetHealth()) / 100f;
         }
         else
         {
@@ -60,7 +60,7 @@ public class UIHomeWindow : MonoBehaviour
     /// </summary>
     public void Initialize(bool[] enabledItens, PObject_Base obj)
     {
-        instance = obj;
+        building = obj;
         instances.Clear();
 
         for(int i = 0; i < container.childCount; i++)
@@ -73,19 +73,19 @@ public class UIHomeWindow : MonoBehaviour
             if (!enabledItens[i])
                 continue;
 
-            HomeWindow_UIPrefabInfo prfb = Instantiate(buttonPrefab, container)
+            HomeWindow_UIPrefabInfo info = Instantiate(buttonPrefab, container)
                 .GetComponent<HomeWindow_UIPrefabInfo>();
 
-            prfb.Icon.sprite = buttons[i].icon;
-            prfb.Icon.color = buttons[i].icon_Color;
-            prfb.IconBackground.color = buttons[i].icon_BackgroundColor;
-            prfb.Background.color = buttons[i].backgroundColor;
+            info.Icon.sprite = buttons[i].icon;
+            info.Icon.color = buttons[i].icon_Color;
+            info.IconBackground.color = buttons[i].icon_BackgroundColor;
+            info.Background.color = buttons[i].backgroundColor;
 
             // Stores the action type so later updates can find this button by it.
-            prfb.buttonType = (Items)i;
-            prfb.Title.text = GetButtonTitle((Items)i);
-            prfb.Description.text = GetButtonDesc((Items)i);
-            instances.Add(prfb);
+            info.buttonType = (Items)i;
+            info.Title.text = GetButtonTitle((Items)i);
+            info.Description.text = GetButtonDesc((Items)i);
+            instances.Add(info);
         }
     }
 
