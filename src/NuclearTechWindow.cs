@@ -44,7 +44,7 @@ public class NuclearTechWindow : MonoBehaviour
     /// <summary>
     /// Index into the port storage and ship item list for the fuel shown in this window.
     /// </summary>
-    private int currentFuel = 3;
+    private int currentFuel = (int)Porto.stackItem.Nuclear;
 
     private float gearSpeed = 30;
 
