@@ -71,19 +71,19 @@ public class InputOutputWindow : MonoBehaviour
             GameObject uiInstance = GameObject.Instantiate(uiPrefab, Container);
             UI_InputOutputItemlistPrefab uiInputOutput = uiInstance.GetComponent<UI_InputOutputItemlistPrefab>();
 
-            PObject_Base obj = itemBase.GetInputByIndex(i);
-            SO_Build item = obj.build as SO_Build;
+            PObject_Base connected = itemBase.GetInputByIndex(i);
+            SO_Build item = connected.build as SO_Build;
             uiInputOutput.Icon.sprite = item.Icon;
             uiInputOutput.Title.text = item.GetName();
             uiInputOutput.Description.text = outputTranslations[lang, 2];
             uiInputOutput.Background.color = mainColor;
             uiInputOutput.Title.color = mainColor;
-            // uiInstance and obj are declared inside the loop, so each listener captures its own
-            // row and connection.
+            // uiInstance and connected are declared inside the loop, so each listener captures its
+            // own row and connection.
             uiInputOutput.GetComponent<Button>().onClick.AddListener(() =>
             {
                 GameManagerClasses.PlayButtonSound();
-                Disconnect(uiInstance, itemBase, obj as GenericEnergyTechnology);
+                Disconnect(uiInstance, itemBase, connected as GenericEnergyTechnology);
                 // Once a slot frees up, the add button comes back.
                 addConnectionButton.SetActive(itemBase.GetAvaliableInputCount() > 0);
             });
@@ -107,13 +107,13 @@ public class InputOutputWindow : MonoBehaviour
     /// <summary>
     /// The link is broken from both ends so neither building still lists the other.
     /// </summary>
-    public void Disconnect(GameObject uiInstance, GenericEnergyTechnology b0, GenericEnergyTechnology b1)
+    public void Disconnect(GameObject uiInstance, GenericEnergyTechnology building, GenericEnergyTechnology connected)
     {
         Destroy(uiInstance);
-        b0.BreakConnection(b1);
-        b1.BreakConnection(b0);
+        building.BreakConnection(connected);
+        connected.BreakConnection(building);
 
-        Debug.Log("Disconnected [" + b0.name + "] FROM [" + b1.name + "]");
+        Debug.Log("Disconnected [" + building.name + "] FROM [" + connected.name + "]");
     }
 
     private void InitializeInputList(GenericEnergyTechnology itemBase)
@@ -124,8 +124,8 @@ public class InputOutputWindow : MonoBehaviour
             GameObject uiInstance = GameObject.Instantiate(uiPrefab, Container);
             UI_InputOutputItemlistPrefab uiInputOutput = uiInstance.GetComponent<UI_InputOutputItemlistPrefab>();
 
-            PObject_Base obj = itemBase.GetOutputByIndex(i);
-            SO_Build item = obj.build as SO_Build;
+            PObject_Base connected = itemBase.GetOutputByIndex(i);
+            SO_Build item = connected.build as SO_Build;
             uiInputOutput.Icon.sprite = item.Icon;
             uiInputOutput.Title.text = item.GetName();
             uiInputOutput.Description.text = inputTranslations[lang, 2];
@@ -134,7 +134,7 @@ public class InputOutputWindow : MonoBehaviour
             uiInputOutput.GetComponent<Button>().onClick.AddListener(() =>
             {
                 GameManagerClasses.PlayButtonSound();
-                Disconnect(uiInstance, itemBase, obj as GenericEnergyTechnology);
+                Disconnect(uiInstance, itemBase, connected as GenericEnergyTechnology);
                 addConnectionButton.SetActive(itemBase.GetAvaliableOutputCount() > 0);
             });
         }
