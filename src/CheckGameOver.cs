@@ -74,8 +74,7 @@ public class CheckGameOver : MonoBehaviour
             // The count is read once before unloading starts, so the loop bound stays fixed.
             for (int i = 0, j = SceneManager.sceneCount; i < j; i++)
             {
-                Scene curr = SceneManager.GetSceneAt(i);
-                SceneManager.UnloadSceneAsync(curr);
+                SceneManager.UnloadSceneAsync(SceneManager.GetSceneAt(i));
             }
 
             GameManagerClasses.ResetStaticVar();
@@ -110,9 +109,9 @@ public class CheckGameOver : MonoBehaviour
             {
                 // Exactly two central buildings are expected; a third overflows the array and
                 // fewer leave a null, and either throws into the catch, skipping the game-over.
-                ElectricCentral[] CompA = new ElectricCentral[2];
+                ElectricCentral[] centrals = new ElectricCentral[2];
 
-                int indexOfComp = 0;
+                int centralCount = 0;
 
                 int numGenTotal = 0;
                 int numTecTotal = 0;
@@ -129,14 +128,14 @@ public class CheckGameOver : MonoBehaviour
                     }
                     else if (GameManager.GameBuildings[i].GetType() == typeof(ElectricCentral))
                     {
-                        CompA[indexOfComp] = (ElectricCentral)GameManager.GameBuildings[i];
+                        centrals[centralCount] = (ElectricCentral)GameManager.GameBuildings[i];
 
-                        indexOfComp++;
+                        centralCount++;
                     }
                 }
 
                 // Spare energy in both centrals counts toward the threshold along with money.
-                float TotalEnergy = CompA[0].GetExtraEnergy() + CompA[1].GetExtraEnergy() + GameManager.Money;
+                float TotalEnergy = centrals[0].GetExtraEnergy() + centrals[1].GetExtraEnergy() + GameManager.Money;
 
                 // Without technology buildings the bar is 15000; without producers it is 3000.
                 if (numTecTotal == 0 && TotalEnergy < 15000f)
