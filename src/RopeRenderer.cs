@@ -43,14 +43,14 @@ public class RopeRenderer : MonoBehaviour
                                                       direction.z * nodeDistance);
 
             // ajustando altura do node para nao ficar enterrado no terreno
-            var hit = Physics.RaycastAll(node.transform.position + Vector3.up * 500, Vector3.down);
-            if(hit!= null)
+            var hits = Physics.RaycastAll(node.transform.position + Vector3.up * 500, Vector3.down);
+            if(hits!= null)
             {
-                for (int z = 0; z < hit.Length; z++)
+                for (int z = 0; z < hits.Length; z++)
                 {
-                    if(hit[z].transform.CompareTag("Terrain"))
+                    if(hits[z].transform.CompareTag("Terrain"))
                     {
-                        node.transform.position = hit[z].point + Vector3.up * 2;
+                        node.transform.position = hits[z].point + Vector3.up * 2;
                         break;
                     }
                 }
@@ -148,15 +148,15 @@ public class RopeRenderer : MonoBehaviour
     /// </summary>
     public void ignoreCollisionWithAllExceptTag(string tag)//usado pra n collidir o node com o player e atrapalhar a fisica
     {
-        var cols = FindObjectsOfType<Collider>();
-        var collider = transform.GetComponentsInChildren<Collider>();
-        for (int i = 0; i < cols.Length; i++)
+        var sceneColliders = FindObjectsOfType<Collider>();
+        var ropeColliders = transform.GetComponentsInChildren<Collider>();
+        for (int i = 0; i < sceneColliders.Length; i++)
         {
-            for (int j = 0; j < collider.Length; j++)
+            for (int j = 0; j < ropeColliders.Length; j++)
             {
-                if (cols[i].tag != tag)
+                if (sceneColliders[i].tag != tag)
                 {
-                    Physics.IgnoreCollision(cols[i],collider[j]);
+                    Physics.IgnoreCollision(sceneColliders[i],ropeColliders[j]);
                 }
             }
         }
