@@ -25,7 +25,7 @@ public class CameraWallPass : MonoBehaviour
     Transform cam;
     Vector3 camDest;
 
-    bool hit00;
+    bool hitWall;
 
     void Start()
     {
@@ -78,7 +78,7 @@ public class CameraWallPass : MonoBehaviour
 
         if (!float.IsInfinity(currentDist))
         {
-            hit00 = true;
+            hitWall = true;
             // Example: hit at 10 with distanceFromWall 1 and pivot local z 2 gives camDest.z = (9
             // - 2) * -1 = -7.
             currentHitDistance = currentDist - distanceFromWall;
@@ -94,7 +94,7 @@ public class CameraWallPass : MonoBehaviour
         }
         else
         {
-            hit00 = false;
+            hitWall = false;
             // With nothing hit the camera goes to maxDistance minus the wall gap.
             currentHitDistance = maxDistance - distanceFromWall;
 
@@ -129,7 +129,7 @@ public class CameraWallPass : MonoBehaviour
 
         // On a hit the camera jumps at once so it never passes into terrain; when clear it eases
         // back at movementSmoothness.
-        if (hit00)
+        if (hitWall)
             cam.transform.localPosition = camDest;
         else
             cam.transform.localPosition = Vector3.Lerp(cam.transform.localPosition, camDest, Time.deltaTime * movementSmoothness);
