@@ -18,7 +18,7 @@ public class SO_UI_Research : MonoBehaviour
 	/// </summary>
 	void Start()
 	{
-		Instantiate();
+		CreateButtons();
 	}
 
 	void Update()
@@ -69,7 +69,7 @@ public class SO_UI_Research : MonoBehaviour
 	/// Prices grow fourfold per building in array order: 80, 320, 1280, and so on, with auto-repair
 	/// at half of that.
 	/// </summary>
-	void Instantiate()
+	void CreateButtons()
 	{
 		items = new SO_UI_Item[buildings.Length];
 		repairItems = new SO_UI_Item[buildings.Length];
