@@ -35,14 +35,13 @@ public class Helicoptero : MonoBehaviour
 
 
         float targetPosY = transform.position.y + 100;
-        // Despite the name, this holds the current height, which rises 10 units per second until
-        // it is 100 above the start.
-        float speedY = transform.position.y;
+        // The current height rises 10 units per second until it is 100 above the start.
+        float posY = transform.position.y;
 
-        while (speedY < targetPosY)
+        while (posY < targetPosY)
         {
-            transform.position = new Vector3(transform.position.x, speedY, transform.position.z);
-            speedY += Time.deltaTime * 10;
+            transform.position = new Vector3(transform.position.x, posY, transform.position.z);
+            posY += Time.deltaTime * 10;
             yield return null;
         }
 
