@@ -34,13 +34,12 @@ public class Heliporto : PObject_Base
         SaveGameManager.SafeToSaveGame = false;
 
         tapOnObject.LockTapDetection();
-        var bc = FindObjectOfType<PurchaseField>();
-        bc.enabled = false;
+        var purchaseField = FindObjectOfType<PurchaseField>();
+        purchaseField.enabled = false;
         helicoptero.Decola();
         var helisound = helicoptero.gameObject.AddComponent<AudioSource>();
 
-        System.DateTime time = System.DateTime.Now;
-        Random.InitState(time.Millisecond);
+        Random.InitState(System.DateTime.Now.Millisecond);
         helisound.clip = Resources.Load<AudioClip>("SFX/Helicoptero/decola");
 
         helisound.loop = false;
@@ -58,7 +57,7 @@ public class Heliporto : PObject_Base
         while (GameManager.loadGame.IsLoading())
             yield return null;
 
-        bc.enabled = true;
+        purchaseField.enabled = true;
         // After the map load, the heliport of the new map is looked up, since the one that started
         // the trip may belong to the old map and stay in the scene, hidden.
         var helicopter = System.Array.Find(FindObjectsOfType<Heliporto>(), h => h.CurrentActiveObject()).helicoptero;
