@@ -22,7 +22,7 @@ public class Bezier : MonoBehaviour
         lineRenderer.sortingLayerID = layerOrder;
         // Needs 3n+1 points for n curves; e.g. 7 points give 2 curves, and leftover points are
         // ignored (6 points give 1).
-        curveCount = (int)(controlPoints.Length - 1) / 3;
+        curveCount = (controlPoints.Length - 1) / 3;
     }
 
     private void Update()
@@ -44,11 +44,11 @@ public class Bezier : MonoBehaviour
             {
                 float t = i / (float)SEGMENT_COUNT;
                 int nodeIndex = j * 3;
-                Vector3 pixel = CalculateCubicBezierPoint(t, controlPoints[nodeIndex].position, controlPoints[nodeIndex + 1].position, controlPoints[nodeIndex + 2].position, controlPoints[nodeIndex + 3].position);
+                Vector3 point = CalculateCubicBezierPoint(t, controlPoints[nodeIndex].position, controlPoints[nodeIndex + 1].position, controlPoints[nodeIndex + 2].position, controlPoints[nodeIndex + 3].position);
                 // Growing positionCount one point at a time leaves the line exactly as long as the
                 // points written so far.
                 lineRenderer.positionCount = ((j * SEGMENT_COUNT) + i);
-                lineRenderer.SetPosition((j * SEGMENT_COUNT) + (i - 1), pixel);
+                lineRenderer.SetPosition((j * SEGMENT_COUNT) + (i - 1), point);
             }
         }
     }
@@ -67,10 +67,10 @@ public class Bezier : MonoBehaviour
         {
             for (int i = 1; i <= SEGMENT_COUNT; i++)
             {
-                float t = i / (float)SEGMENT_COUNT;
+                float t = i / SEGMENT_COUNT;
                 int nodeIndex = j * 3;
-                Vector3 pixel = CalculateCubicBezierPoint(t, pos[nodeIndex], pos[nodeIndex + 1], pos[nodeIndex + 2], pos[nodeIndex + 3]);
-                positions[j * (int)SEGMENT_COUNT + (i - 1)] = pixel;
+                Vector3 point = CalculateCubicBezierPoint(t, pos[nodeIndex], pos[nodeIndex + 1], pos[nodeIndex + 2], pos[nodeIndex + 3]);
+                positions[j * (int)SEGMENT_COUNT + (i - 1)] = point;
             }
         }
         return positions;
