@@ -30,7 +30,7 @@ public class SO_Build : SO_Base
 
         // Starts as a single space so the appended sentence is separated from the base
         // description.
-        string newLine = " ";
+        string extraText = " ";
 		string s = "s";
         string value = "<color=red><b>"+GameManagerClasses.FormatCurrency(GameManager.GetProductionPerSecond(EnergyType,Level)) + "</b></color>";
 
@@ -44,14 +44,14 @@ public class SO_Build : SO_Base
             
 			// Any language other than Portuguese or Spanish falls through to the Chinese text.
 			if(GameManager.language == SystemLanguage.Portuguese)
-				newLine += "Vende automaticamente " + value + " unidade" + s + " de energia por segundo. ";
+				extraText += "Vende automaticamente " + value + " unidade" + s + " de energia por segundo. ";
 			else if(GameManager.language == SystemLanguage.Spanish)
-				newLine += "Vende automáticamente " + value + " unidade" + s + " de energía por segundo. ";
-			else newLine += "自动销售 " + value + " 单位" + s + "的能量/秒. ";
+				extraText += "Vende automáticamente " + value + " unidade" + s + " de energía por segundo. ";
+			else extraText += "自动销售 " + value + " 单位" + s + "的能量/秒. ";
 
 			// The electric central returns here, so its check in the combined branch below is
 			// never reached.
-			return base.GetDescription() + newLine + GameManagerClasses.GenerateCapacityDescription(EnergyType);
+			return base.GetDescription() + extraText + GameManagerClasses.GenerateCapacityDescription(EnergyType);
 		}
         
 		// Transformators and electric centrals state a supported throughput, research centers
@@ -62,19 +62,19 @@ public class SO_Build : SO_Base
 			if(EnergyType != GameManager.EnergyType.ResearchCenter)
 			{
 				if(GameManager.language == SystemLanguage.Portuguese)
-					newLine += "Suporta " + value + " unidade" + s + " de energia por segundo. ";
+					extraText += "Suporta " + value + " unidade" + s + " de energia por segundo. ";
 				else if(GameManager.language == SystemLanguage.Spanish)
-					newLine += "Soporta " + value + " unidade" + s + " de energía por segundo. ";
-				else newLine += "支持 " + value + " 单位" + s + "的能量/秒. ";
+					extraText += "Soporta " + value + " unidade" + s + " de energía por segundo. ";
+				else extraText += "支持 " + value + " 单位" + s + "的能量/秒. ";
 			}
 			//Research Center
 			else
 			{
 				if(GameManager.language == SystemLanguage.Portuguese)
-					newLine += "Produz " + value + " ponto" + s + " de pesquisa por segundo. ";
+					extraText += "Produz " + value + " ponto" + s + " de pesquisa por segundo. ";
 				else if(GameManager.language == SystemLanguage.Spanish)
-					newLine += "Produce " + value + " punto" + s + " de investigación por segundo. ";
-				else newLine += "产生" + value + " 研究点" + s + "/秒. ";
+					extraText += "Produce " + value + " punto" + s + " de investigación por segundo. ";
+				else extraText += "产生" + value + " 研究点" + s + "/秒. ";
 			}
 		}
 		//All other energy producers
@@ -84,19 +84,19 @@ public class SO_Build : SO_Base
 			if(EnergyType == GameManager.EnergyType.Eolic)
 			{
 				if(GameManager.language == SystemLanguage.Portuguese)
-					newLine += "Produz " + value + " unidade" + s + " de energia por segundo com ventos a 50 KM/H. ";
+					extraText += "Produz " + value + " unidade" + s + " de energia por segundo com ventos a 50 KM/H. ";
 				else if(GameManager.language == SystemLanguage.Spanish)
-					newLine += "Produce " + value + " unidade" + s + " de energía por segundo con vientos a 50 KM/H. ";
-				else newLine += "产生 " + value + " 单位" + s + "的能量/秒，风速为 50 KM/H. ";
+					extraText += "Produce " + value + " unidade" + s + " de energía por segundo con vientos a 50 KM/H. ";
+				else extraText += "产生 " + value + " 单位" + s + "的能量/秒，风速为 50 KM/H. ";
 			}
 			else if(GameManager.language == SystemLanguage.Portuguese)
-				newLine += "Produz " + value + " unidade" + s + " de energia por segundo. ";
+				extraText += "Produz " + value + " unidade" + s + " de energia por segundo. ";
 			else if(GameManager.language == SystemLanguage.Spanish)
-				newLine += "Produce " + value + " unidade" + s + " de energía por segundo. ";
-			else newLine += "产生 " + value + " 单位" + s + "的能量/秒. ";
+				extraText += "Produce " + value + " unidade" + s + " de energía por segundo. ";
+			else extraText += "产生 " + value + " 单位" + s + "的能量/秒. ";
 		}
 
-		return base.GetDescription() + newLine + GameManagerClasses.GenerateCapacityDescription(EnergyType);
+		return base.GetDescription() + extraText + GameManagerClasses.GenerateCapacityDescription(EnergyType);
 	}
 
 	public override void OnPurchase()
