@@ -22,7 +22,7 @@ public class CameraTouchControl : MonoBehaviour
     Transform rot;
     Rigidbody movementRb;
 
-    Vector2 mouseDelta;
+    Vector2 lastMousePosition;
     CameraWallPass camWallPass;
 
     [Header("Zoom")]
@@ -58,28 +58,28 @@ public class CameraTouchControl : MonoBehaviour
                 // is half of moveSpeed, at 150 or more the full value.
                 float moveSpeedModf = moveSpeed * (Mathf.Clamp(camWallPass.maxDistance, 20, 150) / 150f);
 
-                Vector3 move2 = new Vector3(-(Input.GetTouch(0).deltaPosition.x) * moveSpeedModf, 0f, -(Input.GetTouch(0).deltaPosition.y) * moveSpeedModf);
-                move2 = rot.TransformDirection(move2);
+                Vector3 move = new Vector3(-(Input.GetTouch(0).deltaPosition.x) * moveSpeedModf, 0f, -(Input.GetTouch(0).deltaPosition.y) * moveSpeedModf);
+                move = rot.TransformDirection(move);
 
                 // Velocity is set directly each physics step, so the added force only adds to the
                 // next step.
-                movementRb.velocity = move2;
-                movementRb.AddForce(move2 * 4f);
+                movementRb.velocity = move;
+                movementRb.AddForce(move * 4f);
             }
         }
 
         if (Input.GetKey(KeyCode.Mouse0) && Application.isEditor)
         {
-            // mouseDelta holds the mouse position from the previous FixedUpdate, making this the
-            // per-step drag in the editor.
-            Vector2 EndDrag = (Vector2)Input.mousePosition - this.mouseDelta;
+            // lastMousePosition holds the mouse position from the previous FixedUpdate, making
+            // this the per-step drag in the editor.
+            Vector2 drag = (Vector2)Input.mousePosition - this.lastMousePosition;
             float moveSpeedModf = moveSpeed * (Mathf.Clamp(camWallPass.maxDistance, 20, 150) / 150f);
 
-            Vector3 move2 = new Vector3(-EndDrag.x * moveSpeedModf, 0f, -EndDrag.y * moveSpeedModf);
-            move2 = rot.TransformDirection(move2);
+            Vector3 move = new Vector3(-drag.x * moveSpeedModf, 0f, -drag.y * moveSpeedModf);
+            move = rot.TransformDirection(move);
 
-            movementRb.velocity = move2;
-            movementRb.AddForce(move2 * 4f);
+            movementRb.velocity = move;
+            movementRb.AddForce(move * 4f);
         }
     }
 
@@ -102,8 +102,8 @@ public class CameraTouchControl : MonoBehaviour
 
         if (Input.GetKey(KeyCode.Mouse1) && Application.isEditor)
         {
-            Vector2 EndDrag = (Vector2)Input.mousePosition - this.mouseDelta;
-            Vector3 rotate = new Vector3(-(EndDrag.y) * rotationSpeed, (EndDrag.x) * rotationSpeed, 0);
+            Vector2 drag = (Vector2)Input.mousePosition - this.lastMousePosition;
+            Vector3 rotate = new Vector3(-(drag.y) * rotationSpeed, (drag.x) * rotationSpeed, 0);
             rotate = rotate + rot.eulerAngles;
             rotate.x = (rotate.x <= 180) ? rotate.x : -(360 - rotate.x);
             rotate.x = Mathf.Clamp(rotate.x, -80, 0);
@@ -163,7 +163,7 @@ public class CameraTouchControl : MonoBehaviour
         }
 
         // Recorded after movement so the next step's editor drag is measured from here.
-        mouseDelta = (Vector2)Input.mousePosition;
+        lastMousePosition = (Vector2)Input.mousePosition;
     }
 
     public void ChangeMode()
