@@ -211,14 +211,12 @@ public class Chuva : MonoBehaviour
         _as.minDistance = 800;
         _as.maxDistance = 10000;
 
-        System.DateTime d = System.DateTime.Now;
-        UnityEngine.Random.InitState(d.Millisecond);
+        UnityEngine.Random.InitState(System.DateTime.Now.Millisecond);
         _as.clip = Relampagos[UnityEngine.Random.Range(0, Relampagos.Length)];
 
         if (!relampago)
         {
-            System.DateTime e = System.DateTime.Now;
-            UnityEngine.Random.InitState(e.Millisecond);
+            UnityEngine.Random.InitState(System.DateTime.Now.Millisecond);
             Light_Trovao.transform.position = new Vector3(UnityEngine.Random.Range(0, 1000), Light_Trovao.transform.position.y, UnityEngine.Random.Range(0, 1000));
             Light_Trovao.SetActive(true);
 
