@@ -61,19 +61,19 @@ public class Chuva : MonoBehaviour
 
     IEnumerator chuva()
     {
-        float vollimit = 0.5f;
+        float ambientLimit = 0.5f;
         if (forte)
         {
-            vollimit = 0.5f;
+            ambientLimit = 0.5f;
         }
 
-        float startVol = RenderSettings.ambientIntensity;
+        float ambient = RenderSettings.ambientIntensity;
         // Ambient intensity falls by 1/20 per second to 0.5; from 1 this takes about 10 seconds.
         // It is not restored when rain ends.
-        while (startVol > vollimit)
+        while (ambient > ambientLimit)
         {
-            RenderSettings.ambientIntensity = startVol;
-            startVol -= Time.deltaTime / 20.0f;
+            RenderSettings.ambientIntensity = ambient;
+            ambient -= Time.deltaTime / 20.0f;
             yield return null;
         }
         
@@ -100,13 +100,13 @@ public class Chuva : MonoBehaviour
         // Reseeds Unity's shared random state from the clock millisecond, which affects every
         // other user of UnityEngine.Random.
         UnityEngine.Random.InitState(System.DateTime.Now.Millisecond);
-        float randomVollimit = UnityEngine.Random.Range(500f, 750f);
+        float targetRate = UnityEngine.Random.Range(500f, 750f);
 
-        Debug.Log("Intencidade da chuva: " + randomVollimit);
+        Debug.Log("Intencidade da chuva: " + targetRate);
 
         float currRate = 0;
         // Emission rises 50 per second, so reaching 500-750 takes 10-15 seconds.
-        while (currRate < randomVollimit)
+        while (currRate < targetRate)
         {
             emission.rate = currRate;
 
@@ -116,7 +116,7 @@ public class Chuva : MonoBehaviour
 
         // The end coroutine waits until iniciaChuva is cleared, then fades sound and emission back
         // to zero.
-        StartCoroutine(FimDaChuva(_as, randomVollimit, emission));
+        StartCoroutine(FimDaChuva(_as, targetRate, emission));
     }
 
     public IEnumerator FimDaChuva(AudioSource source, float intensidadeChuva, ParticleSystem.EmissionModule emission)
