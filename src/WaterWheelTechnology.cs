@@ -263,13 +263,13 @@ public class WaterWheelTechnology: GenericEnergyProducer
         // The lambdas capture index, so every read moves the returned position forward.
         Func<Vector3> lerVector3 = () =>
         {
-            float b1 = BitConverter.ToSingle(array, index);
+            float x = BitConverter.ToSingle(array, index);
             index += 4;
-            float b2 = BitConverter.ToSingle(array, index);
+            float y = BitConverter.ToSingle(array, index);
             index += 4;
-            float b3 = BitConverter.ToSingle(array, index);
+            float z = BitConverter.ToSingle(array, index);
             index += 4;
-            return new Vector3(b1, b2, b3);
+            return new Vector3(x, y, z);
         };
         Action<LineRenderer> serializarLineRenderer = (LineRenderer lr) =>
         {
