@@ -31,13 +31,13 @@ public class WaterWheelTechnology: GenericEnergyProducer
     /// </summary>
     IEnumerator SmoothPlace()
     {
-        Vector3 ray = defaultPos;
+        Vector3 origin = defaultPos;
         // Both searches start 500 units up so the cast clears any geometry above the wheel.
-        ray.y += 500;
+        origin.y += 500;
         RaycastHit hit;
         while (true)
         {
-            if(Physics.SphereCast(new Ray(ray, Vector3.down), 0.5f, out hit) && hit.transform.CompareTag("Terrain"))
+            if(Physics.SphereCast(new Ray(origin, Vector3.down), 0.5f, out hit) && hit.transform.CompareTag("Terrain"))
             {
                 connectionBox.position = hit.point;
                 connectionBoxWorldDefPos = hit.point;
@@ -48,7 +48,7 @@ public class WaterWheelTechnology: GenericEnergyProducer
                 break;
             }
 
-            ray.x += 5;
+            origin.x += 5;
             yield return null;
         }
 
@@ -57,11 +57,11 @@ public class WaterWheelTechnology: GenericEnergyProducer
         // The right rope reuses the hit from the first search, the same point as the connection
         // box.
         rope2.SetPosition(1, hit.point);
-        ray = defaultPos;
-        ray.y += 500;
+        origin = defaultPos;
+        origin.y += 500;
         while (true)
         {
-            if (Physics.SphereCast(new Ray(ray, Vector3.down), 0.5f, out hit) && hit.transform.CompareTag("Terrain"))
+            if (Physics.SphereCast(new Ray(origin, Vector3.down), 0.5f, out hit) && hit.transform.CompareTag("Terrain"))
             {
                 rope1.positionCount = 2;
                 rope1.SetPosition(0, leftRopeOutput.position);
@@ -69,7 +69,7 @@ public class WaterWheelTechnology: GenericEnergyProducer
                 break;
             }
 
-            ray.x -= 5;
+            origin.x -= 5;
             yield return null;
         }
 
