@@ -39,7 +39,7 @@ public class TutorialBalloon : MonoBehaviour
     public bool lockBackgroundTap = true;
     public Button.ButtonClickedEvent onStart;
     public Button.ButtonClickedEvent onEnd;
-    Button tmpBtn;
+    Button forceButtonCopy;
     Button[] cloneBtn;
 
     void Awake()
@@ -116,23 +116,23 @@ public class TutorialBalloon : MonoBehaviour
         {
             // An invisible copy is laid over forceButton and kept at its position in Update, so
             // the tutorial sees the click before forwarding it to the real button.
-            tmpBtn = CloneButton(forceButton);
-            tmpBtn.onClick.AddListener(() =>
+            forceButtonCopy = CloneButton(forceButton);
+            forceButtonCopy.onClick.AddListener(() =>
             {
                 if (checkSucessPlace == true)
                 {
-                    // If no SO_UI_Root has ThisWindowIndex 0, keys ends at uis.Length and the
+                    // If no SO_UI_Root has ThisWindowIndex 0, rootIndex ends at uis.Length and the
                     // lookup below throws.
-                    var uis = FindObjectsOfType<SO_UI_Root>(); int keys = 0;
-                    for (; keys < uis.Length; keys++)
+                    var uis = FindObjectsOfType<SO_UI_Root>(); int rootIndex = 0;
+                    for (; rootIndex < uis.Length; rootIndex++)
                     {
-                        if (uis[keys].ThisWindowIndex == 0)
+                        if (uis[rootIndex].ThisWindowIndex == 0)
                             break;
                     }
                     // The real button runs first so IsPurchasing reflects the result of this
                     // click; the balloon only advances once the purchase has finished.
                     forceButton.onClick.Invoke();
-                    if (uis[keys].IsPurchasing() == false)
+                    if (uis[rootIndex].IsPurchasing() == false)
                     {
                         NextBalloon();
                     }
@@ -169,7 +169,7 @@ public class TutorialBalloon : MonoBehaviour
 
     void NextBalloon()
     {
-        if (tmpBtn != null) Destroy(tmpBtn.gameObject);
+        if (forceButtonCopy != null) Destroy(forceButtonCopy.gameObject);
         // Restores the background blocker that Start switched off when lockBackgroundTap was
         // false.
         if (lockBackgroundTap == false) FindObjectOfType<Tutorial>().GetComponent<Image>().enabled = true;
@@ -204,9 +204,9 @@ public class TutorialBalloon : MonoBehaviour
             else
                 transform.position = Camera.main.WorldToScreenPoint(trackObject.position);
         }
-        if(tmpBtn != null)
+        if(forceButtonCopy != null)
         {
-            tmpBtn.transform.position = forceButton.transform.position;
+            forceButtonCopy.transform.position = forceButton.transform.position;
         }
         if(button != null && button.interactable == false)
         {
