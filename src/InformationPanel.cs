@@ -98,16 +98,16 @@ public class InformationPanel : MonoBehaviour
         totalTimeIngameValue.text = instance.GetTimeInGame();
 
         // Any language other than Portuguese or Spanish falls back to index 2, the Chinese row.
-        int l = 2;
+        int lang = 2;
         if (GameManager.language == SystemLanguage.Portuguese)
         {
-            l = 0;
+            lang = 0;
             buildDateTitle.text = "Data de construção";
             totalTimeIngameTitle.text = "Tempo no jogo";
         }
         else if (GameManager.language == SystemLanguage.Spanish)
         {
-            l = 1;
+            lang = 1;
             buildDateTitle.text = "fecha de construcción";
             totalTimeIngameTitle.text = "Tiempo en juego";
         }
@@ -117,7 +117,7 @@ public class InformationPanel : MonoBehaviour
             totalTimeIngameTitle.text = "游戏时间";
         }
 
-        InstantiateInfo(l);
+        InstantiateInfo(lang);
     }
 
     /// <summary>
@@ -177,9 +177,9 @@ public class InformationPanel : MonoBehaviour
 
     void InstantiateUI(Color iconColor, Color imgBkgColor, Sprite icon, string title, Func<float> action)
     {
-        GameObject instance = Instantiate(infoPrefab, container);
+        GameObject row = Instantiate(infoPrefab, container);
 
-        updateData.Add(new UpdateUiData(new UiData(instance.GetComponent<HomeWindow_UIPrefabInfo>(), imgBkgColor, iconColor, icon, title), action));
+        updateData.Add(new UpdateUiData(new UiData(row.GetComponent<HomeWindow_UIPrefabInfo>(), imgBkgColor, iconColor, icon, title), action));
     }
 
     void Start()
