@@ -37,15 +37,15 @@ public class TopWindowMenu : MonoBehaviour
     private int currentWindowIndex = 0;
     public Transform windowContainer;
     private bool canSwitchWindow = true;
-    private RectTransform wc;
+    private RectTransform containerRect;
     private HorizontalLayoutGroup hLayout;
     private HorizontalLayoutGroup windowHLayout;
     private GameObject[] DestroyOnClose;
 
     public void ActivateWindows(bool[] ActiveWindows)
     {
-        wc = windowContainer.GetComponent<RectTransform>();
-        wc.anchoredPosition = new Vector3(0f, wc.anchoredPosition.y);
+        containerRect = windowContainer.GetComponent<RectTransform>();
+        containerRect.anchoredPosition = new Vector3(0f, containerRect.anchoredPosition.y);
 
         currentWindowIndex = 0;
         //Leio quais janelas serão usadas e oculto as restantes, além de atualizar a quantidade de abas e a janela ativa
@@ -199,7 +199,7 @@ public class TopWindowMenu : MonoBehaviour
 
             while (t <= 1f)
             {
-                wc.anchoredPosition = new Vector2(Mathf.Lerp(wc.anchoredPosition.x, target, t), wc.anchoredPosition.y);
+                containerRect.anchoredPosition = new Vector2(Mathf.Lerp(containerRect.anchoredPosition.x, target, t), containerRect.anchoredPosition.y);
 
                 yield return null;
 
@@ -207,7 +207,7 @@ public class TopWindowMenu : MonoBehaviour
 
             }
 
-            wc.anchoredPosition = new Vector3(target, wc.anchoredPosition.y);
+            containerRect.anchoredPosition = new Vector3(target, containerRect.anchoredPosition.y);
         }
 
         canSwitchWindow = true;
