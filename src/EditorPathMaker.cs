@@ -59,7 +59,7 @@ public class EditorPathMaker : MonoBehaviour
             }
         }
 
-        // pathRoot is never assigned in the code shown, so it must be set before gizmos draw or
+        // pathRoot is never assigned in this class, so it must be set before gizmos draw or
         // this loop throws.
         for (int i = 0; i < pathRoot.childCount; i++)
         {
