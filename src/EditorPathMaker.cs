@@ -153,7 +153,7 @@ public class EditorPathMaker : MonoBehaviour
     /// <param name="fileName">Path file to be loaded</param>
     public static PathData LoadPathFile(string fileName)
     {
-        var fl = new PathData();
+        var pathData = new PathData();
 
         // The file is read as a TextAsset, so its name needs an extension Unity imports as text,
         // such as .bytes.
@@ -165,24 +165,24 @@ public class EditorPathMaker : MonoBehaviour
         // The header is read in the same order SaveToFile writes it: 4-byte count, then 1-byte
         // loop flag.
         int length = BitConverter.ToInt32(file, index); index += 4;
-        fl.loop = BitConverter.ToBoolean(file, index); index += 1;
+        pathData.loop = BitConverter.ToBoolean(file, index); index += 1;
 
 
         // Count is in floats, so 30 floats give 10 points.
-        fl.data = new Vector3[length / 3];
+        pathData.data = new Vector3[length / 3];
         int l = 0;
         for (int i = 0; i < length; i += 3)
         {
-            fl.data[l] = new Vector3(0, 0, 0);
-            fl.data[l].x = BitConverter.ToSingle(file, index); index += 4;
-            fl.data[l].y = BitConverter.ToSingle(file, index); index += 4;
-            fl.data[l].z = BitConverter.ToSingle(file, index); index += 4;
+            pathData.data[l] = new Vector3(0, 0, 0);
+            pathData.data[l].x = BitConverter.ToSingle(file, index); index += 4;
+            pathData.data[l].y = BitConverter.ToSingle(file, index); index += 4;
+            pathData.data[l].z = BitConverter.ToSingle(file, index); index += 4;
             l++;
         }
 
         Debug.Log("Sucessfuly loaded " + fileName);
 
-        return fl;
+        return pathData;
     }
 
     public class PathData
