@@ -1,14 +1,14 @@
 using System.Collections.Generic;
 using UnityEngine;
 
+/// <summary>
+/// Drives the river and dam water heights from rain and the dam level, and reads and writes
+/// that state for save files.
+/// </summary>
 public class RiverController : MonoBehaviour
 {
 
 
-    /// <summary>
-    /// Drives the river and dam water heights from rain and the dam level, and reads and writes
-    /// that state for save files.
-    /// </summary>
     public Transform aguaRio;
     public Transform aguaBarrada;
     [Header("Curso do rio")]
