@@ -54,13 +54,13 @@ public class PObject_Base : MonoBehaviour
     {
 
         // Elapsed time since construction, measured against the real clock rather than game time.
-        TimeSpan buildTime = DateTime.Now - buildDate;
+        TimeSpan elapsed = DateTime.Now - buildDate;
 
         // Minutes are shown only while under a day. For example 2 days 3 hours gives "2 d 3 h ",
         // and 0 days 0 hours 5 minutes gives "5 min".
-        return (buildTime.Days <= 0 ? String.Empty : buildTime.Days + " d ") +
-            (buildTime.Hours <= 0 ? String.Empty : buildTime.Hours + " h ") +
-            (buildTime.Days > 0 ? String.Empty : buildTime.Minutes + " min");
+        return (elapsed.Days <= 0 ? String.Empty : elapsed.Days + " d ") +
+            (elapsed.Hours <= 0 ? String.Empty : elapsed.Hours + " h ") +
+            (elapsed.Days > 0 ? String.Empty : elapsed.Minutes + " min");
 
     }
 
