@@ -824,15 +824,15 @@ public class GenericEnergyTechnology : PObject_Base
     /// </summary>
     public static GameObject ConnectCable(Transform x, Transform y, GameObject ConnectionPrefab, Material cableMaterial, MonoBehaviour instance)
     {
-        var tmp = new GameObject(cableID.ToString());
+        var cableObject = new GameObject(cableID.ToString());
 
         cableID++;
 
-        tmp.tag = "ElectricCable";
-        tmp.transform.position = x.position + Vector3.up * 5f;
+        cableObject.tag = "ElectricCable";
+        cableObject.transform.position = x.position + Vector3.up * 5f;
 
-        var cable = tmp.AddComponent<RopeRenderer>();
-        var line = tmp.GetComponent<LineRenderer>();
+        var cable = cableObject.AddComponent<RopeRenderer>();
+        var line = cableObject.GetComponent<LineRenderer>();
 
         line.widthMultiplier = .3f;
         line.material = cableMaterial;
@@ -845,8 +845,8 @@ public class GenericEnergyTechnology : PObject_Base
         cable.Init();
         cable.ignoreCollisionWithAllExceptTag("Terrain");
 
-        var childX = tmp.transform.GetChild(0);
-        var childY = tmp.transform.GetChild(tmp.transform.childCount - 1);
+        var childX = cableObject.transform.GetChild(0);
+        var childY = cableObject.transform.GetChild(cableObject.transform.childCount - 1);
 
         var ConnectionX = Instantiate(ConnectionPrefab, cable.transform);
         var ConnectionY = Instantiate(ConnectionPrefab, cable.transform);
@@ -870,7 +870,7 @@ public class GenericEnergyTechnology : PObject_Base
 
         instance.StartCoroutine(GameManagerClasses.WaitThenDo(5, () => cable.PermanentlyFreezeRope()));
 
-        return tmp;
+        return cableObject;
     }
 
     public override byte[] GetDataToSave()
