@@ -396,13 +396,13 @@ public class GenericEnergyTechnology : PObject_Base
         // point, truncated to an int.
         if (AutoRepairEnabled && unitDamage == .2f)
         {
-            float healtToRestore = 100 - Health;
-            if (healtToRestore >= 1)
+            float healthToRestore = 100 - Health;
+            if (healthToRestore >= 1)
             {
-                if (GameManager.Money >= healtToRestore)
+                if (GameManager.Money >= healthToRestore)
                 {
-                    Repair(healtToRestore);
-                    GameManagerClasses.RemoveMoney((int)healtToRestore);
+                    Repair(healthToRestore);
+                    GameManagerClasses.RemoveMoney((int)healthToRestore);
                 }
             }
         }
