@@ -490,9 +490,9 @@ public class GenericEnergyTechnology : PObject_Base
             // send energy
             if (EnergyReceived < 0)
             {
-                float aux = capacity - (EnergyReceived * -1);
+                float available = capacity - (EnergyReceived * -1);
                 EnergyReceived = 0;
-                SendEnergy(aux);
+                SendEnergy(available);
             }
             else
             {
@@ -515,15 +515,15 @@ public class GenericEnergyTechnology : PObject_Base
     /// </summary>
     protected virtual void SendEnergy(float amount)
     {
-        int number = OutputConnection.Length - GetAvaliableOutputCount();
+        int connectedCount = OutputConnection.Length - GetAvaliableOutputCount();
         // if cannot send to other building, receive it
-        if (number == 0)
+        if (connectedCount == 0)
         {
             ReceiveEnergy(amount);
             return;
         }
 
-        amount /= (number);
+        amount /= (connectedCount);
 
         for (int x = 0; x < OutputConnection.Length; x++) {
 
