@@ -609,7 +609,7 @@ public class GenericEnergyTechnology : PObject_Base
             return false;
         }
 
-        bool flag = false;
+        bool found = false;
         if (InputConnection != null)
         {
             for (int x = 0; x < InputConnection.Length; x++)
@@ -622,8 +622,8 @@ public class GenericEnergyTechnology : PObject_Base
                 }
                 else if (InputConnection[x] != null && InputConnection[x] != calledBy)
                 {
-                    flag = ((InputConnection[x] as GenericEnergyTechnology).IsAlreadyConnectedTo(obj, this));
-                    if (flag)
+                    found = ((InputConnection[x] as GenericEnergyTechnology).IsAlreadyConnectedTo(obj, this));
+                    if (found)
                         return true;
                 }
             }
@@ -639,8 +639,8 @@ public class GenericEnergyTechnology : PObject_Base
                 }
                 else if (OutputConnection[x] != null && OutputConnection[x] != calledBy)
                 {
-                    flag = ((OutputConnection[x] as GenericEnergyTechnology).IsAlreadyConnectedTo(obj, this));
-                    if (flag)
+                    found = ((OutputConnection[x] as GenericEnergyTechnology).IsAlreadyConnectedTo(obj, this));
+                    if (found)
                         return true;
                 }
             }
