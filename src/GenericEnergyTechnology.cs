@@ -922,12 +922,12 @@ public class GenericEnergyTechnology : PObject_Base
             tapOnObject = FindObjectOfType<TapOnObject>();
         }
 
-        Vector3 direction;
+        Vector3 scale;
 
-        bool isInput = System.BitConverter.ToBoolean(array, index);
+        bool sideSaved = System.BitConverter.ToBoolean(array, index);
         index += sizeof(System.Boolean);
 
-        if (isInput)
+        if (sideSaved)
         {
             // The array is rebuilt from the current connector count, so a save made with a
             // different number of connectors will not line up with the stored slot indices.
@@ -942,12 +942,12 @@ public class GenericEnergyTechnology : PObject_Base
                     int globalIndex = System.BitConverter.ToInt32(array, index);
                     index += sizeof(System.Int32);
 
-                    uint lenght = System.BitConverter.ToUInt32(array, index);
+                    uint cableId = System.BitConverter.ToUInt32(array, index);
                     index += sizeof(System.UInt32);
 
                     // Only the x scale was saved, so the connector is restored with a uniform
                     // scale; for example, a saved 0.8 becomes (0.8, 0.8, 0.8).
-                    direction.x = direction.y = direction.z = System.BitConverter.ToSingle(array, index);
+                    scale.x = scale.y = scale.z = System.BitConverter.ToSingle(array, index);
                     index += sizeof(System.Single);
 
                     InputConnection[inputIndex] = GameManager.GameBuildings[globalIndex];
@@ -956,16 +956,16 @@ public class GenericEnergyTechnology : PObject_Base
                         InputCables = new GameObject[InputConnection.Length];
                     }
 
-                    Debug.Log("InputCable id = " + lenght);
+                    Debug.Log("InputCable id = " + cableId);
 
                     // loadedCables must already be filled and indexed by cable id before this
                     // runs, otherwise this lookup throws.
-                    InputCables[inputIndex] = loadedCables[lenght];
+                    InputCables[inputIndex] = loadedCables[cableId];
 
-                    var InputCable = Instantiate(tapOnObject.ConnectionPrefab, InputCableConnector[inputIndex]);
-                    InputCable.transform.localPosition = Vector3.zero;
-                    InputCable.transform.localEulerAngles = Vector3.zero;
-                    InputCable.transform.localScale = direction;
+                    var inputPlug = Instantiate(tapOnObject.ConnectionPrefab, InputCableConnector[inputIndex]);
+                    inputPlug.transform.localPosition = Vector3.zero;
+                    inputPlug.transform.localEulerAngles = Vector3.zero;
+                    inputPlug.transform.localScale = scale;
 
                     Debug.Log("Connect Input");
 
@@ -974,10 +974,10 @@ public class GenericEnergyTechnology : PObject_Base
             }
         }
 
-        isInput = System.BitConverter.ToBoolean(array, index);
+        sideSaved = System.BitConverter.ToBoolean(array, index);
         index += sizeof(System.Boolean);
 
-        if (isInput)
+        if (sideSaved)
         {
             OutputConnection = new PObject_Base[OutputCableConnector.Length];
             for (int x = 0; x < OutputConnection.Length; x++)
@@ -990,10 +990,10 @@ public class GenericEnergyTechnology : PObject_Base
                     int globalIndex = System.BitConverter.ToInt32(array, index);
                     index += sizeof(System.Int32);
 
-                    uint lenght = System.BitConverter.ToUInt32(array, index);
+                    uint cableId = System.BitConverter.ToUInt32(array, index);
                     index += sizeof(System.UInt32);
 
-                    direction.x = direction.y = direction.z = System.BitConverter.ToSingle(array, index);
+                    scale.x = scale.y = scale.z = System.BitConverter.ToSingle(array, index);
                     index += sizeof(System.Single);
 
                     OutputConnection[outputIndex] = GameManager.GameBuildings[globalIndex];
@@ -1001,12 +1001,12 @@ public class GenericEnergyTechnology : PObject_Base
                     {
                         OutputCables = new GameObject[OutputConnection.Length];
                     }
-                    OutputCables[outputIndex] = loadedCables[lenght];
+                    OutputCables[outputIndex] = loadedCables[cableId];
 
-                    var OutputCable = Instantiate(tapOnObject.ConnectionPrefab, OutputCableConnector[outputIndex]);
-                    OutputCable.transform.localPosition = Vector3.zero;
-                    OutputCable.transform.localEulerAngles = Vector3.zero;
-                    OutputCable.transform.localScale = direction;
+                    var outputPlug = Instantiate(tapOnObject.ConnectionPrefab, OutputCableConnector[outputIndex]);
+                    outputPlug.transform.localPosition = Vector3.zero;
+                    outputPlug.transform.localEulerAngles = Vector3.zero;
+                    outputPlug.transform.localScale = scale;
 
                     Debug.Log("Connect Output");
 
@@ -1019,7 +1019,7 @@ public class GenericEnergyTechnology : PObject_Base
     }
 
     /// <summary>
-    /// Writes an isInput-style flag per side, then one Int32 slot index per connector. A connected
+    /// Writes a sideSaved flag per side, then one Int32 slot index per connector. A connected
     /// slot adds the building's index in GameManager.GameBuildings, the cable id taken from the
     /// cable object's name, and the connector child's x scale. An empty slot writes -1 only.
     /// </summary>
