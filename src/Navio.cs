@@ -478,11 +478,11 @@ public class Navio : MonoBehaviour
         // position forward, so each call continues where the previous one stopped.
         Func<Vector3> GetVector3 = new Func<Vector3>(() =>
         {
-            Vector3 deltaPos = new Vector3();
-            deltaPos.x = BitConverter.ToSingle(array, index); index += 4;
-            deltaPos.y = BitConverter.ToSingle(array, index); index += 4;
-            deltaPos.z = BitConverter.ToSingle(array, index); index += 4;
-            return deltaPos;
+            Vector3 vector = new Vector3();
+            vector.x = BitConverter.ToSingle(array, index); index += 4;
+            vector.y = BitConverter.ToSingle(array, index); index += 4;
+            vector.z = BitConverter.ToSingle(array, index); index += 4;
+            return vector;
         });
 
 
