@@ -9,7 +9,7 @@ public class Navio : MonoBehaviour
     static float turnRate = 2.6f;
     static bool isMoving = false;
     static bool goingToHarbor = false;
-    static Vector3 deltaPos = Vector3.positiveInfinity;
+    static Vector3 lastPosition = Vector3.positiveInfinity;
     static int currentPathProgress = -1, currentPathIndex = -1;
 
     [Header("Container")]
@@ -307,7 +307,7 @@ public class Navio : MonoBehaviour
 
             // The infinite value ensures the first comparison in Update sees a change, so the ship
             // counts as moving at once.
-            deltaPos = Vector3.positiveInfinity;
+            lastPosition = Vector3.positiveInfinity;
             isMoving = true;
             goingToHarbor = false;
             path.StartMoving(FindObjectOfType<GameManager>(), shipTracker.transform, moveSpeed, turnRate);
@@ -392,7 +392,7 @@ public class Navio : MonoBehaviour
         // Movement is detected by comparing positions between frames. The first unchanged frame
         // ends the trip, stops the particle effects and, on the outward trip, hides the first
         // child.
-        if (isMoving && transform.position == deltaPos)
+        if (isMoving && transform.position == lastPosition)
         {
             isMoving = false;
             if (!goingToHarbor)
@@ -400,7 +400,7 @@ public class Navio : MonoBehaviour
             for (int i = 0; i < vfx.Length; i++)
                 if (vfx[i].isPlaying) vfx[i].Stop();
         }
-        else if (deltaPos != transform.position)
+        else if (lastPosition != transform.position)
         {
             transform.GetChild(0).gameObject.SetActive(true);
             isMoving = true;
@@ -411,7 +411,7 @@ public class Navio : MonoBehaviour
             }
         }
 
-        deltaPos = transform.position;
+        lastPosition = transform.position;
     }
 
     public void LoadContainerArea(int containerCount, ContainerArea[] containerArea)
@@ -450,7 +450,7 @@ public class Navio : MonoBehaviour
     {
         isMoving = false;
         goingToHarbor = false;
-        deltaPos = Vector3.positiveInfinity;
+        lastPosition = Vector3.positiveInfinity;
         currentPathProgress = -1;
         currentPathIndex = -1;
         currentP = null;
