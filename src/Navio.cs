@@ -18,7 +18,7 @@ public class Navio : MonoBehaviour
     public ContainerArea[] containerArea = new ContainerArea[3];
     public float yAxisUp, zAxisForward;
     ParticleSystem[] vfx;
-    static EditorPathMaker.PathData currentP;
+    static EditorPathMaker.PathData currentPath;
     public static GameObject shipTracker = null;
 
     [Serializable]
@@ -268,9 +268,9 @@ public class Navio : MonoBehaviour
     
     public static int GetCurrentPathMaxLength()
     {
-        if(currentP != null)
+        if(currentPath != null)
         {
-            return currentP.GetMaxPos();
+            return currentPath.GetMaxPos();
         }
 
         return -1;
@@ -278,15 +278,15 @@ public class Navio : MonoBehaviour
 
     public void ResumeMovement(int index)
     {
-        if(currentP != null)
-            currentP.StartMoving(this, transform, moveSpeed, turnRate, index);
+        if(currentPath != null)
+            currentPath.StartMoving(this, transform, moveSpeed, turnRate, index);
     }
 
     public static void MoveToHarbor(EditorPathMaker.PathData path, int containerCount, int pathIndex)
     {
         if (isMoving == false)
         {
-            currentP = path;
+            currentPath = path;
             // The ship instance is not referenced here. Containers are spawned later by Update
             // when it sees a non-zero pending count.
             pendingContainerCount = containerCount;
@@ -303,7 +303,7 @@ public class Navio : MonoBehaviour
     {
         if (isMoving == false)
         {
-            currentP = path;
+            currentPath = path;
 
             // The infinite value ensures the first comparison in Update sees a change, so the ship
             // counts as moving at once.
@@ -343,9 +343,9 @@ public class Navio : MonoBehaviour
 
     public static void StaticUpdate()
     {
-        if (isMoving && currentP != null)
+        if (isMoving && currentPath != null)
         {
-            currentPathProgress = currentP.GetCurrentPos();
+            currentPathProgress = currentPath.GetCurrentPos();
         }
     }
 
@@ -453,7 +453,7 @@ public class Navio : MonoBehaviour
         lastPosition = Vector3.positiveInfinity;
         currentPathProgress = -1;
         currentPathIndex = -1;
-        currentP = null;
+        currentPath = null;
         shipTracker = null;
         pendingContainerCount = 0;
         containerData = null;
@@ -521,11 +521,11 @@ public class Navio : MonoBehaviour
         if (isMoving)
         {
             if (goingToHarbor)
-                currentP = to[currentPathIndex];
+                currentPath = to[currentPathIndex];
             else
-                currentP = from[currentPathIndex];
+                currentPath = from[currentPathIndex];
 
-            currentP.StartMoving(FindObjectOfType<GameManager>(), shipTracker.transform, moveSpeed, turnRate, currentPathProgress);
+            currentPath.StartMoving(FindObjectOfType<GameManager>(), shipTracker.transform, moveSpeed, turnRate, currentPathProgress);
         }
         Debug.Log("LoadShipSave :-: ");
 
