@@ -167,10 +167,10 @@ public class Navio : MonoBehaviour
 
             // The flag is true when the containers array existed at save time, not when it was
             // null.
-            bool areContainersNull = BitConverter.ToBoolean(array, index);
+            bool hasContainers = BitConverter.ToBoolean(array, index);
             index++;
 
-            if (areContainersNull)
+            if (hasContainers)
             {
                 var count = BitConverter.ToInt32(array, index);
                 index += 4;
@@ -490,9 +490,9 @@ public class Navio : MonoBehaviour
         Start();
         // The flag is one byte from BitConverter. When it is true, every area reads its own block
         // in array order, which must match the order GetDataToSave wrote them in.
-        bool areContainersNull = BitConverter.ToBoolean(array, index);
+        bool hasContainers = BitConverter.ToBoolean(array, index);
         index += 1;
-        if (areContainersNull)
+        if (hasContainers)
         {
             for (int i = 0; i < containerArea.Length; i++)
             {
