@@ -431,8 +431,8 @@ public class Navio : MonoBehaviour
                 {
                     if (i < containerCount)
                     {
-                        int textId = UnityEngine.Random.Range(0, containerTextures.Length);
-                        containerArea[j].AddContainer(containerPrefab, containerTextures[textId]);
+                        int textureIndex = UnityEngine.Random.Range(0, containerTextures.Length);
+                        containerArea[j].AddContainer(containerPrefab, containerTextures[textureIndex]);
                         i++;
                     }
                 }
