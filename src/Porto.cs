@@ -355,7 +355,7 @@ public class Porto : PObject_Base {
             storage[(int)item] = 0;
         }
 
-        int negative = amount;
+        int taken = amount;
 
         List<int> removeIndexes = new List<int>();
         for (int i = containerInsideValue.Count - 1; i >= 0; i--) {
@@ -408,7 +408,7 @@ public class Porto : PObject_Base {
             }
         }
 
-        return negative;
+        return taken;
     }
 
     /// <summary>
