@@ -452,7 +452,7 @@ public class Porto : PObject_Base {
 
         // Container visuals are moved to the harbor at once while clones stay on the ship.
         // Staggered coroutines then remove one clone per step and reveal the matching original.
-        var number = GetContainersCount(shippingIncoming);
+        var containerCount = GetContainersCount(shippingIncoming);
         var gotIndex = 0;
 
         if (addContainerToArea == null) {
@@ -466,9 +466,9 @@ public class Porto : PObject_Base {
         }
         var func = addContainerToArea;
 
-        var shipContainers = new GameObject[number];
-        var originals = new GameObject[number];
-        for (int i = 0; i < number; i++) {
+        var shipContainers = new GameObject[containerCount];
+        var originals = new GameObject[containerCount];
+        for (int i = 0; i < containerCount; i++) {
             var t = ship.GetContainer();
             if (t == null) {
                 break;
@@ -486,7 +486,7 @@ public class Porto : PObject_Base {
             }
         }
 
-        for (int i = 1; i <= number; i++) {
+        for (int i = 1; i <= containerCount; i++) {
             StartCoroutine(WaitThenDo(i, () => {
                 gotIndex = 0;
 
@@ -510,7 +510,7 @@ public class Porto : PObject_Base {
 
         // Two waits after the last container, storage is credited, records are built, and the ship
         // leaves. Credit must happen before CalculateContainerValueUnloadOnly zeroes the order.
-        StartCoroutine(WaitThenDo(number + 2, () => {
+        StartCoroutine(WaitThenDo(containerCount + 2, () => {
             for (int i = 0; i < storage.Length; i++) {
                 storage[i] += shippingIncoming[i];
             }
@@ -526,7 +526,7 @@ public class Porto : PObject_Base {
 
         // shipUnloaded clears later than departure, so Update cannot start a second unload while
         // the ship is still at the harbor.
-        StartCoroutine(WaitThenDo(number + 6, () => {
+        StartCoroutine(WaitThenDo(containerCount + 6, () => {
             shipUnloaded = false;
         }));
     }
