@@ -144,21 +144,21 @@ public class Porto : PObject_Base {
     void RemoveLastContainer() {
         if (removeLastContainer == null) {
             removeLastContainer = (c) => {
-                int gotIndex = 0;
+                int lastFilled = 0;
 
                 for (int i = 0; i < c.Length; i++) {
                     if (c[i].GetContainerCount() > 0) {
-                        gotIndex = i;
+                        lastFilled = i;
                         continue;
                     } else {
-                        Destroy(c[gotIndex].GetContainer().gameObject);
-                        gotIndex = -1;
+                        Destroy(c[lastFilled].GetContainer().gameObject);
+                        lastFilled = -1;
                         break;
                     }
                 }
 
-                if (gotIndex != -1) {
-                    Destroy(c[gotIndex].GetContainer().gameObject);
+                if (lastFilled != -1) {
+                    Destroy(c[lastFilled].GetContainer().gameObject);
                 }
             };
         }
@@ -248,18 +248,18 @@ public class Porto : PObject_Base {
         toPath = null;
         LoadPaths(currentLevel);
 
-        int gotIndex = 0;
+        int targetArea = 0;
         if (currentLevel == 2) {
 
-            gotIndex = 0;
+            targetArea = 0;
             for (int i = 0; i < containerAreaLVL1.Length; i++) {
                 // An index past the end of the target areas throws here; the exception is logged
                 // and that container, already taken from its area, is left where it stands.
                 for (Transform c = containerAreaLVL1[i].GetContainer(); c != null; c = containerAreaLVL1[i].GetContainer())
                 try {
-                    if (!containerAreaLVL2[gotIndex].AddContainer(c)) {
-                        gotIndex++;
-                        containerAreaLVL2[gotIndex].AddContainer(c);
+                    if (!containerAreaLVL2[targetArea].AddContainer(c)) {
+                        targetArea++;
+                        containerAreaLVL2[targetArea].AddContainer(c);
                     }
                 } catch {
                     Debug.Log("Deu pau");
@@ -267,13 +267,13 @@ public class Porto : PObject_Base {
                 Debug.Log("Loop2");
             }
         } else if (currentLevel == 3) {
-            gotIndex = 0;
+            targetArea = 0;
             for (int i = 0; i < containerAreaLVL2.Length; i++) {
                 for (Transform c = containerAreaLVL2[i].GetContainer(); c != null; c = containerAreaLVL2[i].GetContainer())
                 try {
-                    if (!containerAreaLVL3[gotIndex].AddContainer(c)) {
-                        gotIndex++;
-                        containerAreaLVL3[gotIndex].AddContainer(c);
+                    if (!containerAreaLVL3[targetArea].AddContainer(c)) {
+                        targetArea++;
+                        containerAreaLVL3[targetArea].AddContainer(c);
                     }
                 } catch {
                     Debug.Log("Deu pau");
@@ -453,7 +453,7 @@ public class Porto : PObject_Base {
         // Container visuals are moved to the harbor at once while clones stay on the ship.
         // Staggered coroutines then remove one clone per step and reveal the matching original.
         var containerCount = GetContainersCount(shippingIncoming);
-        var gotIndex = 0;
+        var hiddenIndex = 0;
 
         if (addContainerToArea == null) {
             addContainerToArea = (c, t) => {
@@ -488,15 +488,15 @@ public class Porto : PObject_Base {
 
         for (int i = 1; i <= containerCount; i++) {
             StartCoroutine(WaitThenDo(i, () => {
-                gotIndex = 0;
+                hiddenIndex = 0;
 
-                if (originals[gotIndex] != null) {
-                    while (originals[gotIndex].activeSelf) {
-                        gotIndex++;
+                if (originals[hiddenIndex] != null) {
+                    while (originals[hiddenIndex].activeSelf) {
+                        hiddenIndex++;
                     }
 
-                    Destroy(shipContainers[gotIndex]);
-                    originals[gotIndex].SetActive(true);
+                    Destroy(shipContainers[hiddenIndex]);
+                    originals[hiddenIndex].SetActive(true);
                 }
             }));
         }
