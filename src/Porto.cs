@@ -550,7 +550,7 @@ public class Porto : PObject_Base {
             }
 
             // Path files are authored for the level 3 layout. Lower levels shift every point by a
-            // fixed x/z offset. This is applied only when the paths are freshly loaded, so it is
+            // fixed x/z range. This is applied only when the paths are freshly loaded, so it is
             // never applied twice.
             if (level != 3) {
 
@@ -690,10 +690,10 @@ public class Porto : PObject_Base {
             initialTime = BitConverter.ToSingle(array, index);
             index += sizeof(float);
 
-            var pre = BitConverter.ToBoolean(array, index);
+            var present = BitConverter.ToBoolean(array, index);
             index += sizeof(bool);
 
-            if (pre) {
+            if (present) {
                 shippingIncoming = new int[BitConverter.ToInt32(array, index)];
                 index += sizeof(int);
 
@@ -703,10 +703,10 @@ public class Porto : PObject_Base {
                 }
             }
 
-            pre = BitConverter.ToBoolean(array, index);
+            present = BitConverter.ToBoolean(array, index);
             index += sizeof(bool);
 
-            if (pre) {
+            if (present) {
                 storage = new int[BitConverter.ToInt32(array, index)];
                 index += sizeof(int);
 
