@@ -550,27 +550,27 @@ public class Porto : PObject_Base {
             }
 
             // Path files are authored for the level 3 layout. Lower levels shift every point by a
-            // fixed x/z range. This is applied only when the paths are freshly loaded, so it is
+            // fixed x/z offset. This is applied only when the paths are freshly loaded, so it is
             // never applied twice.
             if (level != 3) {
 
 
-                var range = Vector3.zero;
-                range.x = -34.2f;
-                range.z = 15.7f;
+                var offset = Vector3.zero;
+                offset.x = -34.2f;
+                offset.z = 15.7f;
 
-                Debug.Log(range + " AAAAAAAAAAAAA");
+                Debug.Log(offset + " AAAAAAAAAAAAA");
                 for (int i = 0; i < toPath.Length; i++) {
                     for (int j = 0; j < toPath[i].data.Length; j++) {
-                        toPath[i].data[j].x += range.x;
-                        toPath[i].data[j].z += range.z;
+                        toPath[i].data[j].x += offset.x;
+                        toPath[i].data[j].z += offset.z;
                     }
                 }
 
                 for (int i = 0; i < fromPath.Length; i++) {
                     for (int j = 0; j < fromPath[i].data.Length; j++) {
-                        fromPath[i].data[j].x += range.x;
-                        fromPath[i].data[j].z += range.z;
+                        fromPath[i].data[j].x += offset.x;
+                        fromPath[i].data[j].z += offset.z;
                     }
                 }
             }
