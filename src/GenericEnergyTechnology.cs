@@ -1029,10 +1029,10 @@ public class GenericEnergyTechnology : PObject_Base
 
         System.Action<PObject_Base[], bool> checkConnection = new System.Action<PObject_Base[], bool>((array, output) =>
         {
-            int[] value = new int[array.Length];
-            for (int x = 0; x < value.Length; x++)
+            int[] globalIndexes = new int[array.Length];
+            for (int x = 0; x < globalIndexes.Length; x++)
             {
-                value[x] = -1;
+                globalIndexes[x] = -1;
             }
             // If the same building appears more than once in GameBuildings, the last matching
             // position wins, because later x values overwrite earlier ones.
@@ -1042,16 +1042,16 @@ public class GenericEnergyTechnology : PObject_Base
                 {
                     if (array[y] != null)
                         if (array[y] == GameManager.GameBuildings[x])
-                            value[y] = x;
+                            globalIndexes[y] = x;
                 }
             }
 
-            for (int x = 0; x < value.Length; x++)
+            for (int x = 0; x < globalIndexes.Length; x++)
             {
-                if (value[x] != -1)
+                if (globalIndexes[x] != -1)
                 {
                     list.AddRange(System.BitConverter.GetBytes(x));
-                    list.AddRange(System.BitConverter.GetBytes(value[x]));
+                    list.AddRange(System.BitConverter.GetBytes(globalIndexes[x]));
 
                     if (output)
                     {
