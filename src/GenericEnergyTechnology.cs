@@ -924,10 +924,10 @@ public class GenericEnergyTechnology : PObject_Base
 
         Vector3 scale;
 
-        bool sideSaved = System.BitConverter.ToBoolean(array, index);
+        bool hasConnectors = System.BitConverter.ToBoolean(array, index);
         index += sizeof(System.Boolean);
 
-        if (sideSaved)
+        if (hasConnectors)
         {
             // The array is rebuilt from the current connector count, so a save made with a
             // different number of connectors will not line up with the stored slot indices.
@@ -974,10 +974,10 @@ public class GenericEnergyTechnology : PObject_Base
             }
         }
 
-        sideSaved = System.BitConverter.ToBoolean(array, index);
+        hasConnectors = System.BitConverter.ToBoolean(array, index);
         index += sizeof(System.Boolean);
 
-        if (sideSaved)
+        if (hasConnectors)
         {
             OutputConnection = new PObject_Base[OutputCableConnector.Length];
             for (int x = 0; x < OutputConnection.Length; x++)
@@ -1019,9 +1019,10 @@ public class GenericEnergyTechnology : PObject_Base
     }
 
     /// <summary>
-    /// Writes a sideSaved flag per side, then one Int32 slot index per connector. A connected
-    /// slot adds the building's index in GameManager.GameBuildings, the cable id taken from the
-    /// cable object's name, and the connector child's x scale. An empty slot writes -1 only.
+    /// Writes a flag per side, true when it has connectors, then one Int32 slot index per
+    /// connector. A connected slot adds the building's index in GameManager.GameBuildings, the
+    /// cable id taken from the cable object's name, and the connector child's x scale. An empty
+    /// slot writes -1 only.
     /// </summary>
     public virtual byte[] GetCableDataToSave()
     {
