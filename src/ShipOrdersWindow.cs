@@ -38,7 +38,7 @@ public class ShipOrdersWindow : MonoBehaviour
     public GameObject lockScreen;
     public Image lockScreenFillImage;
 
-    private float tmp;
+    private float remainingTime;
     private Porto p;
     private int[] currentValues;
     private int lang;
@@ -52,9 +52,9 @@ public class ShipOrdersWindow : MonoBehaviour
         CheckForActiveShip();
 
         // Negative remaining time is treated as no ship out, so the buy view shows.
-        tmp = Porto.globalShippingTimeInfo > 0 ? Porto.globalShippingTimeInfo : 0;
+        remainingTime = Porto.globalShippingTimeInfo > 0 ? Porto.globalShippingTimeInfo : 0;
 
-        if (tmp > 0)
+        if (remainingTime > 0)
         {
             // The progress list is rebuilt only when empty, which Clean causes when the progress
             // view first opens.
@@ -85,15 +85,15 @@ public class ShipOrdersWindow : MonoBehaviour
 
             // t runs from 1 at dispatch down to 0 on arrival, so the ship icon moves from startPos
             // back toward targetPos; e.g. 30s left of 60s total gives 0.5.
-            float t = tmp / (p.GetShipStartTime() + p.GetShipRealTripTime());
+            float t = remainingTime / (p.GetShipStartTime() + p.GetShipRealTripTime());
             shipIcon.anchoredPosition = Vector2.Lerp(targetPos, startPos, t);
 
-            prgInfoValues[0].text = GameManagerClasses.FormatTime(TimeSpan.FromSeconds(tmp));
+            prgInfoValues[0].text = GameManagerClasses.FormatTime(TimeSpan.FromSeconds(remainingTime));
             fillTimer.fillAmount = t;
 
             // Remaining time beyond the real trip time is the start phase that can still be
             // refunded; with one second or less of it left, refund is no longer offered.
-            if((tmp - p.GetShipRealTripTime()) <= 1f)
+            if((remainingTime - p.GetShipRealTripTime()) <= 1f)
             {
                 refundButton.gameObject.SetActive(false);
             }
@@ -101,7 +101,7 @@ public class ShipOrdersWindow : MonoBehaviour
             {
                 // The refund is the unspent share of the start phase times the price; e.g. 20s
                 // left of a 40s start on a 1000 order gives 500.
-                refundValue = ((tmp - p.GetShipRealTripTime()) / p.GetShipStartTime()) * p.GetCurrentShippingPrice();
+                refundValue = ((remainingTime - p.GetShipRealTripTime()) / p.GetShipStartTime()) * p.GetCurrentShippingPrice();
                 prgInfoValues[2].text = GameManagerClasses.FormatCurrency((int)refundValue);
                 refundButton.gameObject.SetActive(true);
             }
@@ -120,7 +120,7 @@ public class ShipOrdersWindow : MonoBehaviour
 
         // The lock screen covers the buy view while the ship model is still shown after its trip,
         // filling with its path progress while it leaves.
-        if(tmp <= 0 && p.ship.transform.GetChild(0).gameObject.activeSelf)
+        if(remainingTime <= 0 && p.ship.transform.GetChild(0).gameObject.activeSelf)
         {
             lockScreen.SetActive(true);
             if(Navio.IsMovingOut())
@@ -225,13 +225,13 @@ public class ShipOrdersWindow : MonoBehaviour
     }
 
     /// <summary>
-    /// Clearing tmp and cancelling before paying keeps the next Update from showing the refund
+    /// Clearing remainingTime and cancelling before paying keeps the next Update from showing the refund
     /// again.
     /// </summary>
     private void RefundButton()
     {
         GameManagerClasses.PlayMoneySound();
-        tmp = 0;
+        remainingTime = 0;
         p.CancelShipping();
         GameManagerClasses.AddMoney(refundValue);
     }
