@@ -64,9 +64,9 @@ public class ShipOrdersWindow : MonoBehaviour
                 {
                     if(currentValues[i] > 0)
                     {
-                        ShipItem_PrefabData obj = Instantiate(prgPrefab, prgContainer).GetComponent<ShipItem_PrefabData>();
-                        obj.Startup(shipItems[i].GetName(), shipItems[i].icon, null);
-                        obj.value.text = GameManagerClasses.FormatCurrency(currentValues[i]);
+                        ShipItem_PrefabData row = Instantiate(prgPrefab, prgContainer).GetComponent<ShipItem_PrefabData>();
+                        row.Startup(shipItems[i].GetName(), shipItems[i].icon, null);
+                        row.value.text = GameManagerClasses.FormatCurrency(currentValues[i]);
                     }
                 }
             }
@@ -155,12 +155,12 @@ public class ShipOrdersWindow : MonoBehaviour
 
         for (int i = 0; i < shipItems.Length; i++)
         {
-            ShipItem_PrefabData obj = Instantiate(uiPrefab, container).GetComponent<ShipItem_PrefabData>();
+            ShipItem_PrefabData row = Instantiate(uiPrefab, container).GetComponent<ShipItem_PrefabData>();
             // Copy of the loop index so each row's callback updates its own slot instead of the
             // last one.
             int clone = i;
 
-            reset += obj.Startup(shipItems[i].GetName(), shipItems[i].icon, (int currentValue) =>
+            reset += row.Startup(shipItems[i].GetName(), shipItems[i].icon, (int currentValue) =>
             {
                 CalculateShipPrices(clone, currentValue);
             });
