@@ -126,13 +126,13 @@ public class SO_UI_Root : MonoBehaviour
 		// The outline sprite is looked up by the icon name, so each icon needs a matching
 		// "outline_" resource.
 		BuildPanel_ItemIconOutline.sprite = Resources.Load<Sprite>("Outline/outline_" + item.Icon.name);
-		string b = "建造";
+		string title = "建造";
 		if(GameManager.language == SystemLanguage.Portuguese){
-			b = "Construir";
+			title = "Construir";
 		}else if(GameManager.language == SystemLanguage.Spanish){
-			b = "Construir";
+			title = "Construir";
 		}
-		BuildPanel_WindowTitle.text = b;
+		BuildPanel_WindowTitle.text = title;
 
 		GameManagerClasses.ActiveRedMesh(true);
 		try{
@@ -172,10 +172,10 @@ public class SO_UI_Root : MonoBehaviour
 			//Spawn Building
 			BuildReference = Instantiate(build.Prefab, BuildingParent);
             PlaceableObject po = BuildReference.GetComponent<PlaceableObject> ();
-			PObject_Base ust = BuildReference.GetComponent<PObject_Base>();
+			PObject_Base building = BuildReference.GetComponent<PObject_Base>();
 			// The building's behaviour stays off until it is placed, so it does not run while
 			// being moved.
-			ust.enabled = false;
+			building.enabled = false;
 
             // Static objects keep their prefab position and skip the raycast placement.
             if (po.staticObject){
@@ -260,12 +260,12 @@ public class SO_UI_Root : MonoBehaviour
 				if(BuildReference.GetComponent<PlaceableObject>().Place())
 				{
 					BuildReference.GetComponentInChildren<AdjustRedMesh>().DeformMesh();
-					PObject_Base ust = BuildReference.GetComponent<PObject_Base>();
-					ust.enabled = true;
-					GameManager.GameBuildings.Add(ust);
+					PObject_Base building = BuildReference.GetComponent<PObject_Base>();
+					building.enabled = true;
+					GameManager.GameBuildings.Add(building);
 					GameManagerClasses.RemoveMoney(((SO_Build)items[CurrentPurchase]).GetPrice());
-                    if (GameManagerClasses.IsEqualOrSubClass(ust, typeof(GenericEnergyTechnology)))
-                        (ust as GenericEnergyTechnology).EnableAutoRepair(true);
+                    if (GameManagerClasses.IsEqualOrSubClass(building, typeof(GenericEnergyTechnology)))
+                        (building as GenericEnergyTechnology).EnableAutoRepair(true);
 
                     // Cleared before cancelling so the placed building is not destroyed.
                     BuildReference = null;
