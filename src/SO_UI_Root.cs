@@ -35,7 +35,7 @@ public class SO_UI_Root : MonoBehaviour
 	SO_UI_Item[] instances;
 	SO_UI_Item[,] multipleInstances;
 	GameObject BuildReference;
-	PlaceableObject tempReference;
+	PlaceableObject buildPlaceable;
 	bool UpdateItems;
 	public Transform BuildingParent; //Hold reference to where it spawns
 
@@ -77,20 +77,20 @@ public class SO_UI_Root : MonoBehaviour
 	{
 		if(BuildReference != null)
 		{
-			if(tempReference == null)
+			if(buildPlaceable == null)
 			{
 				// The rotation slider is reset each time a new building is picked up for
 				// placement.
 				BuildPanel_Slider.value = 0;
-				tempReference = BuildReference.GetComponent<PlaceableObject>();
+				buildPlaceable = BuildReference.GetComponent<PlaceableObject>();
 			}
 
 			try{
-				tempReference.Rotation = BuildPanel_Slider.value;
+				buildPlaceable.Rotation = BuildPanel_Slider.value;
 			}
 			catch{ }
 		}else
-			tempReference = null;
+			buildPlaceable = null;
 
 		if(UpdateItems)
 		{
@@ -107,7 +107,7 @@ public class SO_UI_Root : MonoBehaviour
 	public void ClearBuildReference()
 	{
 		BuildReference = null;
-		tempReference = null;
+		buildPlaceable = null;
 	}
 
 	/*	Purchasing Building/Upgrades/Research	------	Area Start */
