@@ -103,25 +103,25 @@ public class LoadGame : MonoBehaviour
     private IEnumerator LoadingText()
     {
         // The default text is used for every language except Portuguese and Spanish.
-        string language = "加载中";
+        string loadingWord = "加载中";
 
         if (GameManager.language == SystemLanguage.Portuguese)
         {
-            language = "Carregando";
+            loadingWord = "Carregando";
         }
 
         if (GameManager.language == SystemLanguage.Spanish)
         {
-            language = "Cargando";
+            loadingWord = "Cargando";
         }
 
         // Each cycle lasts 2 seconds: the text is shown with no dots, then one, two and three dots
         // at half-second steps.
         while (enabled)
         {
-            loadingText.text = language;
+            loadingText.text = loadingWord;
             yield return new WaitForSeconds(0.5f);
-            loadingText.text = language + ".";
+            loadingText.text = loadingWord + ".";
             yield return new WaitForSeconds(0.5f);
             loadingText.text += ".";
             yield return new WaitForSeconds(0.5f);
