@@ -230,28 +230,28 @@ public class CicloDiaNoite : MonoBehaviour
     {
         if(on)
         {
-            float color = skyFogImage.color.a;
+            float alpha = skyFogImage.color.a;
             // The overlay alpha changes by 0.2 per second, so a full fade from 0 to 1 takes 5 s.
-            while (color < 1)
+            while (alpha < 1)
             {
-                skyFogImage.color = new Color(1, 1, 1, color);
+                skyFogImage.color = new Color(1, 1, 1, alpha);
 
                 yield return null;
 
-                color += Time.deltaTime / 5;
+                alpha += Time.deltaTime / 5;
             }
         }
 
         else
         {
-            float color = skyFogImage.color.a;
-            while (color > 0)
+            float alpha = skyFogImage.color.a;
+            while (alpha > 0)
             {
-                skyFogImage.color = new Color(1, 1, 1, color);
+                skyFogImage.color = new Color(1, 1, 1, alpha);
 
                 yield return null;
 
-                color -= Time.deltaTime / 5;
+                alpha -= Time.deltaTime / 5;
             }
         }
 
