@@ -331,12 +331,12 @@ public class CicloDiaNoite : MonoBehaviour
             source = audioSource;
         }
 
-        float value = 0;
+        float volume = 0;
         // Volume changes by 0.05 per second, so a full fade takes 20 s.
-        while(value < 1)
+        while(volume < 1)
         {
-            source.volume = value;
-            value += Time.deltaTime/20;
+            source.volume = volume;
+            volume += Time.deltaTime/20;
 
             yield return null;
         }
@@ -350,11 +350,11 @@ public class CicloDiaNoite : MonoBehaviour
             source = audioSource;
         }
 
-        float value = 1;
-        while (value > 0)
+        float volume = 1;
+        while (volume > 0)
         {
-            source.volume = value;
-            value -= Time.deltaTime / 20;
+            source.volume = volume;
+            volume -= Time.deltaTime / 20;
 
             yield return null;
         }
