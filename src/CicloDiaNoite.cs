@@ -17,7 +17,7 @@ public class CicloDiaNoite : MonoBehaviour
     public AudioClip birdsDayTime, cricketsNightTime;
     AudioSource audioSource;
 
-    float starStartTime;
+    float starHoldTime;
 
     // Update is called once per frame
     void Update()
@@ -45,9 +45,9 @@ public class CicloDiaNoite : MonoBehaviour
 
         // This is only greater than 0 once AtivaEstrelas has started its hold, so a skip before
         // any nightfall leaves the timer untouched.
-        if (starStartTime > 0)
+        if (starHoldTime > 0)
         {
-            starStartTime = 10f;
+            starHoldTime = 10f;
         }
 
         if (estrelas.time >= 1 && (DayManager.noite))
@@ -98,15 +98,15 @@ public class CicloDiaNoite : MonoBehaviour
             yield return new WaitForSeconds(0.5f);
 
             estrelas.Pause();
-            starStartTime = 0;
+            starHoldTime = 0;
 
             // Stars play for 0.5 s, then hold for 10 s before continuing. ButtonSkipTime sets
-            // starStartTime to 10 to end this wait early.
-            while (starStartTime < 10)
+            // starHoldTime to 10 to end this wait early.
+            while (starHoldTime < 10)
             {
                 yield return null;
 
-                starStartTime += Time.deltaTime;
+                starHoldTime += Time.deltaTime;
             }
             estrelas.Play();
 
