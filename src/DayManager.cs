@@ -296,22 +296,18 @@ public class DayManager : MonoBehaviour {
 
         yield return new WaitForSeconds(1); //tem q ter um pequeno delay pra ser realmente aleatorio 
 
-        DateTime time = DateTime.Now;
-        UnityEngine.Random.InitState(time.Millisecond); //mudando a seed do randomico
+        UnityEngine.Random.InitState(DateTime.Now.Millisecond); //mudando a seed do randomico
 
         prob2 = UnityEngine.Random.Range(0, 100);
         if (prob2 <= prob)
         {
-            DateTime time2 = DateTime.Now;
-            UnityEngine.Random.InitState(time2.Millisecond);
+            UnityEngine.Random.InitState(DateTime.Now.Millisecond);
             // The start hour is between the current hour and 22, since Range on ints excludes the
             // top value.
             int inicio = UnityEngine.Random.Range((int)horario / 60, 23);
-            DateTime time3 = DateTime.Now;
-            UnityEngine.Random.InitState(time3.Millisecond);
+            UnityEngine.Random.InitState(DateTime.Now.Millisecond);
             int duracao = UnityEngine.Random.Range(3, 12); //menos q 3 tem q ter uma chance de n acontecer nada pra ser credivel, mas vai ter 
-            DateTime time4 = DateTime.Now;
-            UnityEngine.Random.InitState(time4.Millisecond);
+            UnityEngine.Random.InitState(DateTime.Now.Millisecond);
             relampagosHora = UnityEngine.Random.Range(1, 15); //decidindo se vai ter trovao
 
             UnityEngine.Random.InitState(DateTime.Now.Millisecond);
