@@ -285,7 +285,7 @@ public class DayManager : MonoBehaviour {
     IEnumerator PrevisaoTempo()
     {
         int prob = UnityEngine.Random.Range(0, 100);
-        int prob2;
+        int roll;
         try
         {
             _DisplayPrevisaoTempo.text = prob.ToString() + "%";
@@ -298,8 +298,8 @@ public class DayManager : MonoBehaviour {
 
         UnityEngine.Random.InitState(DateTime.Now.Millisecond); //mudando a seed do randomico
 
-        prob2 = UnityEngine.Random.Range(0, 100);
-        if (prob2 <= prob)
+        roll = UnityEngine.Random.Range(0, 100);
+        if (roll <= prob)
         {
             UnityEngine.Random.InitState(DateTime.Now.Millisecond);
             // The start hour is between the current hour and 22, since Range on ints excludes the
