@@ -15,7 +15,7 @@ public class PlaceableObject : MonoBehaviour
     float LastRotation;
     List<Material[]> materialsBackup;
     bool MaterialChanged;
-    Renderer[] current;
+    Renderer[] renderers;
     Vector3[] Ancoras;
     bool atValidPosition = false;
     int currentMaterial;
@@ -63,13 +63,13 @@ public class PlaceableObject : MonoBehaviour
         // Anchors are the vertices of all child AdjustRedMesh meshes, stored in this object's
         // local space so they follow it as it moves and rotates.
         Ancoras = Vertices.ToArray();
-        current = GetComponentsInChildren<Renderer>();
+        renderers = GetComponentsInChildren<Renderer>();
         materialsBackup = new List<Material[]>();
-        for (int i = 0; i < current.Length; i++)
+        for (int i = 0; i < renderers.Length; i++)
         {
             // Original materials are kept per renderer, in GetComponentsInChildren order, so
             // status 0 can restore them by index.
-            materialsBackup.Add(current[i].materials);
+            materialsBackup.Add(renderers[i].materials);
         }
         if (!Placed)
         {
@@ -325,21 +325,21 @@ public class PlaceableObject : MonoBehaviour
     {
         // A tinted set being replaced is used by nothing else, so it is destroyed.
         if (currentMaterial != 0)
-            for (int i = 0; i < current.Length; i++)
-                foreach (Material m in current[i].materials) Destroy(m);
+            for (int i = 0; i < renderers.Length; i++)
+                foreach (Material m in renderers[i].materials) Destroy(m);
         if (status == 0)
         {
-            for (int i = 0; i < current.Length; i++)
+            for (int i = 0; i < renderers.Length; i++)
             {
-                current[i].materials = materialsBackup[i];
+                renderers[i].materials = materialsBackup[i];
             }
         }
         else
         {
-            for (int i = 0; i < current.Length; i++)
+            for (int i = 0; i < renderers.Length; i++)
             {
-                Material[] mt = new Material[current[i].materials.Length];
-                for (int a = 0; a < current[i].materials.Length; a++) {
+                Material[] mt = new Material[renderers[i].materials.Length];
+                for (int a = 0; a < renderers[i].materials.Length; a++) {
                     mt[a] = new Material(Shader.Find("Standard"));
                     StandardShaderUtils.ChangeRenderMode(mt[a], StandardShaderUtils.BlendMode.Transparent);
                     if (status == 1)
@@ -352,7 +352,7 @@ public class PlaceableObject : MonoBehaviour
                     mt[a].SetColor("_EmissionColor", mt[a].color * Mathf.LinearToGammaSpace(1f));
                 }
 
-                current[i].materials = mt;
+                renderers[i].materials = mt;
             }
         }
         currentMaterial = status;
