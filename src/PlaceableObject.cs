@@ -122,12 +122,12 @@ public class PlaceableObject : MonoBehaviour
                 if (firstCheck == false)
                 {
                 }
-                Vector3 getPoint = Vector3.negativeInfinity; bool done = false;
+                Vector3 getPoint = Vector3.negativeInfinity; bool gotTerrainPoint = false;
                 foreach (RaycastHit hit in hits)
                 {
                     if (hit.transform.CompareTag(terrainTag) == true)
                     {
-                        done = true; TerrainPoint = hit.point;
+                        gotTerrainPoint = true; TerrainPoint = hit.point;
                     }
                     if (placeOnTerrain == true && hit.transform.CompareTag("River") == true)
                     {
@@ -152,7 +152,7 @@ public class PlaceableObject : MonoBehaviour
                         }
                     }
                 }
-                if (done == true)
+                if (gotTerrainPoint == true)
                 {
                     bool placeOk = true;
                     for (int i = 0; i < Ancoras.Length; i++)
