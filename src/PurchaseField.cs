@@ -232,16 +232,16 @@ public class PurchaseField : MonoBehaviour
             // the shared loop variable.
             transform.GetChild(i).GetComponent<Button>().onClick.AddListener(() => BuyTerrain(copy));
             rts[i] = transform.GetChild(i).GetComponent<RectTransform>();
-            string inbetText = "解锁";
+            string unlockText = "解锁";
             if (GameManager.language == SystemLanguage.Portuguese)
             {
-                inbetText = "Desbloquear";
+                unlockText = "Desbloquear";
             }
             else if (GameManager.language == SystemLanguage.Spanish)
             {
-                inbetText = "Desbloquear";
+                unlockText = "Desbloquear";
             }
-            rts[i].GetChild(0).GetComponent<Text>().text = inbetText;
+            rts[i].GetChild(0).GetComponent<Text>().text = unlockText;
             // Child 2 holds the price label and child 0 the unlock label; button i must line up
             // with Prices[i] and Areas[i].
             rts[i].GetChild(2).GetComponentInChildren<Text>().text = GameManagerClasses.FormatCurrency(Prices[i]);
