@@ -159,18 +159,18 @@ public class BarragemTechnology : GenericEnergyProducer
         if (Health <= 0)
         {
 
-            string msg_pt = base.build.GetName() + " was destroyed";
+            string msg = base.build.GetName() + " was destroyed";
 
             if (GameManager.language == SystemLanguage.Portuguese)
             {
-                msg_pt = base.build.GetName() + " foi destruido";
+                msg = base.build.GetName() + " foi destruido";
             }
             else if (GameManager.language == SystemLanguage.Spanish)
             {
-                msg_pt = base.build.GetName() + " ha sido destruido";
+                msg = base.build.GetName() + " ha sido destruido";
             }
 
-            notification.DisplayNotification(msg_pt, Notification.Type.Error, build.Icon);
+            notification.DisplayNotification(msg, Notification.Type.Error, build.Icon);
 
             if (UIPanelItem.gameObject.activeSelf && UIPanelItem.instance == this)
             {
