@@ -39,13 +39,13 @@ public class ShipOrdersWindow : MonoBehaviour
     public Image lockScreenFillImage;
 
     private float remainingTime;
-    private Porto p;
+    private Porto porto;
     private int[] currentValues;
     private int lang;
 
     /// <summary>
-    /// Update runs before Initialize has set p, so p must be assigned before this component is
-    /// enabled.
+    /// Update runs before Initialize has set porto, so porto must be assigned before this
+    /// component is enabled.
     /// </summary>
     private void Update()
     {
@@ -77,7 +77,7 @@ public class ShipOrdersWindow : MonoBehaviour
                 buyWindow.SetActive(false);
                 // Taken again here so the container count and rows match the shipment actually
                 // sent, not the edited order.
-                currentValues = p.GetCurrentShipping();
+                currentValues = porto.GetCurrentShipping();
                 prgInfoValues[1].text = Porto.GetContainersCount(currentValues).ToString();
                 Clean();
             }
@@ -85,7 +85,7 @@ public class ShipOrdersWindow : MonoBehaviour
 
             // t runs from 1 at dispatch down to 0 on arrival, so the ship icon moves from startPos
             // back toward targetPos; e.g. 30s left of 60s total gives 0.5.
-            float t = remainingTime / (p.GetShipStartTime() + p.GetShipRealTripTime());
+            float t = remainingTime / (porto.GetShipStartTime() + porto.GetShipRealTripTime());
             shipIcon.anchoredPosition = Vector2.Lerp(targetPos, startPos, t);
 
             prgInfoValues[0].text = GameManagerClasses.FormatTime(TimeSpan.FromSeconds(remainingTime));
@@ -93,7 +93,7 @@ public class ShipOrdersWindow : MonoBehaviour
 
             // Remaining time beyond the real trip time is the start phase that can still be
             // refunded; with one second or less of it left, refund is no longer offered.
-            if((remainingTime - p.GetShipRealTripTime()) <= 1f)
+            if((remainingTime - porto.GetShipRealTripTime()) <= 1f)
             {
                 refundButton.gameObject.SetActive(false);
             }
@@ -101,7 +101,7 @@ public class ShipOrdersWindow : MonoBehaviour
             {
                 // The refund is the unspent share of the start phase times the price; e.g. 20s
                 // left of a 40s start on a 1000 order gives 500.
-                refundValue = ((remainingTime - p.GetShipRealTripTime()) / p.GetShipStartTime()) * p.GetCurrentShippingPrice();
+                refundValue = ((remainingTime - porto.GetShipRealTripTime()) / porto.GetShipStartTime()) * porto.GetCurrentShippingPrice();
                 prgInfoValues[2].text = GameManagerClasses.FormatCurrency((int)refundValue);
                 refundButton.gameObject.SetActive(true);
             }
@@ -114,13 +114,13 @@ public class ShipOrdersWindow : MonoBehaviour
                 progressWindow.SetActive(false);
                 // Puts the ship icon back at its docked x before the buy view is rebuilt.
                 shipIcon.anchoredPosition = new Vector2(-235, shipIcon.anchoredPosition.y);
-                Initialize(p);
+                Initialize(porto);
             }
         }
 
         // The lock screen covers the buy view while the ship model is still shown after its trip,
         // filling with its path progress while it leaves.
-        if(remainingTime <= 0 && p.ship.transform.GetChild(0).gameObject.activeSelf)
+        if(remainingTime <= 0 && porto.ship.transform.GetChild(0).gameObject.activeSelf)
         {
             lockScreen.SetActive(true);
             if(Navio.IsMovingOut())
@@ -148,7 +148,7 @@ public class ShipOrdersWindow : MonoBehaviour
     {
         Clean();
 
-        this.p = p;
+        porto = p;
         // Empty starting delegate so each row's reset handler returned by Startup can be combined
         // onto it.
         Action reset = () => { return; };
@@ -232,15 +232,15 @@ public class ShipOrdersWindow : MonoBehaviour
     {
         GameManagerClasses.PlayMoneySound();
         remainingTime = 0;
-        p.CancelShipping();
+        porto.CancelShipping();
         GameManagerClasses.AddMoney(refundValue);
     }
 
     void CheckForActiveShip()
     {
-        if (p.GetCurrentShipping() != null)
+        if (porto.GetCurrentShipping() != null)
         {
-            currentValues = p.GetCurrentShipping();
+            currentValues = porto.GetCurrentShipping();
         }
     }
 
@@ -252,12 +252,12 @@ public class ShipOrdersWindow : MonoBehaviour
     {
         GameManagerClasses.PlayButtonSound();
         int currentValueTotal = Porto.GetContainersCount(currentValues);
-        int containersAdded = p.GetCurrentContainerCount() + currentValueTotal;
+        int containersAdded = porto.GetCurrentContainerCount() + currentValueTotal;
 
         if (currentValueTotal == 0)
             return;
 
-        if (containersAdded > p.GetHarborMaxCapacity())
+        if (containersAdded > porto.GetHarborMaxCapacity())
             return;
 
         int totalValue = 0;
@@ -270,7 +270,7 @@ public class ShipOrdersWindow : MonoBehaviour
         if (currentValueTotal > 27)
             return;
 
-        p.SucessSold(currentValueTotal, currentValues, totalValue);
+        porto.SucessSold(currentValueTotal, currentValues, totalValue);
         GameManagerClasses.RemoveMoney(totalValue);
 
         // Invoking the reset clears the rows and totals for the next order.
@@ -298,15 +298,15 @@ public class ShipOrdersWindow : MonoBehaviour
     {
         currentValues[itemIndex] = currentValue;
         int currentValueTotal = Porto.GetContainersCount(currentValues);
-        int containersAdded = p.GetCurrentContainerCount() + currentValueTotal;
+        int containersAdded = porto.GetCurrentContainerCount() + currentValueTotal;
 
-        if (containersAdded > p.GetHarborMaxCapacity())
+        if (containersAdded > porto.GetHarborMaxCapacity())
         {
-            infoValues[0].text = "<color=#FF0000>" + containersAdded.ToString() + " / " + p.GetHarborMaxCapacity().ToString() + "</color>";
+            infoValues[0].text = "<color=#FF0000>" + containersAdded.ToString() + " / " + porto.GetHarborMaxCapacity().ToString() + "</color>";
         }
         else
         {
-            infoValues[0].text = containersAdded.ToString() + " / " + p.GetHarborMaxCapacity().ToString();
+            infoValues[0].text = containersAdded.ToString() + " / " + porto.GetHarborMaxCapacity().ToString();
         }
 
         if (currentValueTotal > 27)
