@@ -225,8 +225,8 @@ public class ShipOrdersWindow : MonoBehaviour
     }
 
     /// <summary>
-    /// Clearing remainingTime and cancelling before paying keeps the next Update from showing the refund
-    /// again.
+    /// Clearing remainingTime and cancelling before paying keeps the next Update from showing the
+    /// refund again.
     /// </summary>
     private void RefundButton()
     {
