@@ -148,7 +148,7 @@ public class GenericEnergyTechnology : PObject_Base
                     if (InputCableConnector[x].childCount > 0)
                         Destroy(InputCableConnector[x].GetChild(0).gameObject);
 
-                    (InputConnection[x] as GenericEnergyTechnology).RemoveInputConnectorFrom(this);
+                    (InputConnection[x] as GenericEnergyTechnology).RemovePlugsTo(this);
                 }
             }
         }
@@ -162,7 +162,7 @@ public class GenericEnergyTechnology : PObject_Base
                     if (OutputCableConnector[x].childCount > 0)
                         Destroy(OutputCableConnector[x].GetChild(0).gameObject);
 
-                    (OutputConnection[x] as GenericEnergyTechnology).RemoveInputConnectorFrom(this);
+                    (OutputConnection[x] as GenericEnergyTechnology).RemovePlugsTo(this);
                 }
             }
         }
@@ -172,7 +172,7 @@ public class GenericEnergyTechnology : PObject_Base
     /// Removes the plug child under every connector that links to myConnection. With firstOnly, it
     /// stops after the first one it removes. The connection arrays themselves are left unchanged.
     /// </summary>
-    public void RemoveInputConnectorFrom(PObject_Base myConnection,bool firstOnly = false)
+    public void RemovePlugsTo(PObject_Base myConnection,bool firstOnly = false)
     {
         if (OutputConnection != null)
         {
@@ -791,7 +791,7 @@ public class GenericEnergyTechnology : PObject_Base
                 catch { }
 
                 if (InputConnection[x] != null)
-                    (InputConnection[x] as GenericEnergyTechnology).RemoveInputConnectorFrom(this, true);
+                    (InputConnection[x] as GenericEnergyTechnology).RemovePlugsTo(this, true);
 
                 return;
             }
@@ -810,7 +810,7 @@ public class GenericEnergyTechnology : PObject_Base
                 catch { }
 
                 if (OutputConnection[x] != null)
-                    (OutputConnection[x] as GenericEnergyTechnology).RemoveInputConnectorFrom(this, true);
+                    (OutputConnection[x] as GenericEnergyTechnology).RemovePlugsTo(this, true);
 
                 return;
             }
@@ -852,7 +852,7 @@ public class GenericEnergyTechnology : PObject_Base
         var ConnectionY = Instantiate(ConnectionPrefab, cable.transform);
 
         // Both plugs are created under the cable and then reparented to the connectors, so each
-        // plug is a child of its connector. OnDestroy, RemoveInputConnectorFrom and
+        // plug is a child of its connector. OnDestroy, RemovePlugsTo and
         // BreakConnection remove it through GetChild(0).
         ConnectionX.transform.parent = x;
         ConnectionY.transform.parent = y;
