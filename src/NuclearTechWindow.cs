@@ -123,8 +123,8 @@ public class NuclearTechWindow : MonoBehaviour
         itemValueText.color = porto.storage[currentFuel] != 0 ? Color.white : Color.red;
 
         // Local copy captured by both button lambdas, so add and subtract share one running value.
-        int currentFuelAmount = this.build.GetCurrentFuelAmount();
-        stepFuelValueText.text = currentFuelAmount.ToString();
+        int targetFuelAmount = this.build.GetTargetFuelAmount();
+        stepFuelValueText.text = targetFuelAmount.ToString();
 
         addButton.onClick.RemoveAllListeners();
         addButton.onClick.AddListener(() =>
@@ -132,9 +132,9 @@ public class NuclearTechWindow : MonoBehaviour
             GameManagerClasses.PlayButtonSound();
 
             // The fuel-per-step setting stays within 0 to 64.
-            currentFuelAmount = Mathf.Clamp(currentFuelAmount + 1, 0, 64);
-            stepFuelValueText.text = currentFuelAmount.ToString();
-            this.build.SetFuelAmount(currentFuelAmount);
+            targetFuelAmount = Mathf.Clamp(targetFuelAmount + 1, 0, 64);
+            stepFuelValueText.text = targetFuelAmount.ToString();
+            this.build.SetFuelAmount(targetFuelAmount);
         });
 
         subtractButton.onClick.RemoveAllListeners();
@@ -142,9 +142,9 @@ public class NuclearTechWindow : MonoBehaviour
         {
             GameManagerClasses.PlayButtonSound();
 
-            currentFuelAmount = Mathf.Clamp(currentFuelAmount - 1, 0, 64);
-            stepFuelValueText.text = currentFuelAmount.ToString();
-            this.build.SetFuelAmount(currentFuelAmount);
+            targetFuelAmount = Mathf.Clamp(targetFuelAmount - 1, 0, 64);
+            stepFuelValueText.text = targetFuelAmount.ToString();
+            this.build.SetFuelAmount(targetFuelAmount);
         });
     }
 

@@ -167,7 +167,7 @@ public class NuclearTechnology : GenericEnergyProducer
     /// <summary>
     /// Returns the requested amount, not the amount actually loaded.
     /// </summary>
-    public int GetCurrentFuelAmount()
+    public int GetTargetFuelAmount()
     {
         return targetFuelAmount;
     }

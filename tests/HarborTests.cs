@@ -251,7 +251,7 @@ public class HarborTests
 
         Click(window.addButton, 70);
         Assert.Equal("64", window.stepFuelValueText.text);
-        Assert.Equal(64, reactor.GetCurrentFuelAmount());
+        Assert.Equal(64, reactor.GetTargetFuelAmount());
 
         Click(window.onOffButton);
         Run(30);
