@@ -62,8 +62,8 @@ public class RockTreeData : MonoBehaviour
     RemovingData[] debugMap1, debugMap2;
     public struct TreeData
     {
-        public GameManager.Technology Trees;
-        public GameManager.Technology Rocks; 
+        public GameManager.Technology TreesRemoveTime;
+        public GameManager.Technology RocksRemoveTime; 
         public GameManager.Technology TreesPrice;
         public GameManager.Technology RocksPrice;
 
@@ -78,8 +78,8 @@ public class RockTreeData : MonoBehaviour
         /// </summary>
         public TreeData(float currentPercentage)
         {
-            Trees = new GameManager.Technology(5f, currentPercentage, 0);
-            Rocks = new GameManager.Technology(5f, currentPercentage, 0);
+            TreesRemoveTime = new GameManager.Technology(5f, currentPercentage, 0);
+            RocksRemoveTime = new GameManager.Technology(5f, currentPercentage, 0);
             TreesPrice = new GameManager.Technology(205f, currentPercentage, 0);
             RocksPrice = new GameManager.Technology(340f, currentPercentage, 0);
             MaxRemovingTrees = 2;
@@ -92,8 +92,8 @@ public class RockTreeData : MonoBehaviour
             int maxRemTrees, int maxRemRocks, 
             int treeRemNum, int rockRemNum)
         {
-            Trees = new GameManager.Technology(5f, currentPercentage, 0);
-            Rocks = new GameManager.Technology(5f, currentPercentage, 0);
+            TreesRemoveTime = new GameManager.Technology(5f, currentPercentage, 0);
+            RocksRemoveTime = new GameManager.Technology(5f, currentPercentage, 0);
             TreesPrice = new GameManager.Technology(605f, currentPercentage, 0);
             RocksPrice = new GameManager.Technology(940f, currentPercentage, 0);
             MaxRemovingTrees = maxRemTrees;
@@ -169,9 +169,9 @@ public class RockTreeData : MonoBehaviour
                     return false;
 
             if (isTree)
-                d = new RemovingData(isTree, index, rockTreeData.Trees.GetTreeProduction(), rockTreeData.Trees.GetTreeProduction());
+                d = new RemovingData(isTree, index, rockTreeData.TreesRemoveTime.GetTreeProduction(), rockTreeData.TreesRemoveTime.GetTreeProduction());
             else
-                d = new RemovingData(isTree, index, rockTreeData.Rocks.GetTreeProduction(), rockTreeData.Rocks.GetTreeProduction());
+                d = new RemovingData(isTree, index, rockTreeData.RocksRemoveTime.GetTreeProduction(), rockTreeData.RocksRemoveTime.GetTreeProduction());
 
             // Counters and cost percentages only rise once a free slot is found; with all slots
             // busy nothing changes and false is returned.
@@ -184,13 +184,13 @@ public class RockTreeData : MonoBehaviour
                         rockTreeData.CurrentRemoveNumberTree++;
                         // Each started job raises time and price by the same step, so later clears
                         // take longer and cost more.
-                        rockTreeData.Trees.IncreasePercentage(0.4f);
+                        rockTreeData.TreesRemoveTime.IncreasePercentage(0.4f);
                         rockTreeData.TreesPrice.IncreasePercentage(0.4f);
                     }
                     else
                     {
                         rockTreeData.CurrentRemoveNumberRock++;
-                        rockTreeData.Rocks.IncreasePercentage(0.4f);
+                        rockTreeData.RocksRemoveTime.IncreasePercentage(0.4f);
                         rockTreeData.RocksPrice.IncreasePercentage(0.4f);
                     }
 
@@ -209,9 +209,9 @@ public class RockTreeData : MonoBehaviour
                     return false;
 
             if (isTree)
-                d = new RemovingData(isTree, index, rockTreeData2.Trees.GetTreeProduction(), rockTreeData2.Trees.GetTreeProduction());
+                d = new RemovingData(isTree, index, rockTreeData2.TreesRemoveTime.GetTreeProduction(), rockTreeData2.TreesRemoveTime.GetTreeProduction());
             else
-                d = new RemovingData(isTree, index, rockTreeData2.Rocks.GetTreeProduction(), rockTreeData2.Rocks.GetTreeProduction());
+                d = new RemovingData(isTree, index, rockTreeData2.RocksRemoveTime.GetTreeProduction(), rockTreeData2.RocksRemoveTime.GetTreeProduction());
 
             for (int i = 0; i < removingDataMap2.Length; i++)
             {
@@ -220,13 +220,13 @@ public class RockTreeData : MonoBehaviour
                     if (isTree)
                     {
                         rockTreeData2.CurrentRemoveNumberTree++;
-                        rockTreeData2.Trees.IncreasePercentage(0.4f);
+                        rockTreeData2.TreesRemoveTime.IncreasePercentage(0.4f);
                         rockTreeData2.TreesPrice.IncreasePercentage(0.4f);
                     }
                     else
                     {
                         rockTreeData2.CurrentRemoveNumberRock++;
-                        rockTreeData2.Rocks.IncreasePercentage(0.4f);
+                        rockTreeData2.RocksRemoveTime.IncreasePercentage(0.4f);
                         rockTreeData2.RocksPrice.IncreasePercentage(0.4f);
                     }
 
@@ -382,8 +382,8 @@ public class RockTreeData : MonoBehaviour
         // Store tree stuff
         saveData.AddRange(BitConverter.GetBytes(rockTreeData.CurrentRemoveNumberRock));
         saveData.AddRange(BitConverter.GetBytes(rockTreeData.CurrentRemoveNumberTree));
-        saveData.AddRange(BitConverter.GetBytes(rockTreeData.Rocks.GetPercentage()));
-        saveData.AddRange(BitConverter.GetBytes(rockTreeData.Trees.GetPercentage()));
+        saveData.AddRange(BitConverter.GetBytes(rockTreeData.RocksRemoveTime.GetPercentage()));
+        saveData.AddRange(BitConverter.GetBytes(rockTreeData.TreesRemoveTime.GetPercentage()));
         // Removing
         for (int i = 0; i < removingDataMap1.Length; i++)
         {
@@ -408,8 +408,8 @@ public class RockTreeData : MonoBehaviour
             // Store tree stuff
             saveData.AddRange(BitConverter.GetBytes(rockTreeData2.CurrentRemoveNumberRock));
             saveData.AddRange(BitConverter.GetBytes(rockTreeData2.CurrentRemoveNumberTree));
-            saveData.AddRange(BitConverter.GetBytes(rockTreeData2.Rocks.GetPercentage()));
-            saveData.AddRange(BitConverter.GetBytes(rockTreeData2.Trees.GetPercentage()));
+            saveData.AddRange(BitConverter.GetBytes(rockTreeData2.RocksRemoveTime.GetPercentage()));
+            saveData.AddRange(BitConverter.GetBytes(rockTreeData2.TreesRemoveTime.GetPercentage()));
             // Removing
             for (int i = 0; i < removingDataMap2.Length; i++)
             {
@@ -449,15 +449,15 @@ public class RockTreeData : MonoBehaviour
         index += 4;
         rockTreeData.CurrentRemoveNumberTree = BitConverter.ToInt32(array, index);
         index += 4;
-        rockTreeData.Rocks.SetPercentage(BitConverter.ToSingle(array, index));
+        rockTreeData.RocksRemoveTime.SetPercentage(BitConverter.ToSingle(array, index));
         index += 4;
-        rockTreeData.Trees.SetPercentage(BitConverter.ToSingle(array, index));
+        rockTreeData.TreesRemoveTime.SetPercentage(BitConverter.ToSingle(array, index));
         index += 4;
 
         // Price percentages are not saved; they are restored from the time percentages, which grow
         // by the same steps.
-        rockTreeData.RocksPrice.SetPercentage(rockTreeData.Rocks.GetPercentage());
-        rockTreeData.TreesPrice.SetPercentage(rockTreeData.Trees.GetPercentage());
+        rockTreeData.RocksPrice.SetPercentage(rockTreeData.RocksRemoveTime.GetPercentage());
+        rockTreeData.TreesPrice.SetPercentage(rockTreeData.TreesRemoveTime.GetPercentage());
 
         for (int i = 0; i < removingDataMap1.Length; i++)
         {
@@ -487,13 +487,13 @@ public class RockTreeData : MonoBehaviour
             index += 4;
             rockTreeData2.CurrentRemoveNumberTree = BitConverter.ToInt32(array, index);
             index += 4;
-            rockTreeData2.Rocks.SetPercentage(BitConverter.ToSingle(array, index));
+            rockTreeData2.RocksRemoveTime.SetPercentage(BitConverter.ToSingle(array, index));
             index += 4;
-            rockTreeData2.Trees.SetPercentage(BitConverter.ToSingle(array, index));
+            rockTreeData2.TreesRemoveTime.SetPercentage(BitConverter.ToSingle(array, index));
             index += 4;
 
-            rockTreeData2.RocksPrice.SetPercentage(rockTreeData2.Rocks.GetPercentage());
-            rockTreeData2.TreesPrice.SetPercentage(rockTreeData2.Trees.GetPercentage());
+            rockTreeData2.RocksPrice.SetPercentage(rockTreeData2.RocksRemoveTime.GetPercentage());
+            rockTreeData2.TreesPrice.SetPercentage(rockTreeData2.TreesRemoveTime.GetPercentage());
 
             for (int i = 0; i < removingDataMap2.Length; i++)
             {

@@ -224,7 +224,7 @@ public class MapTests
         RemovableSceneObject rock = data.rockTransform.GetChild(0).GetComponent<RemovableSceneObject>();
         RockTreeData.TreeData map = RockTreeData.rockTreeData;
         float treePrice = map.TreesPrice.GetTreeProduction(), rockPrice = map.RocksPrice.GetTreeProduction();
-        float treeTime = map.Trees.GetTreeProduction();
+        float treeTime = map.TreesRemoveTime.GetTreeProduction();
 
         Tap(tree);
         HomeWindow_UIPrefabInfo destroy = HomeButton(UIHomeWindow.Items.Destroy);
@@ -235,7 +235,7 @@ public class MapTests
         Assert.Equal(1, RockTreeData.rockTreeData.CurrentRemoveNumberTree);
         Assert.Equal(0, RockTreeData.rockTreeData.CurrentRemoveNumberRock);
         Assert.True(RockTreeData.rockTreeData.TreesPrice.GetTreeProduction() > treePrice);
-        Assert.True(RockTreeData.rockTreeData.Trees.GetTreeProduction() > treeTime);
+        Assert.True(RockTreeData.rockTreeData.TreesRemoveTime.GetTreeProduction() > treeTime);
         Assert.Equal(rockPrice, RockTreeData.rockTreeData.RocksPrice.GetTreeProduction());
 
         EngineHost.Run(0.5f);
