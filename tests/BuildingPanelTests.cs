@@ -7,7 +7,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 using Items = UIHomeWindow.Items;
 
-// Job 9: a tap on a placed building opens its panel (header, tabs, information rows, home buttons).
+// A tap on a placed building opens its panel (header, tabs, information rows, home buttons).
 public class BuildingPanelTests
 {
     static TapOnObject tap;

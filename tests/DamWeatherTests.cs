@@ -8,7 +8,7 @@ using Xunit;
 using EnergyType = GameManager.EnergyType;
 using BuildLevel = GameManager.BuildLevel;
 
-// Jobs 16 (dam and river) and 17 (day, weather, wind), through the game's world of example/GameScenes.
+// The dam and river; the day, weather and wind, through the game's world of example/GameScenes.
 public class DamWeatherTests
 {
     // Boots, travels to map 2 as the heliport does, and builds from the build menu: a solar panel where the screen's

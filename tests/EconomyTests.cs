@@ -7,7 +7,7 @@ using Xunit;
 using EnergyType = GameManager.EnergyType;
 using BuildLevel = GameManager.BuildLevel;
 
-// Jobs 3 to 8: build, cables, energy network, research points, research tab, upgrades; in the booted world.
+// Build, cables, energy network, research points, research tab, upgrades; in the booted world.
 public class EconomyTests
 {
     static WindowManager Windows => Object.FindObjectOfType<WindowManager>();

@@ -6,7 +6,7 @@ using UnityEngine.UI;
 using UnityStandIn;
 using Xunit;
 
-// Jobs 13 to 15: the harbour (orders, ship, storage, upgrade), the furnace window and the nuclear window, on the
+// The harbour (orders, ship, storage, upgrade), the furnace window and the nuclear window, on the
 // example's world.
 public class HarborTests
 {

@@ -8,7 +8,7 @@ using UnityStandIn;
 using Xunit;
 using O = UnityEngine.Object;
 
-// The two maps: heliport travel, land plots, trees and rocks (jobs 10 to 12), through the game's world.
+// The two maps: heliport travel, land plots, trees and rocks, through the game's world.
 public class MapTests
 {
     static void Tap(Component c)

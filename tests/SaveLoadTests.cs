@@ -7,7 +7,7 @@ using UnityEngine.UI;
 using UnityStandIn;
 using Xunit;
 
-// Boot, save and reload, game over: jobs 1, 2 and 19, through the game's own scenes.
+// Boot, save and reload, game over, through the game's own scenes.
 public class SaveLoadTests
 {
     static T Find<T>() where T : UnityEngine.Object => Object.FindObjectOfType<T>();
