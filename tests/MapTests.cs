@@ -154,8 +154,7 @@ public class MapTests
         string dataPath = Application.persistentDataPath;
         Fly(BuildHeliport());
         // The ghost, pressed and dragged onto the water at the given z, rides on it (the river lies below y 0).
-        Vector3 water = Vector3.zero;
-        Transform DragGhostToTheRiverAt(float z)
+        Transform DragGhostToTheRiverAt(float z, out Vector3 water)
         {
             Transform dragged = O.FindObjectOfType<GameManager>().souiRoot.BuildingParent.Cast<Transform>().Last();
             water = new Vector3(500, O.FindObjectOfType<RiverController>().aguaRio.position.y, z);
@@ -177,7 +176,7 @@ public class MapTests
         LookAtTheRiver();
         SO_UI_Root menu = TestGame.OpenBuildMenu(5, 1000000);
         menu.PurchaseItem(6);
-        Transform ghost = DragGhostToTheRiverAt(420);
+        Transform ghost = DragGhostToTheRiverAt(420, out Vector3 water);
         Assert.InRange(Vector3.Distance(water, ghost.position), 0, 0.1f);
         menu.ConfirmCurrentPurchase();
         EngineHost.Run(1);
@@ -203,7 +202,7 @@ public class MapTests
         LookAtTheRiver();
         Tap(wheel);
         HomeButton(UIHomeWindow.Items.Move).GetComponent<Button>().onClick.Invoke();
-        ghost = DragGhostToTheRiverAt(450);
+        ghost = DragGhostToTheRiverAt(450, out _);
         O.FindObjectOfType<WindowManager>().transform.GetChild(3).Find("Ok_Button").GetComponent<Button>().onClick.Invoke();
         EngineHost.Run(3);
         wheel = ghost.GetComponent<WaterWheelTechnology>();
